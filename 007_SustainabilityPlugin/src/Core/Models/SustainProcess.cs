@@ -1,0 +1,26 @@
+using WelnoVex.Models;
+using WelnoVex.Models.PropertyTypes;
+
+namespace SustainabilityPlugin.Core.Models
+{
+  public sealed class SustainProcess : ResourceManagement
+  {
+    /// <summary>
+    /// All nulls, so deserialization goes through the same constructor as normal creation.
+    /// </summary>
+    public SustainProcess() : this(null, null, null, null, null)
+    {
+
+    }
+
+    /// <summary>
+    /// nameSpace is accepted but not forwarded; the base always uses the "Sustainability_Plugin"
+    /// namespace.
+    /// </summary>
+    public SustainProcess(VascoModel vascoModel, ModelBase parentModel = null, string nameSpace = null, string id = null, PropertyModel parent = null) :
+      base(vascoModel, id: id, parent: parent, parentModel: parentModel)
+    {
+
+    }
+  }
+}

@@ -1,0 +1,25 @@
+using QuickGraph;
+
+namespace WelnoVex.Models
+{
+    /// <summary>
+    /// The Process model
+    /// </summary>
+    public sealed class ProcessModel : ModelBase
+    {
+        /// <summary>
+        /// Default constructor
+        /// </summary>
+        public ProcessModel() : base(null, null, null)
+        {
+        }
+
+        /// <summary>
+        /// Full constructor
+        /// </summary>
+        /// <param name="zenmerexModel">Parent Zenmerex model the process occurs in</param>
+        public ProcessModel(ZenmerexModel zenmerexModel) : base(zenmerexModel, null, null)
+        {
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+using WelnoVex.Conversion;
+
+
+namespace WelnoVex.Plugin
+{
+    /// <summary>
+    /// Event Args for OnModelBaseCreatedArgs
+    /// </summary>
+    public class OnModelBaseCreatedArgs : EventArgs
+    {
+        /// <summary>
+        /// Default constructor for OnModelBaseCreatedArgs container
+        /// </summary>
+        public OnModelBaseCreatedArgs()
+        {
+        }
+
+    }
+}
