@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using JsonFx.Json;
 using WelnoVex.Models;
-using static WelnoVex.Constants;
 
 namespace WelnoVex
 {

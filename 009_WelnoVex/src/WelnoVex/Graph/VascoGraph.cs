@@ -183,7 +183,7 @@ namespace WelnoVex.Graph
                     watch.Start("", "EnableGraphCalculations");
                     _dm.SetupGraphCalculations(this);
                     watch.Stop("", "EnableGraphCalculations");
-                    VascoLogger.LOG.Info(string.Format("*** connected graph calculations: {0} ms.", watch.ElapsedMilliseconds));
+                    LOG.Info(string.Format("*** connected graph calculations: {0} ms.", watch.ElapsedMilliseconds));
 
                     // Values are notified only after SetupGraphCalculations, so listeners see the
                     // connected calculations.
@@ -192,14 +192,14 @@ namespace WelnoVex.Graph
                     {
                         foreach (var prop in node.ModelProperties)
                         {
-                            if (prop.CalcType != PropertyType.NoCalculation)
+                            if (prop.CalcType != PropertyModel.PropCalcType.NotCalculated)
                             {
                                 prop.NotifyValidValue();
                             }
                         }
                     }
                     watch.Stop("", "EnableGraphCalculations");
-                    VascoLogger.LOG.Info(string.Format("*** notify valid value: {0} ms.", watch.ElapsedMilliseconds));
+                    LOG.Info(string.Format("*** notify valid value: {0} ms.", watch.ElapsedMilliseconds));
 
                     _calculationsConnected = true;
                 }
@@ -215,7 +215,7 @@ namespace WelnoVex.Graph
          */
         public void DisableGraphCalculations()
         {
-            VascoLogger.LOG.Info("** Disconnecting graph calculations **");
+            LOG.Info("** Disconnecting graph calculations **");
 
             foreach (var node in _dm.AllModels)
             {
@@ -226,7 +226,7 @@ namespace WelnoVex.Graph
             {
                 foreach(PropertyModel property in node.ModelProperties)
                 {
-                    if (property.CalcType != PropertyType.NoCalculation)
+                    if (property.CalcType != PropertyModel.PropCalcType.NotCalculated)
                     {
                         property.NotifyValidValue();
                     }
@@ -247,11 +247,11 @@ namespace WelnoVex.Graph
             {
                 if (result.isValid())
                 {
-                    VascoLogger.LOG.Info("############ GRAPH FROM INVALID => VALID");
+                    LOG.Info("############ GRAPH FROM INVALID => VALID");
                 }
                 else
                 {
-                    VascoLogger.LOG.Info("############ GRAPH FROM VALID => INVALID");
+                    LOG.Info("############ GRAPH FROM VALID => INVALID");
                 }
 
                 _lastResult = result;
@@ -282,7 +282,7 @@ namespace WelnoVex.Graph
                 {
                     return changeGraphState(new VsmGraphCheckResult("Graph Cycle detected.", ((VSMGraphCycleException)vGraphException).node.ID));
                 }
-                VascoLogger.LOG.Error("VSMGraphException not handled.", vGraphException);
+                LOG.Error("VSMGraphException not handled.", vGraphException);
                 // This result bypasses changeGraphState, so _lastResult keeps its previous value.
                 return new VsmGraphCheckResult("Unhandled Exception Problem.", "");
             }
@@ -324,7 +324,7 @@ namespace WelnoVex.Graph
                         }
                         else
                         {
-                            VascoLogger.LOG.Fatal("[isValidVSMGraph] Unexspected node type: " + node.ShortDescription);
+                            LOG.Fatal("[isValidVSMGraph] Unexspected node type: " + node.ShortDescription);
                         }
 
                         return changeGraphState(new VsmGraphCheckResult(msg, node.ID));
@@ -365,13 +365,12 @@ namespace WelnoVex.Graph
                         accu += flowProps.MaterialSpreading.Value;
                     }
 
-                    // Exact floating-point comparison: for example 0.1+0.2+0.7 can differ from 1.0
-                    // by rounding and fail. A node without internal-flow successors is not
-                    // checked.
-                    if (outs.Count > 0 && accu != 1.0)
+                    // Compared with a small tolerance, so rounding in splits such as 0.1+0.2+0.7
+                    // passes. A node without internal-flow successors is not checked.
+                    if (outs.Count > 0 && Math.Abs(accu - 1.0) > 1e-9)
                     {
                         return changeGraphState(
-                            new VsmGraphCheckResult(String.Format("Outgoing Material spreading is not 100% ({0} %) at ", accu),
+                            new VsmGraphCheckResult(String.Format("Outgoing Material spreading is not 100% ({0} %) at ", accu * 100),
                             node.ID));
                     }
                 }

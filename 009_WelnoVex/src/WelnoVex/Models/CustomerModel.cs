@@ -13,7 +13,7 @@ namespace WelnoVex.Models
 		/// Each root shift is rebuilt as a CustomerShiftModel tied to this model's list, then the
 		/// root's list is replaced by that copy.
 		/// </summary>
-		public CustomerModel(ZenmerexModel model) : base(model,null,null)
+		public CustomerModel(VascoModel model) : base(model,null,null)
 		{
 			this.CustomerShiftModels.Name = nameof(this.CustomerShiftModels);
 			this.CustomerShiftModels.Value = new List<ShiftModel>();
@@ -25,7 +25,7 @@ namespace WelnoVex.Models
 			}
 			// Members are bound at runtime, so a missing CustomerShiftModels or ListShiftModel
 			// throws only when this runs.
-			dynamic rootmodel = GetPropertiesByNamespace("Zenmerex");
+			dynamic rootmodel = GetPropertiesByNamespace("Vasco");
 			rootmodel.CustomerShiftModels = CustomerShiftModels;
 			(rootmodel.ListShiftModel as PropertyModel<MySelectedList>).Value.SelectedItem.CopyFrom(model.SelectedCustomerShiftModelKey);
 		}

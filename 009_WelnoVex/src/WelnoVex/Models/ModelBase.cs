@@ -1,9 +1,6 @@
 using CSScriptLibrary;
 using JsonFx.Json;
-using JsonFx.Model;
 using JsonFx.Serialization;
-using JsonFx.Serialization.Filters;
-using JsonFx.Serialization.Resolvers;
 using JsonFx.Xml.Resolvers;
 using System;
 using System.Collections;
@@ -40,12 +37,12 @@ namespace WelnoVex.Models
         public string Id { get; set; } = Guid.NewGuid().ToString();
 
         [XmlIgnore]
-        public ZenmerexModel ZenmerexModel {
+        public VascoModel ZenmerexModel {
             // A null backing value falls back to the global model on every read, so assigning null
             // re-links to the global.
             get {
                 if (_ZenmerexModel == null)
-                    _ZenmerexModel = CoreGlobals.zenmerexModel;
+                    _ZenmerexModel = CoreGlobals.vascoModel;
                 return _ZenmerexModel;
             }
             set {
@@ -53,7 +50,7 @@ namespace WelnoVex.Models
             }
         }
         [XmlIgnore]
-        private ZenmerexModel _ZenmerexModel { get; set; }
+        private VascoModel _ZenmerexModel { get; set; }
 
         #region additional calculation script metadata
 
@@ -83,7 +80,7 @@ namespace WelnoVex.Models
         /// A missing type or namespace gets an empty config, so this also registers it for
         /// GetConfigTypes and recompileNameSpace.
         /// </summary>
-        public static ModelConfig GetConfig(Type type, string nameSpace = "Zenmerex")
+        public static ModelConfig GetConfig(Type type, string nameSpace = "Vasco")
         {
             if (!VsmFieldsConfig.ContainsKey(type))
                 VsmFieldsConfig.Add(type, new Dictionary<string, ModelConfig>());
@@ -103,7 +100,7 @@ namespace WelnoVex.Models
         /// Creates an empty namespace on a miss, so a lookup alone adds it to
         /// GetPropertiesNamespaces and to the serialized Fields.
         /// </summary>
-        public ExpandoObject GetPropertiesByNamespace(string nameSpace = "Zenmerex")
+        public dynamic GetPropertiesByNamespace(string nameSpace = "Vasco")
         {
             if (!VsmFields.ContainsKey(nameSpace))
                 VsmFields.Add(nameSpace, new ExpandoObject());
@@ -115,7 +112,7 @@ namespace WelnoVex.Models
 
         #region compile additional calculation scripts
 
-        public static Assembly getAssemblyForNameSpace(string nameSpace = "Zenmerex")
+        public static Assembly getAssemblyForNameSpace(string nameSpace = "Vasco")
         {
             return CompiledCalculationAssemblies[nameSpace];
         }
@@ -125,7 +122,7 @@ namespace WelnoVex.Models
         /// scripts, the namespace is left with no assembly and getAssemblyForNameSpace throws
         /// KeyNotFoundException for it.
         /// </summary>
-        public static void recompileNameSpace(string nameSpace = "Zenmerex")
+        public static void recompileNameSpace(string nameSpace = "Vasco")
         {
             LOG.Info("recompiling namespace " + nameSpace + "...");
 
@@ -191,7 +188,7 @@ namespace WelnoVex.Models
                 try
                 {
                     // register assembly folder as assembly resolving directory
-                    Uri u = new Uri(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().CodeBase));
+                    Uri u = new Uri(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location));
                     CSScriptLibrary.CSScript.GlobalSettings.AddSearchDir(u.LocalPath);
                     CSScriptLibrary.CSScript.AssemblyResolvingEnabled = true;
 
@@ -503,7 +500,7 @@ namespace WelnoVex.Models
         /// overrides see derived fields still unassigned. Any namespace that has configuration is
         /// then replaced by a fresh set of fields built from that configuration.
         /// </summary>
-        public ModelBase(ZenmerexModel zenmerexModel, PropertyModel parent = null, ModelBase parentModel = null)
+        public ModelBase(VascoModel zenmerexModel = null, PropertyModel parent = null, ModelBase parentModel = null)
         {
             this.ZenmerexModel = zenmerexModel;
             this.Parent = parent;
@@ -580,9 +577,8 @@ namespace WelnoVex.Models
                 var typedPm = new PropertyModel<string>(configField);
                 if (configField.DefaultC != null && configField.DefaultC != "")
                 {
-                    // dynamic only to generate SDC call
                     dynamic script = configField.ScriptDefaultCalculation;
-                    typedPm.Value = script.SDC(this);
+                    typedPm.Value = script(this, nameSpace);
                 }
                 else typedPm.Value = configField.Default;
                 pm = typedPm;

@@ -18,7 +18,7 @@ namespace WelnoVex.Models
         /// Full constructor
         /// </summary>
         /// <param name="zenmerexModel">Parent Zenmerex model the process occurs in</param>
-        public ProcessModel(ZenmerexModel zenmerexModel) : base(zenmerexModel, null, null)
+        public ProcessModel(VascoModel zenmerexModel) : base(zenmerexModel, null, null)
         {
         }
     }

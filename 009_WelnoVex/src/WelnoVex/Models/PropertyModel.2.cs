@@ -45,7 +45,7 @@ namespace WelnoVex.Models
                 // Only non-calculated properties accept assignments. Null and values equal to the
                 // current one are ignored, so no dependents are marked dirty and no
                 // PropertyChanged is raised for them.
-                if (CalcType == ECalculationType.None && value!=null && !value.Equals(_value))
+                if (CalcType == PropCalcType.NotCalculated && value!=null && !value.Equals(_value))
                 {
                     _value = value;
                     // Dependents are marked dirty before listeners are notified, so a listener
@@ -148,13 +148,13 @@ namespace WelnoVex.Models
             {
                 res = (Value as MySelectedList).SelectedItem.Value;
             }
-            else if (typeof(T) == typeof(VascoTimeSpan))
+            else if (typeof(T) == typeof(ZenmerexTimeSpan))
             {
                 // A missing time span is written as NaN in the current culture's formatting.
                 if (Value == null)
                     res = Double.NaN.ToString();
                 else
-                    res = (Value as VascoTimeSpan).Seconds.ToString(CultureInfo.InvariantCulture);
+                    res = (Value as ZenmerexTimeSpan).Seconds.ToString(CultureInfo.InvariantCulture);
             }
             else
             {
@@ -201,20 +201,20 @@ namespace WelnoVex.Models
                     m.Value = value;
                 }
             }
-            else if (typeof(T) == typeof(VascoTimeSpan))
+            else if (typeof(T) == typeof(ZenmerexTimeSpan))
             {
-                var m = this as PropertyModel<VascoTimeSpan>;
+                var m = this as PropertyModel<ZenmerexTimeSpan>;
 
                 double x = Double.NaN;
-                // Unparsable text gives a default VascoTimeSpan rather than an error, and
+                // Unparsable text gives a default ZenmerexTimeSpan rather than an error, and
                 // thousands separators are accepted, so "1,000" reads as 1000 seconds.
                 if (Double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out x))
                 {
-                    m.Value = new VascoTimeSpan(x);
+                    m.Value = new ZenmerexTimeSpan(x);
                 }
                 else
                 {
-                    m.Value = new VascoTimeSpan();
+                    m.Value = new ZenmerexTimeSpan();
                 }
             }
             else if (typeof(T) == typeof(MySelectedList))
@@ -307,9 +307,9 @@ namespace WelnoVex.Models
                     stringProp.Value = jsonObj.Value;
                 }
             }
-            else if (typeof(T) == typeof(VascoTimeSpan))
+            else if (typeof(T) == typeof(ZenmerexTimeSpan))
             {
-                var timeSpanProp = this as PropertyModel<VascoTimeSpan>;
+                var timeSpanProp = this as PropertyModel<ZenmerexTimeSpan>;
                 if (jsonObj.Value != null)
                 {
                     double x = Double.NaN;
@@ -318,20 +318,20 @@ namespace WelnoVex.Models
                     // object with a Seconds member is accepted instead.
                     if (Double.TryParse(jsonObj.Value.ToString(), out x))
                     {
-                        timeSpanProp.Value = new VascoTimeSpan(x);
+                        timeSpanProp.Value = new ZenmerexTimeSpan(x);
                     }
                     else if (jsonObj.Value.Seconds != null)
                     {
-                        timeSpanProp.Value = new VascoTimeSpan(jsonObj.Value.Seconds);
+                        timeSpanProp.Value = new ZenmerexTimeSpan(jsonObj.Value.Seconds);
                     }
                     else
                     {
-                        timeSpanProp.Value = new VascoTimeSpan();
+                        timeSpanProp.Value = new ZenmerexTimeSpan();
                     }
                 }
                 else//null -> create new
                 {
-                    timeSpanProp.Value = new VascoTimeSpan();
+                    timeSpanProp.Value = new ZenmerexTimeSpan();
                 }
             }
             else if (typeof(T) == typeof(MySelectedList))

@@ -6,7 +6,7 @@ namespace WelnoVex.Models
             : base(null, null, null)
         {
         }
-        public SupplierModel(ZenmerexModel zenmerexModel)
+        public SupplierModel(VascoModel zenmerexModel)
             : base(zenmerexModel, null, null)
         {
         }

@@ -37,7 +37,7 @@ namespace WelnoVex.Models
             CustomerShiftModels = new PropertyModel<List<ShiftModel>>();
             CustomerShiftModels.Name = "CustomerShiftModels";
             CustomerShiftModels.Value = new List<ShiftModel>();
-            SelectedCustomerShiftModelKey.Name = "SelectedPageShiftModelKey";
+            SelectedCustomerShiftModelKey.Name = "SelectedCustomerShiftModelKey";
             // The selected key must equal one of the keys added below, here the first customer
             // shift model.
             SelectedCustomerShiftModelKey.Value = "CustomerShiftModel_1";
@@ -86,9 +86,9 @@ namespace WelnoVex.Models
 
 
             // Global reference values are kept apart from the per-technology lists. This one uses
-            // GT, while the per-technology entries use LE.
+            // GreaterThan, while the per-technology entries use LE.
             List<TechnologyModel.ReferenceValue> scrapThreshold = new List<TechnologyModel.ReferenceValue>();
-            scrapThreshold.Add(new TechnologyModel.ReferenceValue() { PropertyModelName = "ScrapRate", CompareOperator = TechnologyModel.OperatorType.GT, Threshold = 0.5, HighlightColor = "255,0,0" });
+            scrapThreshold.Add(new TechnologyModel.ReferenceValue() { PropertyModelName = "ScrapRate", CompareOperator = TechnologyModel.OperatorType.GreaterThan, Threshold = 0.5, HighlightColor = "255,0,0" });
             GlobalReferenceValues.Name = "GlobalReferenceValues";
             GlobalReferenceValues.Value = scrapThreshold;
 
@@ -139,7 +139,7 @@ namespace WelnoVex.Models
             GlobalProperties.SetupGraphCalculations(GC);
             foreach (var ns in GlobalProperties.GetPropertiesNamespaces())
             {
-                var namespaceProperty = GlobalProperties.GetPropertiesByNamespace(ns);
+                IDictionary<string, object> namespaceProperty = GlobalProperties.GetPropertiesByNamespace(ns);
                 foreach (string pKey in namespaceProperty.Keys)
                 {
                     // Every entry in a global namespace must be a PropertyModel. Any other type

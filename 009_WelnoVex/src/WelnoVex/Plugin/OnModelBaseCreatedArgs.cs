@@ -1,5 +1,4 @@
 using System;
-using WelnoVex.Conversion;
 
 
 namespace WelnoVex.Plugin

@@ -1,0 +1,6 @@
+namespace CSScriptNativeApi
+{
+    public class HostApp
+    {
+    }
+}

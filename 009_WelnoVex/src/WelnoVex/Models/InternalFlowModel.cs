@@ -1,0 +1,14 @@
+namespace WelnoVex.Models
+{
+    public sealed class InternalFlowModel : FlowModelBase
+    {
+        public InternalFlowModel()
+            : base(null)
+        {
+        }
+        public InternalFlowModel(VascoModel vascoModel)
+            : base(vascoModel)
+        {
+        }
+    }
+}
