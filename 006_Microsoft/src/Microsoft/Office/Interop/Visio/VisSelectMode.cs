@@ -5,7 +5,6 @@ namespace Microsoft.Office.Interop.Visio
     /// <summary>
     /// Values are bit flags defined by the Visio type library and must keep those exact numbers.
     /// </summary>
-    [TypeIdentifier("00021a98-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Visio.VisSelectMode")]
     [Guid("000D0C2F-0000-0000-C000-000000000046")]
     public enum VisSelectMode
     {

@@ -6,7 +6,6 @@ namespace Microsoft.Office.Interop.Visio
     /// Members take implicit values from 0 in this order, matching the type library, so they must
     /// not be reordered.
     /// </summary>
-    [TypeIdentifier("00021a98-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Visio.VisSelectionTypes")]
     [Guid("000D0C41-0000-0000-C000-000000000046")]
     public enum VisSelectionTypes
     {
