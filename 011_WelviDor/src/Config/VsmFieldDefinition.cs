@@ -7,7 +7,7 @@ namespace WelviDor.Config
     {
         
 
-        public VsmFieldDefinition(Core.Config.ModelConfig config)
+        public VsmFieldDefinition(WelnoVex.Config.ModelConfig config)
             : base(config)
         {
      

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using WelnoVex.Models;
-using WelnoVex.Models.ComponentModel;
 using System.Windows.Controls.Primitives;
 using Xceed.Wpf.Toolkit;
 using System.Windows.Input;

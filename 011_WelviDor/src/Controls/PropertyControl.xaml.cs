@@ -11,7 +11,6 @@ using WelviDor.Views;
 using WelviDor.ViewModels;
 using System.Windows.Input;
 using WelviDor.Config;
-using WelviDor.Behaviors;
 using DependencyProperty = WelviDor.ViewModels.DependencyProperty;
 
 namespace WelviDor.Controls
@@ -62,7 +61,7 @@ namespace WelviDor.Controls
 
         private void UnitTextBox_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            var propControl = sender as ZenmerexPropertyControl;
+            var propControl = sender as VascoPropertyControl;
 
             var item = propControl.DataContext as PropertyItem;
             var modelVm = item.Value as PropertyViewModel;

@@ -3,7 +3,6 @@ using Xceed.Wpf.Toolkit.PropertyGrid;
 using Xceed.Wpf.Toolkit;
 using WelnoVex.Models;
 using WelviDor.ViewModels;
-using WelnoVex.Models.ComponentModel;
 
 namespace WelviDor.Controls
 {

@@ -110,7 +110,7 @@ namespace WelviDor.Controls
                     }
                     // This check follows the percentage one, so a time-span field with unit "%"
                     // ends up using the time-span converter.
-                    if(def.Type == "VascoTimeSpan")
+                    if(def.Type == "ZenmerexTimeSpan")
                     {
                         // The converter receives the whole field definition as its parameter.
                         binding.ConverterParameter = def;

@@ -63,10 +63,10 @@ namespace WelviDor.Converters
                       "Please enter a valid number");
                 }
             }
-            else if (PropertyModel.GetType() == typeof(PropertyModel<Core.Data.VascoTimeSpan>))
+            else if (PropertyModel.GetType() == typeof(PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>))
             {
-                VascoTimeSpan parsedValue = new VascoTimeSpan();
-                if (VascoTimeSpan.ParseFromString(enteredText, out parsedValue, unit))
+                ZenmerexTimeSpan parsedValue = new ZenmerexTimeSpan();
+                if (ZenmerexTimeSpan.ParseFromString(enteredText, out parsedValue, unit))
                 {
 
                 }
@@ -148,9 +148,9 @@ namespace WelviDor.Converters
                     return unit;
                 }
             }
-            else if (propertyModel is PropertyModel<Core.Data.VascoTimeSpan>)
+            else if (propertyModel is PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>)
             {
-                VascoTimeSpan obj = ((PropertyModel<Core.Data.VascoTimeSpan>)propertyModel).Value;
+                ZenmerexTimeSpan obj = ((PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>)propertyModel).Value;
 
                 // Time values without a unit, including "%" cleared above, are shown in seconds.
                 if (unit == "")
@@ -233,17 +233,17 @@ namespace WelviDor.Converters
                     result = double.NaN;
                 }
             }
-            else if (propertyModel.GetType() == typeof(PropertyModel<Core.Data.VascoTimeSpan>))
+            else if (propertyModel.GetType() == typeof(PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>))
             {
-                VascoTimeSpan parsedValue = new VascoTimeSpan();
-                if (VascoTimeSpan.ParseFromString(enteredText, out parsedValue, unit))
+                ZenmerexTimeSpan parsedValue = new ZenmerexTimeSpan();
+                if (ZenmerexTimeSpan.ParseFromString(enteredText, out parsedValue, unit))
                 {
                     result = parsedValue;
                 }
                 else if (enteredText == "")
                 {
                     // Same empty-value marker as for doubles, wrapped in a time span.
-                    result = new Core.Data.VascoTimeSpan(double.NaN);
+                    result = new WelnoVex.Data.ZenmerexTimeSpan(double.NaN);
                 }
             }
             else if (propertyModel.GetType() == typeof(PropertyModel<int>))
@@ -314,7 +314,7 @@ namespace WelviDor.Converters
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
             // ConvertBack returns Seconds in this slot, so values[0] is read as seconds.
-            VascoTimeSpan obj = new VascoTimeSpan((double)values[0]);
+            ZenmerexTimeSpan obj = new ZenmerexTimeSpan((double)values[0]);
 
             VsmFieldDefinition fieldDef = values[1] as VsmFieldDefinition;
             usedFieldDefinition = fieldDef;
@@ -343,13 +343,13 @@ namespace WelviDor.Converters
         {
             List<object> results = new List<object>();
 
-            VascoTimeSpan d = null;
+            ZenmerexTimeSpan d = null;
 
             VsmFieldDefinition fieldDef = parameter as VsmFieldDefinition;
-            VascoTimeSpan parsedValue = new VascoTimeSpan();
+            ZenmerexTimeSpan parsedValue = new ZenmerexTimeSpan();
             // The unit here comes from the converter parameter, not from the definition stored by
             // Convert.
-            if (VascoTimeSpan.ParseFromString(value.ToString(), out parsedValue, fieldDef?.Unit))
+            if (ZenmerexTimeSpan.ParseFromString(value.ToString(), out parsedValue, fieldDef?.Unit))
             {
                 d = parsedValue;
             }
@@ -371,11 +371,11 @@ namespace WelviDor.Converters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // In time variables both given as strings or double are possible
-            // Therefore, they are converted in a VascoTimeSpan first
-            VascoTimeSpan vTime = value as Core.Data.VascoTimeSpan;
+            // Therefore, they are converted in a ZenmerexTimeSpan first
+            ZenmerexTimeSpan vTime = value as WelnoVex.Data.ZenmerexTimeSpan;
             if (vTime == null)
             {
-                vTime = new VascoTimeSpan(double.Parse(value.ToString()));
+                vTime = new ZenmerexTimeSpan(double.Parse(value.ToString()));
             }
             VsmFieldDefinition fieldDef = parameter as VsmFieldDefinition;
 
@@ -408,12 +408,12 @@ namespace WelviDor.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            VascoTimeSpan d = null;
+            ZenmerexTimeSpan d = null;
 
             VsmFieldDefinition fieldDef = parameter as VsmFieldDefinition;
 
-            VascoTimeSpan parsedValue = new VascoTimeSpan();
-            if (VascoTimeSpan.ParseFromString(value.ToString(), out parsedValue, fieldDef?.Unit))
+            ZenmerexTimeSpan parsedValue = new ZenmerexTimeSpan();
+            if (ZenmerexTimeSpan.ParseFromString(value.ToString(), out parsedValue, fieldDef?.Unit))
             {
                 d = parsedValue;
             }
@@ -445,7 +445,7 @@ namespace WelviDor.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return EnumEx.GetValueFromDescription<Core.Models.TechnologyModel.OperatorType>(value.ToString());
+            return EnumEx.GetValueFromDescription<WelnoVex.Models.TechnologyModel.OperatorType>(value.ToString());
         }
     }
 }

@@ -2,7 +2,6 @@ namespace WelviDor.ViewModels
 {
     using System.Collections.Generic;
     using WelnoVex.Models;
-    using WelnoVex.Services;
     using WelviDor.Converters;
     using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 

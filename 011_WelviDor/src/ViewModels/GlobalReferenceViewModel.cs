@@ -44,7 +44,7 @@ namespace WelviDor.ViewModels
             // model's list changes.
             UpdateReferenceValues();
 
-            // Only public, databox-visible numeric fields (double, integer, VascoTimeSpan) of the
+            // Only public, databox-visible numeric fields (double, int, ZenmerexTimeSpan) of the
             // process model's Vasco namespace can serve as a reference.
             var cfg = ModelBase.GetConfig(typeof(ProcessModel), "Vasco");
             foreach( var field in cfg.Fields)
@@ -52,7 +52,7 @@ namespace WelviDor.ViewModels
                 if (field.Value.PrivateVar) continue;
                 var uiField = field.Value as VsmFieldDefinition;
                 if (!uiField.Databox.AvailableInDatabox) continue;
-                if (field.Value.Type == "double" || field.Value.Type == "integer" || field.Value.Type == "VascoTimeSpan")
+                if (field.Value.Type == "double" || field.Value.Type == "int" || field.Value.Type == "ZenmerexTimeSpan")
                 {
                     PropertyFields.Add(new PropertyField() { Id = field.Key, Label = uiField.PropertyForm.Label});
                 }

@@ -81,7 +81,7 @@ namespace WelviDor.ViewModels
                     col++;
                     foreach (var model in models)
                     {
-                        var props = model.GetPropertiesByNamespace(nsName);
+                        IDictionary<string, object> props = model.GetPropertiesByNamespace(nsName);
                         if( props.ContainsKey(cfgField.Id))
                         {
                             var prop = props[cfgField.Id] as PropertyModel;

@@ -28,3 +28,59 @@ namespace WelviDor.ViewModels
         }
     }
 }
+
+namespace WelviDor.ViewModels
+{
+    using System.ComponentModel;
+
+    /// <summary>
+    /// One property-grid entry: the shown value with its display settings and the property model
+    /// behind it. Changes of Value and ShowInDatabox are announced.
+    /// </summary>
+    public class PropertyViewModel : INotifyPropertyChanged
+    {
+        private object _value;
+        public object Value
+        {
+            get { return _value; }
+            set
+            {
+                if (Equals(_value, value)) return;
+                _value = value;
+                FirePropertyChanged(nameof(Value));
+            }
+        }
+
+        private bool _showInDatabox;
+        public bool ShowInDatabox
+        {
+            get { return _showInDatabox; }
+            set
+            {
+                if (_showInDatabox == value) return;
+                _showInDatabox = value;
+                FirePropertyChanged(nameof(ShowInDatabox));
+            }
+        }
+
+        public string Format { get; set; }
+        public bool IsShowInDataBoxEnabled { get; set; }
+        public string Unit { get; set; }
+        public bool IsUserInput { get; set; }
+        public PropertyModel Model { get; set; }
+        public bool IsValidValue { get; set; }
+        public bool CanToggleVisibility { get; set; }
+        public string Category { get; set; }
+        public int PropertyOrder { get; set; }
+        public int CategoryOrder { get; set; }
+        public string Label { get; set; }
+        public string HelpTopic { get; set; }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void FirePropertyChanged(string name)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+        }
+    }
+}

@@ -61,14 +61,14 @@ namespace WelviDor.ViewModels
             }
 
             // Same field filter as the global reference list: only public, databox-visible double,
-            // integer or VascoTimeSpan fields of the Vasco namespace.
+            // int or ZenmerexTimeSpan fields of the Vasco namespace.
             var cfg = ModelBase.GetConfig(typeof(ProcessModel), "Vasco");
             foreach (var field in cfg.Fields)
             {
                 if (field.Value.PrivateVar) continue;
                 var uiField = field.Value as VsmFieldDefinition;
                 if (!uiField.Databox.AvailableInDatabox) continue;
-                if (field.Value.Type == "double" || field.Value.Type == "integer" || field.Value.Type == "VascoTimeSpan")
+                if (field.Value.Type == "double" || field.Value.Type == "int" || field.Value.Type == "ZenmerexTimeSpan")
                 {
                     PropertyFields.Add(new PropertyField() { Id = field.Key, Label = uiField.PropertyForm.Label});
                 }

@@ -40,7 +40,7 @@ namespace WelviDor.ViewModels
         /// <summary>
         /// Binds the "Vasco" namespace immediately, so model must not be null.
         /// </summary>
-        public ViewModelBase(Core.Models.ModelBase model)
+        public ViewModelBase(WelnoVex.Models.ModelBase model)
             : this()
         {
             Model = model;
@@ -59,9 +59,9 @@ namespace WelviDor.ViewModels
 
         #region Viewmodelproperties
 
-        private Core.Models.ModelBase _model;
+        private WelnoVex.Models.ModelBase _model;
         [Browsable(false)]
-        public Core.Models.ModelBase Model
+        public WelnoVex.Models.ModelBase Model
         {
             get
             {
@@ -104,7 +104,7 @@ namespace WelviDor.ViewModels
             // A supplied fakeModel replaces the model's own properties for this namespace.
             if (fakeModel == null)
             {
-                ModelConfig config = Core.Models.ModelBase.GetConfig((Model as dynamic).GetType(), nameSpace);
+                ModelConfig config = WelnoVex.Models.ModelBase.GetConfig((Model as dynamic).GetType(), nameSpace);
                 props = dynamicModel.GetPropertiesByNamespace(nameSpace) as IDictionary<string, dynamic>;
             }
             else
@@ -117,13 +117,13 @@ namespace WelviDor.ViewModels
             {
                 // Declared inside the loop so every handler below captures this iteration's own
                 // propModel and pvm, not the last entry's.
-                Core.Models.PropertyModel propModel;
+                WelnoVex.Models.PropertyModel propModel;
                 PropertyViewModel pvm;
 
 
                 // Every value in props must be a PropertyModel; otherwise the cast gives null and
                 // reading FieldDefinition throws.
-                var dbDescription = (props[key] as Core.Models.PropertyModel).FieldDefinition as VsmFieldDefinition;
+                var dbDescription = (props[key] as WelnoVex.Models.PropertyModel).FieldDefinition as WelviDor.Config.VsmFieldDefinition;
 
 
                 // Entries without a VsmFieldDefinition, or marked private, are skipped and never
@@ -134,13 +134,13 @@ namespace WelviDor.ViewModels
                     propModel = null;
                     pvm = null;
 
-                    if (props[key] is Core.Models.PropertyModel<double>)
+                    if (props[key] is WelnoVex.Models.PropertyModel<double>)
                     {
-                        var _propModel = (props[key] as Core.Models.PropertyModel<double>);
+                        var _propModel = (props[key] as WelnoVex.Models.PropertyModel<double>);
 
                         // The format is wrapped in braces, e.g. "0.00" becomes "{0.00}".
                         var vmd = new PropertyViewModel<double>(_propModel.Value, "{" + dbDescription.PropertyForm.Format + "}", _propModel.IsVisible, _propModel, dbDescription.Databox.AvailableInDatabox, dbDescription.Unit);
-                        vmd.IsValidValue = _propModel.CalcType != Core.Models.PropertyModel.PropCalcType.Controlled || (_propModel.CalcType == Core.Models.PropertyModel.PropCalcType.Controlled && _propModel.IsValidValue);
+                        vmd.IsValidValue = _propModel.CalcType != WelnoVex.Models.PropertyModel.PropCalcType.Controlled || (_propModel.CalcType == WelnoVex.Models.PropertyModel.PropCalcType.Controlled && _propModel.IsValidValue);
                         vmd.IsValidValue = _propModel.IsValidValue;
                         // ShowInDatabox always syncs back to the model, even for calculated
                         // entries; Value syncs back only when the field is not calculated, so
@@ -173,11 +173,11 @@ namespace WelviDor.ViewModels
                     }
 
 
-                    else if (props[key] is Core.Models.PropertyModel<Core.Data.VascoTimeSpan>)
+                    else if (props[key] is WelnoVex.Models.PropertyModel<int>)
                     {
-                        var _propModel = (props[key] as Core.Models.PropertyModel<Core.Data.VascoTimeSpan>);
+                        var _propModel = (props[key] as WelnoVex.Models.PropertyModel<int>);
 
-                        var vmd = new PropertyViewModel<Core.Data.VascoTimeSpan>(_propModel.Value, "{" + dbDescription.PropertyForm.Format + "}", _propModel.IsVisible, _propModel, dbDescription.Databox.AvailableInDatabox, dbDescription.Unit);
+                        var vmd = new PropertyViewModel<int>(_propModel.Value, "{" + dbDescription.PropertyForm.Format + "}", _propModel.IsVisible, _propModel, dbDescription.Databox.AvailableInDatabox, dbDescription.Unit);
                         vmd.IsValidValue = _propModel.IsValidValue;
                         vmd.PropertyChanged += (o, e) =>
                         {
@@ -194,7 +194,7 @@ namespace WelviDor.ViewModels
                             {
                                 if (e.PropertyName.ToString() == "Value")
                                 {
-                                    _propModel.Value = (o as PropertyViewModel<Core.Data.VascoTimeSpan>).Value;
+                                    _propModel.Value = (o as PropertyViewModel<int>).Value;
                                 }
 
                             } ;
@@ -205,13 +205,45 @@ namespace WelviDor.ViewModels
                     }
 
 
-                    else if (props[key] is Core.Models.PropertyModel<string>)
+                    else if (props[key] is WelnoVex.Models.PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>)
                     {
-                        var _propModel = (props[key] as Core.Models.PropertyModel<string>);
+                        var _propModel = (props[key] as WelnoVex.Models.PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>);
+
+                        var vmd = new PropertyViewModel<WelnoVex.Data.ZenmerexTimeSpan>(_propModel.Value, "{" + dbDescription.PropertyForm.Format + "}", _propModel.IsVisible, _propModel, dbDescription.Databox.AvailableInDatabox, dbDescription.Unit);
+                        vmd.IsValidValue = _propModel.IsValidValue;
+                        vmd.PropertyChanged += (o, e) =>
+                        {
+                            if (e.PropertyName.ToString() == "ShowInDatabox")
+                            {
+                                var showValue = (o as PropertyViewModel).ShowInDatabox;
+                                if (showValue != propModel.IsVisible)
+                                {
+                                    propModel.IsVisible = showValue;
+                                }
+
+                            }
+                            else if (dbDescription.IsCalculated == false)
+                            {
+                                if (e.PropertyName.ToString() == "Value")
+                                {
+                                    _propModel.Value = (o as PropertyViewModel<WelnoVex.Data.ZenmerexTimeSpan>).Value;
+                                }
+
+                            } ;
+                        };
+
+                        propModel = _propModel;
+                        pvm = vmd;
+                    }
+
+
+                    else if (props[key] is WelnoVex.Models.PropertyModel<string>)
+                    {
+                        var _propModel = (props[key] as WelnoVex.Models.PropertyModel<string>);
 
 
                         var vmd = new PropertyViewModel<string>(_propModel.Value, "{" + dbDescription.PropertyForm.Format + "}", _propModel.IsVisible, _propModel, dbDescription.Databox.AvailableInDatabox, dbDescription.Unit);
-                        vmd.IsValidValue = _propModel.CalcType != Core.Models.PropertyModel.PropCalcType.Controlled || (_propModel.CalcType == Core.Models.PropertyModel.PropCalcType.Controlled && _propModel.IsValidValue);
+                        vmd.IsValidValue = _propModel.CalcType != WelnoVex.Models.PropertyModel.PropCalcType.Controlled || (_propModel.CalcType == WelnoVex.Models.PropertyModel.PropCalcType.Controlled && _propModel.IsValidValue);
 
                         vmd.PropertyChanged += (o, e) =>
                         {
@@ -239,10 +271,10 @@ namespace WelviDor.ViewModels
                     }
 
 
-                    else if (props[key] is Core.Models.PropertyModel<Core.Models.MySelectedList>)
+                    else if (props[key] is WelnoVex.Models.PropertyModel<WelnoVex.Models.MySelectedList>)
                     {
 
-                        var _propModel = (props[key] as Core.Models.PropertyModel<Core.Models.MySelectedList>);
+                        var _propModel = (props[key] as WelnoVex.Models.PropertyModel<WelnoVex.Models.MySelectedList>);
 
 
 
@@ -293,11 +325,11 @@ namespace WelviDor.ViewModels
                     }
 
 
-                    else if (props[key] is Core.Models.PropertyModel<Core.Graph.VSMPath>)
+                    else if (props[key] is WelnoVex.Models.PropertyModel<WelnoVex.Graph.VSMPath>)
                     {
-                        var _propModel = (props[key] as Core.Models.PropertyModel<Core.Graph.VSMPath>);
+                        var _propModel = (props[key] as WelnoVex.Models.PropertyModel<WelnoVex.Graph.VSMPath>);
 
-                        var vmd = new PropertyViewModel<Core.Graph.VSMPath>(_propModel.Value, "{" + dbDescription.PropertyForm.Format + "}", _propModel.IsVisible, _propModel, dbDescription.Databox.AvailableInDatabox, dbDescription.Unit);
+                        var vmd = new PropertyViewModel<WelnoVex.Graph.VSMPath>(_propModel.Value, "{" + dbDescription.PropertyForm.Format + "}", _propModel.IsVisible, _propModel, dbDescription.Databox.AvailableInDatabox, dbDescription.Unit);
 
                         vmd.PropertyChanged += (o, e) =>
                         {
@@ -314,7 +346,7 @@ namespace WelviDor.ViewModels
                             {
                                 if (e.PropertyName.ToString() == "Value")
                                 {
-                                    _propModel.Value = (o as PropertyViewModel<Core.Graph.VSMPath>).Value;
+                                    _propModel.Value = (o as PropertyViewModel<WelnoVex.Graph.VSMPath>).Value;
                                 }
 
                             } ;
@@ -331,54 +363,54 @@ namespace WelviDor.ViewModels
                     // their only source of updates.
                     if (dbDescription.IsCalculated == true)
                     {
-                        if (props[key] is Core.Models.PropertyModel<double>)
+                        if (props[key] is WelnoVex.Models.PropertyModel<double>)
                         {
                             // Model-to-view sync for calculated entries: any change event on the
                             // model, whatever its property name, copies the current Value into the
                             // grid entry.
                             propModel.PropertyChanged += (o, e) =>
                             {
-                                pvm.Value = (o as Core.Models.PropertyModel<double>).Value;
+                                pvm.Value = (o as WelnoVex.Models.PropertyModel<double>).Value;
                             };
                         }
 
-                        if (props[key] is Core.Models.PropertyModel<Core.Data.VascoTimeSpan>)
+                        if (props[key] is WelnoVex.Models.PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>)
                         {
                             propModel.PropertyChanged += (o, e) =>
                             {
-                                pvm.Value = (o as Core.Models.PropertyModel<Core.Data.VascoTimeSpan>).Value;
+                                pvm.Value = (o as WelnoVex.Models.PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>).Value;
                             };
                         }
 
-                        if (props[key] is Core.Models.PropertyModel<string>)
+                        if (props[key] is WelnoVex.Models.PropertyModel<string>)
                         {
                             propModel.PropertyChanged += (o, e) =>
                             {
-                                pvm.Value = (o as Core.Models.PropertyModel<string>).Value;
+                                pvm.Value = (o as WelnoVex.Models.PropertyModel<string>).Value;
                             };
                         }
 
-                        if (props[key] is Core.Models.PropertyModel<int>)
+                        if (props[key] is WelnoVex.Models.PropertyModel<int>)
                         {
                             propModel.PropertyChanged += (o, e) =>
                             {
-                                pvm.Value = (o as Core.Models.PropertyModel<int>).Value;
+                                pvm.Value = (o as WelnoVex.Models.PropertyModel<int>).Value;
                             };
                         }
 
-                        if (props[key] is Core.Models.PropertyModel<bool>)
+                        if (props[key] is WelnoVex.Models.PropertyModel<bool>)
                         {
                             propModel.PropertyChanged += (o, e) =>
                             {
-                                pvm.Value = (o as Core.Models.PropertyModel<bool>).Value;
+                                pvm.Value = (o as WelnoVex.Models.PropertyModel<bool>).Value;
                             };
                         }
 
-                        if (props[key] is Core.Models.PropertyModel<Core.Graph.VSMPath>)
+                        if (props[key] is WelnoVex.Models.PropertyModel<WelnoVex.Graph.VSMPath>)
                         {
                             propModel.PropertyChanged += (o, e) =>
                             {
-                                pvm.Value = (o as Core.Models.PropertyModel<Core.Graph.VSMPath>).Value;
+                                pvm.Value = (o as WelnoVex.Models.PropertyModel<WelnoVex.Graph.VSMPath>).Value;
                             };
                         }
                     }

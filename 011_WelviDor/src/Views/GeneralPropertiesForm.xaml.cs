@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using VASCO.Models;
-using WelnoVex.Properties;
 using WelviDor.Controls;
 using WelnoVex.Models;
 
@@ -45,14 +44,12 @@ namespace WelviDor.Views
                 model.PageShiftModels.Value.ForEach(p => vm.Items.Add(p.Id));
                 SelectedShiftModel.DataContext = vm;
 
-                // This grid is handed the selected page shift model key, while its combo below
-                // uses the customer key.
                 CustomerShiftModelGrid.InitViewModel(
                     model,
                     ModelBase.GetConfig(typeof(CustomerShiftModel), "Vasco"),
                     typeof(CustomerShiftModel),
                     model.CustomerShiftModels,
-                    model.SelectedPageShiftModelKey);
+                    model.SelectedCustomerShiftModelKey);
 
                 var cvm = new ComboViewModel();
                 cvm.SelectedItem = model.SelectedCustomerShiftModelKey;

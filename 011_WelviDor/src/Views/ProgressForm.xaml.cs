@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Interop;
 using System.Windows.Threading;
 
 namespace WelviDor.Views
@@ -80,6 +81,14 @@ namespace WelviDor.Views
         }));
         }
 
+
+        /// <summary>
+        /// Makes the host application's main window the owner, so the form stays above it.
+        /// </summary>
+        public void SetWPFOwner()
+        {
+            new WindowInteropHelper(this).Owner = Process.GetCurrentProcess().MainWindowHandle;
+        }
 
         private void Button_Click_Close(object sender, RoutedEventArgs e)
         {

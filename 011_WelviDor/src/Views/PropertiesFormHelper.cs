@@ -118,7 +118,7 @@ namespace WelviDor.Views
             // A null selected key is passed because this tab only edits the customer's shift
             // models.
             control.ShiftModelGridControl.InitViewModel(
-                customerModel.VascoModel,
+                customerModel.ZenmerexModel,
                 ModelBase.GetConfig(typeof(CustomerShiftModel), "Vasco"),
                 typeof(CustomerShiftModel),
                 customerModel.CustomerShiftModels,

@@ -305,7 +305,8 @@ namespace WelnoVex.Models
             NotCalculated,
             LocalCalculation,
             GraphCalculation,
-            ValueRange
+            ValueRange,
+            Controlled
         }
     }
 }
