@@ -15,7 +15,6 @@ using WelnoVex.Plugin;
 [assembly: AssemblyCopyright("Copyright ©  2018")]
 [assembly: AssemblyTrademark("")]
 [assembly: AssemblyCulture("")]
-[assembly: NoPia]
 [assembly: AssemblyVersion("1.0.*")]
 [assembly: AssemblyFileVersion("1.0.0.0")]
 
@@ -28,7 +27,7 @@ using WelnoVex.Plugin;
 [assembly: PluginInfo("Vasco", APIVersion = "3.18.0", Title = "Vasco", Namespace = "Vasco",
   Description = "Vascos core functionality", Vendor = "Northwind Research", MaturityLevel = MaturityLevel.TRL7,
   VersionMajor = 3, VersionMinor = 18, VersionBuild = 0, VersionRevision = 0,
-  VisioEntityType = typeof(WelnoVex.Model.Vasco.VascoModel),
+  VisioEntityType = typeof(WelnoVex.Models.VascoModel),
   VisioFileExtension = "otvx", VisioName = "Vasco")]
 
 // Die folgende GUID bestimmt die ID der Typbibliothek, wenn dieses Projekt für COM verfügbar gemacht wird

@@ -12,14 +12,14 @@ namespace RalraRa {
   /// prevents instances.
   /// </summary>
   public class Globals {
-    private static VascoAddIn _VascoAddIn;
+    private static ZenmerexAddIn _VascoAddIn;
     private static Visio.Application _Application;
     public static RibbonBase Ribbon { get; set; }
     public static System.EventHandler<EventArgs> ActiveNamespacesChanged;
 
     private Globals() { }
 
-    public static VascoAddIn VascoAddIn {
+    public static ZenmerexAddIn VascoAddIn {
       get => _VascoAddIn;
       // Set-once: a second assignment throws NotSupportedException, even with the same value.
       set {

@@ -13,10 +13,8 @@ using RalraRa.Shapes;
 
 using System.Windows;
 using WelnoVex;
-using WelnoVex.Utilities;
 using System.Globalization;
 using WelnoVex.Localization;
-using WelviDor.Localization;
 using WelviDor.Views;
 
 namespace RalraRa
@@ -32,21 +30,21 @@ namespace RalraRa
         private Dictionary<string, Visio.Shape> InfoBoxShapes = new Dictionary<string, Visio.Shape>();
 
         // Cache for all/general shapes of the VSM, represented as dictionary ShapeName->ShapeReference.
-        private SortedDictionary<string, VascoShape> _shapeCache = new SortedDictionary<string, VascoShape>();
+        private SortedDictionary<string, ZenmerexShape> _shapeCache = new SortedDictionary<string, ZenmerexShape>();
         
         // Caches for specific shape types, containing references to shapes of the specified type.
-        private List<VascoShape> _processShapeCache = new List<VascoShape>();
-        private List<VascoShape> _internalFlowShapeCache = new List<VascoShape>();
-        private List<VascoShape> _externalFlowShapeCache = new List<VascoShape>();
-        private List<VascoShape> _customerShapeCache = new List<VascoShape>();
-        private List<VascoShape> _inventoryShapeCache = new List<VascoShape>();
-        private List<VascoShape> _supermarketShapeCache = new List<VascoShape>();
-        private List<VascoShape> _bufferShapeCache = new List<VascoShape>();
-        private List<VascoShape> _supplierShapeCache = new List<VascoShape>();
+        private List<ZenmerexShape> _processShapeCache = new List<ZenmerexShape>();
+        private List<ZenmerexShape> _internalFlowShapeCache = new List<ZenmerexShape>();
+        private List<ZenmerexShape> _externalFlowShapeCache = new List<ZenmerexShape>();
+        private List<ZenmerexShape> _customerShapeCache = new List<ZenmerexShape>();
+        private List<ZenmerexShape> _inventoryShapeCache = new List<ZenmerexShape>();
+        private List<ZenmerexShape> _supermarketShapeCache = new List<ZenmerexShape>();
+        private List<ZenmerexShape> _bufferShapeCache = new List<ZenmerexShape>();
+        private List<ZenmerexShape> _supplierShapeCache = new List<ZenmerexShape>();
 
         // Cache for process shapes in an alternative structure: processes aligned in parallel each column in a separate list
-        private List<List<VascoShape>> _processShapeCacheEx = new List<List<VascoShape>>();
-        public List<List<VascoShape>> ProcessesEx
+        private List<List<ZenmerexShape>> _processShapeCacheEx = new List<List<ZenmerexShape>>();
+        public List<List<ZenmerexShape>> ProcessesEx
         {
             get { return _processShapeCacheEx; }
         }
@@ -110,9 +108,9 @@ namespace RalraRa
 
                 if (Utilities.IsVascoShape(shape, out nameSpace))
                 {
-                    // Model holds the data, VascoShape provides the visualizaion adaption.
+                    // Model holds the data, ZenmerexShape provides the visualizaion adaption.
                     ModelBase model = Utilities.createVSMDataModel(shape, vascoModel);
-                    VascoShape vascoShape = Utilities.createVSMShape(shape);
+                    ZenmerexShape vascoShape = Utilities.createVSMShape(shape);
                     vascoShape.Model = model;
 
                     vsmGraph.CreateNode(shape.Name, model);
@@ -198,7 +196,7 @@ namespace RalraRa
             return vsmGraph;
         }
 
-        public void AddShape(VascoShape vascoShape)
+        public void AddShape(ZenmerexShape vascoShape)
         {
             var shape = vascoShape.Shape;
             var model = vascoShape.Model;
@@ -268,7 +266,7 @@ namespace RalraRa
         /// </summary>
         /// <typeparam name="T">The desired type to retrieve</typeparam>
         /// <returns>The list of shapes of the requested type</returns>
-        public List<VascoShape> GetShapes<T>() where T : ModelBase
+        public List<ZenmerexShape> GetShapes<T>() where T : ModelBase
         {
             {
                 // Types are matched by exact full name, so a subclass of a listed model gets null.
@@ -290,9 +288,9 @@ namespace RalraRa
             return null;
         }
 
-        public IEnumerable<VascoShape> GetShapes()
+        public IEnumerable<ZenmerexShape> GetShapes()
         {
-            foreach (VascoShape shape in _shapeCache.Values)
+            foreach (ZenmerexShape shape in _shapeCache.Values)
             {
                 yield return shape;
             }
@@ -305,13 +303,13 @@ namespace RalraRa
         /// </summary>
         /// <param name="shapeId"></param>
         /// <returns></returns>
-        public VascoShape GetVascoShape(string shapeId)
+        public ZenmerexShape GetVascoShape(string shapeId)
         {
-            VascoShape shape = null;
+            ZenmerexShape shape = null;
             _shapeCache.TryGetValue(shapeId, out shape);
             return shape;
         }
-        public VascoShape GetVascoShape(Visio.Shape shape)
+        public ZenmerexShape GetVascoShape(Visio.Shape shape)
         {
             return GetVascoShape(shape.Name);
 
@@ -332,12 +330,12 @@ namespace RalraRa
 
 
         /// <summary>
-        /// Adds a new VascoShape to the cache of all shapes and to the cache of its type.
+        /// Adds a new ZenmerexShape to the cache of all shapes and to the cache of its type.
         /// Unless sorting is deferred, the type cache is sorted; for process shapes the column structure is rebuilt.
         /// </summary>
         /// <param name="id"></param>
         /// <param name="vascoShape"></param>
-        private void AddToCache(string id, VascoShape vascoShape, bool deferSorting = false)
+        private void AddToCache(string id, ZenmerexShape vascoShape, bool deferSorting = false)
         {
             // Throws on a duplicate name, because every cache entry is keyed by shape name.
             _shapeCache.Add(id, vascoShape);
@@ -385,15 +383,15 @@ namespace RalraRa
                         if (!deferSorting) _supplierShapeCache.Sort(CompareShapesByPos);
                         break;
                     default:
-                        throw new NotSupportedException("Cannot add VascoShape for type " + nameSpace);
+                        throw new NotSupportedException("Cannot add ZenmerexShape for type " + nameSpace);
                 }
             }
             else
-                throw new NotSupportedException("Cannot add VascoShape for type " + nameSpace);
+                throw new NotSupportedException("Cannot add ZenmerexShape for type " + nameSpace);
         }
 
         /// <summary>
-        /// Removes a VascoShape from the cache.
+        /// Removes a ZenmerexShape from the cache.
         /// See 'AddToCache' for more details.
         /// </summary>
         /// <param name="id"></param>
@@ -402,7 +400,7 @@ namespace RalraRa
             // Removing an unknown name is a no-op instead of an error.
             if (!_shapeCache.ContainsKey(id)) return; // just in case
 
-            VascoShape vascoShape = _shapeCache[id];
+            ZenmerexShape vascoShape = _shapeCache[id];
 
             string nameSpace = null;
             Utilities.IsVascoShape(vascoShape.Shape, out nameSpace);
@@ -436,11 +434,11 @@ namespace RalraRa
                         _supplierShapeCache.Remove(vascoShape);
                         break;
                     default:
-                        throw new NotSupportedException("Cannot remove VascoShape for type " + nameSpace);
+                        throw new NotSupportedException("Cannot remove ZenmerexShape for type " + nameSpace);
                 }
             }
             else
-                throw new NotSupportedException("Cannot remove VascoShape for type " + nameSpace);
+                throw new NotSupportedException("Cannot remove ZenmerexShape for type " + nameSpace);
 
             _shapeCache.Remove(id);
         }
@@ -491,7 +489,7 @@ namespace RalraRa
             // -1.0 can never be within 0.001 of a real left edge on the page, so the first shape
             // always opens a column and column is never null at the Add below.
             double lastLeftPosition = -1.0;
-            List<VascoShape> column = null;
+            List<ZenmerexShape> column = null;
             foreach (var shape in _processShapeCache)
             {
                 // A new column starts whenever the left edge moves more than 0.001 inch from the
@@ -500,7 +498,7 @@ namespace RalraRa
                 // columns.
                 if (Math.Abs(lastLeftPosition - shape.Left("inch")) > delta)
                 {
-                    column = new List<VascoShape>();
+                    column = new List<ZenmerexShape>();
                     _processShapeCacheEx.Add(column);
                 }
                 column.Add(shape);
@@ -774,7 +772,7 @@ namespace RalraRa
         /// <param name="a">First process shape</param>
         /// <param name="b">Second process shape</param>
         /// <returns></returns>
-        private static int CompareShapesByPos(VascoShape a, VascoShape b)
+        private static int CompareShapesByPos(ZenmerexShape a, ZenmerexShape b)
         {
             // sort by x position
             var x1 = a.Shape.PinX("inch");

@@ -1,6 +1,4 @@
 using WelnoVex;
-using WelnoVex.Document;
-using WelnoVex.Model.Vasco;
 using Visio = Microsoft.Office.Interop.Visio;
 
 namespace RalraRa {

@@ -4,14 +4,11 @@ using Microsoft.Office.Interop.Visio;
 using System.Diagnostics;
 using System.Linq;
 using WelnoVex;
-using WelnoVexShared;
 using RalraRa.Shapes;
 using RalraRa.Model.Serialization;
 using WelnoVex.Models;
-using RalraRa.Shapes.Plugins;
 using System.Text.RegularExpressions;
 using Microsoft.Win32;
-using WelnoVex.Models.Enums;
 using System.Linq.Expressions;
 
 namespace RalraRa
@@ -111,9 +108,8 @@ namespace RalraRa
 
         public static bool IsVascoDocument(Microsoft.Office.Interop.Visio.Document doc)
         {
-            // A null document makes the comparison null != 0, which is true, so null counts as a
-            // VASCO document here.
-            return doc?.DocumentSheet.CellExistsU["User.VASCO_VERSION", 0] != 0;
+            // A null document is not a VASCO document.
+            return (doc?.DocumentSheet.CellExistsU["User.VASCO_VERSION", 0] ?? 0) != 0;
         }
 
 
@@ -214,8 +210,8 @@ namespace RalraRa
                 connector.Cells["EndX"].GlueTo(newShape.Cells["Connections.ConnectionIn.X"]);
                 // Glue is moved first, then the page controller's model links are moved from
                 // oldShape's parent to newShape's parent.
-                pageController.DisconnectShapes(connector, oldShape.Parent);
-                pageController.ConnectShapes(connector, newShape.Parent);
+                pageController.DisconnectShapes(connector, (Shape)oldShape.Parent);
+                pageController.ConnectShapes(connector, (Shape)newShape.Parent);
             }
 
             Array connectorIdsOut = oldShape.GluedShapes(VisGluedShapesFlags.visGluedShapesOutgoing1D, "", null);
@@ -223,8 +219,8 @@ namespace RalraRa
             {
                 Shape connector = Globals.Application.ActivePage.Shapes.get_ItemFromID(shapeId);
                 connector.Cells["BeginX"].GlueTo(newShape.Cells["Connections.ConnectionOut.X"]);
-                pageController.DisconnectShapes(oldShape.Parent, connector);
-                pageController.ConnectShapes(newShape.Parent, connector);
+                pageController.DisconnectShapes((Shape)oldShape.Parent, connector);
+                pageController.ConnectShapes((Shape)newShape.Parent, connector);
             }
         }
 
@@ -270,7 +266,7 @@ namespace RalraRa
             return result;
         }
 
-        public static void SetValueOnShapeLabel(Shape shape, string label, string value)
+        public static void SetValueOnShapeLabel(this Shape shape, string label, string value)
         {
 
             short idx = 0;
@@ -474,7 +470,7 @@ namespace RalraRa
             }
             catch (Exception e)
             {
-                Core.LOG.Error("[IsVascoShape] " + $"{e}");
+                WelnoVex.LOG.Error("[IsVascoShape] " + $"{e}");
                 name = "";
                 return false;
             }
@@ -516,13 +512,13 @@ namespace RalraRa
         }
 
 
-        public static T createVSMShapeT<T>(Shape baseShape) where T : VascoShape, new()
+        public static T createVSMShapeT<T>(Shape baseShape) where T : ZenmerexShape, new()
         {
             T model = new T();
             model.BindToVisioShape(baseShape);
             return model;
         }
-        public static VascoShape createVSMShape(Shape baseShape)
+        public static ZenmerexShape createVSMShape(Shape baseShape)
         {
             String name;
             if (!IsVascoShape(baseShape, out name))
@@ -533,7 +529,7 @@ namespace RalraRa
             Type type = Globals.VascoAddIn.ShapeFactory.GetVascoShapeType(name);
             var generic = method.MakeGenericMethod(new Type[] { type });
             Object[] par = new Object[] { baseShape };
-            return generic.Invoke(null, par) as VascoShape;
+            return generic.Invoke(null, par) as ZenmerexShape;
 
         }
 
@@ -552,7 +548,7 @@ namespace RalraRa
             {
                 page.PageSheet.AddNamedRow((short)VisSectionIndices.visSectionUser, "WelnoVex_" + key, 0);
             }
-            page.PageSheet["User.WelnoVex_" + key].FormulaU = formula;
+            page.PageSheet.CellsU["User.WelnoVex_" + key].FormulaU = formula;
         }
 
         public static string GetPageData(Page page, string key)
@@ -561,7 +557,7 @@ namespace RalraRa
             {
                 // Returns the raw formula, so a value stored by SetPageData comes back with its
                 // surrounding quotes.
-                return page.PageSheet[$"User.WelnoVex_{key}"].FormulaU;
+                return page.PageSheet.CellsU[$"User.WelnoVex_{key}"].FormulaU;
             }
             catch (Exception)
             {

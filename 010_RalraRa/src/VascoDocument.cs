@@ -2,6 +2,7 @@ using System;
 using Microsoft.Office.Interop.Visio;
 using WelnoVex;
 using RalraRa.Shapes;
+using WelviDor.Views;
 
 namespace RalraRa
 {
@@ -14,16 +15,16 @@ namespace RalraRa
         }
         public class VascoModelCreatedEventArgs : EventArgs
         {
-            public RalraRa.Shapes.VascoShape VascoShape { get; set; }
-            public VascoModelCreatedEventArgs(RalraRa.Shapes.VascoShape vascoShape)
+            public RalraRa.Shapes.ZenmerexShape VascoShape { get; set; }
+            public VascoModelCreatedEventArgs(RalraRa.Shapes.ZenmerexShape vascoShape)
             {
                 VascoShape = vascoShape;
             }
         }
         public class VascoShapeMoveArgs : EventArgs
         {
-            public RalraRa.Shapes.VascoShape VascoShape { get; set; }
-            public VascoShapeMoveArgs(RalraRa.Shapes.VascoShape vascoShape)
+            public RalraRa.Shapes.ZenmerexShape VascoShape { get; set; }
+            public VascoShapeMoveArgs(RalraRa.Shapes.ZenmerexShape vascoShape)
             {
                 VascoShape = vascoShape;
             }
@@ -103,7 +104,7 @@ namespace RalraRa
         /// <summary>
         /// Invokes the VascoModelCreated Eventhandler
         /// </summary>
-        public void FireVascoModelCreated(VascoShape vascoShape)
+        public void FireVascoModelCreated(ZenmerexShape vascoShape)
         {
             VascoModelCreated?.Invoke(this, new VascoModelCreatedEventArgs(vascoShape));
         }
@@ -115,7 +116,7 @@ namespace RalraRa
         /// <summary>
         /// Invokes the VascoShapeMoved Eventhandler
         /// </summary>
-        public void FireVascoShapeMoved(VascoShape vascoShape) {
+        public void FireVascoShapeMoved(ZenmerexShape vascoShape) {
             VascoShapeMoved?.Invoke(this, new VascoShapeMoveArgs(vascoShape));
         }
         
@@ -133,6 +134,20 @@ namespace RalraRa
                 this.Document = null;
                 this.PageController = null;
             }
+        }
+
+        /// <summary>
+        /// Reads the model and graph of the document's active page, then tells the listeners and
+        /// the plug-ins that the document is open.
+        /// </summary>
+        public void Attach(Document doc, ProgressForm progress)
+        {
+            Document = doc;
+            PageController = new PageController(doc.Application.ActivePage, progress);
+            doc.Application.BeforeDocumentClose -= Application_BeforeDocumentClose;
+            doc.Application.BeforeDocumentClose += Application_BeforeDocumentClose;
+            VascoDocumentOpened?.Invoke(this, EventArgs.Empty);
+            Globals.VascoAddIn.FirePluginOnDocumentOpened();
         }
 
         public void Release()

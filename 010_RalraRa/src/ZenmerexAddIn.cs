@@ -6,17 +6,11 @@ using System.Xml;
 using System.Xml.Serialization;
 using WelnoVex;
 using WelnoVex.Models;
-using WelnoVex.Visio;
 using RalraRa.Commands;
-using RalraRa.Model.Enum;
 using RalraRa.Models;
 using RalraRa.Shapes;
-using WelviDor.Properties;
 using WelviDor.ViewModels;
 using WelviDor.Views;
-using VCoreModels = WelnoVex.Visio.Model;
-using VisioFormLib = RalraRa.Forms;
-using Zenmerex.VisioWpf;
 using System.Windows.Input;
 using System.Web;
 using Microsoft.Win32;
@@ -25,13 +19,10 @@ using RalraRa.Model.Serialization;
 using Microsoft.Office.Interop.Visio;
 using System.Runtime.CompilerServices;
 using System.Linq;
-using WelviDor.Converter;
 using RalraRa.Plugins;
 using System.IO.Compression;
-using static RalraRa.UIAutomation.VisioUIAutomation;
 using System.Windows.Interop;
 using System.Windows.Forms;
-using RalraRa.EditBox;
 using static WelviDor.ViewModels.ViewModelBase;
 using System.Windows.Controls;
 using OfficeOpenXml;
@@ -46,7 +37,7 @@ namespace RalraRa
     [ClassInterface(ClassInterfaceType.None)]
     public partial class ZenmerexAddIn : StandardOleMarshalObject, ZenmerexTest
     {
-        private readonly string _assemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + @"\";
+        private readonly string _assemblyPath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath) + @"\";
         private bool _PendingSwitchToDesignMode = false;
         private bool _PendingUpdateCache = false;
 
@@ -62,7 +53,7 @@ namespace RalraRa
 
         private XmlDocument _licence;
         private string _version;
-        private ZenmerexDocument _activeVacoDocument;
+        private VascoDocument _activeVacoDocument;
 
         public enum Mode
         {
@@ -108,7 +99,7 @@ namespace RalraRa
             }
         }
 
-        public ZenmerexDocument ActiveZenmerexDocument
+        public VascoDocument ActiveZenmerexDocument
         {
             get => _activeVacoDocument;
             // Visio events are subscribed when the first document is set and unsubscribed when it
@@ -218,18 +209,18 @@ namespace RalraRa
             {
                 // A connector glued to a sub-shape reports the sub-shape, so its parent is checked
                 // as the Zenmerex shape at the far end.
-                if (Utilities.IsZenmerexShape(Connect.FromCell.Shape) && Connect.ToCell.Shape.Parent is Microsoft.Office.Interop.Visio.Shape && Utilities.IsZenmerexShape(Connect.ToCell.Shape.Parent))
+                if (Utilities.IsVascoShape(Connect.FromCell.Shape) && Connect.ToCell.Shape.Parent is Microsoft.Office.Interop.Visio.Shape && Utilities.IsVascoShape((Microsoft.Office.Interop.Visio.Shape)Connect.ToCell.Shape.Parent))
                 {
                     LOG.Info("[ZENMEREX::ConnectionDeleted] " + Connect.FromCell.Shape.Name + " -> "+ ((Microsoft.Office.Interop.Visio.Shape)Connect.ToCell.Shape.Parent).Name);
                     // When the connector's BeginX end is glued, the far shape is the source, so
                     // the arguments are swapped to keep the flow direction.
                     if (Connect.FromCell.Name == "BeginX")
                     {
-                        ActivePageController.DisconnectShapes(Connect.ToCell.Shape.Parent, Connect.FromCell.Shape);
+                        ActivePageController.DisconnectShapes((Microsoft.Office.Interop.Visio.Shape)Connect.ToCell.Shape.Parent, Connect.FromCell.Shape);
                     }
                     else
                     {
-                        ActivePageController.DisconnectShapes(Connect.FromCell.Shape, Connect.ToCell.Shape.Parent);
+                        ActivePageController.DisconnectShapes(Connect.FromCell.Shape, (Microsoft.Office.Interop.Visio.Shape)Connect.ToCell.Shape.Parent);
                     }
                 }
             }
@@ -243,7 +234,7 @@ namespace RalraRa
             }
             foreach (Microsoft.Office.Interop.Visio.Connect Connect in Connects)
             {
-                if (Utilities.IsZenmerexShape(Connect.FromCell.Shape) && Utilities.IsZenmerexShape(Connect.ToCell.Shape))
+                if (Utilities.IsVascoShape(Connect.FromCell.Shape) && Utilities.IsVascoShape(Connect.ToCell.Shape))
                 {
                     Utilities.FixVisioConnection(Connect.ToCell.Shape, Connect.FromCell.Shape, Connect.FromCell.Name == "BeginX");
                     LOG.Info("[ZENMEREX::ConnectionsAdded] " + Connect.FromCell.Shape.Name + " -> " + Connect.ToCell.Shape.Name);
@@ -255,18 +246,18 @@ namespace RalraRa
                     {
                         ActivePageController.ConnectShapes(Connect.FromCell.Shape, Connect.ToCell.Shape);
                     }
-                } else if(Connect.FromCell.Shape.Parent is Microsoft.Office.Interop.Visio.Shape && Utilities.IsZenmerexShape((Microsoft.Office.Interop.Visio.Shape)Connect.FromCell.Shape.Parent) && Utilities.IsZenmerexShape(Connect.ToCell.Shape))
+                } else if(Connect.ToCell.Shape.Parent is Microsoft.Office.Interop.Visio.Shape && Utilities.IsVascoShape(Connect.FromCell.Shape) && Utilities.IsVascoShape((Microsoft.Office.Interop.Visio.Shape)Connect.ToCell.Shape.Parent))
                 {
-                    Utilities.FixVisioConnection(Connect.ToCell.Shape, Connect.FromCell.Shape.Parent, Connect.FromCell.Name=="BeginX");
-                    LOG.Info("[ZENMEREX::ConnectionsAdded] "+ ((Microsoft.Office.Interop.Visio.Shape)Connect.FromCell.Shape.Parent).Name + " -> " + Connect.ToCell.Shape.Name);
+                    Utilities.FixVisioConnection((Microsoft.Office.Interop.Visio.Shape)Connect.ToCell.Shape.Parent, Connect.FromCell.Shape, Connect.FromCell.Name=="BeginX");
+                    LOG.Info("[ZENMEREX::ConnectionsAdded] "+ Connect.FromCell.Shape.Name + " -> " + ((Microsoft.Office.Interop.Visio.Shape)Connect.ToCell.Shape.Parent).Name);
                     if (Connect.FromCell.Name == "BeginX")
                     {
-                        ActivePageController.ConnectShapes(Connect.ToCell.Shape, Connect.FromCell.Shape.Parent);
+                        ActivePageController.ConnectShapes((Microsoft.Office.Interop.Visio.Shape)Connect.ToCell.Shape.Parent, Connect.FromCell.Shape);
                     }
                     else
                     {
 
-                        ActivePageController.ConnectShapes(Connect.FromCell.Shape.Parent, Connect.ToCell.Shape);
+                        ActivePageController.ConnectShapes(Connect.FromCell.Shape, (Microsoft.Office.Interop.Visio.Shape)Connect.ToCell.Shape.Parent);
                     }
                 }
             }
@@ -363,12 +354,12 @@ namespace RalraRa
             ZenmerexMarkerEventQueue.Instance.ProcessQueue();
             if(_PendingSwitchToDesignMode)
             {
-                ActiveZenmerexDocument.Mode = ZenmerexDocument.ModeType.DesignMode;
+                ActiveZenmerexDocument.Mode = VascoDocument.ModeType.DesignMode;
                 _PendingSwitchToDesignMode = false;
             }
             if (_PendingUpdateCache)
             {
-                Globals.ZenmerexAddIn.ActivePageController.UpdateCache();
+                Globals.VascoAddIn.ActivePageController.UpdateCache();
                 _PendingUpdateCache = false;
             }
         }
@@ -426,7 +417,7 @@ namespace RalraRa
                             bool clear = true;
                             foreach (string sID in parameters["SELECTION"].Split(';'))
                             {
-                                RalraRa.Shapes.ZenmerexShape vShape = ActivePageController.GetZenmerexShape(sID);
+                                RalraRa.Shapes.ZenmerexShape vShape = ActivePageController.GetVascoShape(sID);
                                 if (vShape == null)
                                 {
                                     continue;
@@ -438,7 +429,7 @@ namespace RalraRa
 
                         // The marker string names the command type, so only concrete ICommand
                         // classes are created; anything else ends the event here.
-                        Type commandType = Type.GetType(WelnoVex.Utilities.Base64Decode(parameters["COMMAND"]), false);
+                        Type commandType = Type.GetType(Utilities.DecodeFrom64(parameters["COMMAND"]), false);
                         if (commandType == null || !commandType.IsClass || commandType.IsAbstract || !typeof(ICommand).IsAssignableFrom(commandType))
                         {
                             LOG.Info("[Application] Marker event command type not accepted");
@@ -446,7 +437,7 @@ namespace RalraRa
                         }
 
                         object command_parameter = null;
-                        string typeString = WelnoVex.Utilities.Base64Decode(parameters["TYPE"]);
+                        string typeString = Utilities.DecodeFrom64(parameters["TYPE"]);
                         if (typeString != "")
                         {
                             Type parameterType = Type.GetType(typeString, false);
@@ -460,7 +451,7 @@ namespace RalraRa
                             }
 
                             XmlSerializer serializer = new XmlSerializer(parameterType);
-                            using (StringReader reader = new StringReader(WelnoVex.Utilities.Base64Decode(parameters["PARAM"])))
+                            using (StringReader reader = new StringReader(Utilities.DecodeFrom64(parameters["PARAM"])))
                             {
                                 command_parameter = serializer.Deserialize(reader);
                             }
@@ -520,11 +511,11 @@ namespace RalraRa
 
         private void CheckForPendingMoves(Microsoft.Office.Interop.Visio.Cell cell, Microsoft.Office.Interop.Visio.Shape shape)
         {
-            if (shape.Name.StartsWith("Zenmerex.Process") ||
-                        shape.Name.StartsWith("Zenmerex.InternalFlow") ||
-                        shape.Name.StartsWith("Zenmerex.Buffer") ||
-                        shape.Name.StartsWith("Zenmerex.Inventory") ||
-                        shape.Name.StartsWith("Zenmerex.Supermarket")
+            if (shape.Name.StartsWith("Vasco.Process") ||
+                        shape.Name.StartsWith("Vasco.InternalFlow") ||
+                        shape.Name.StartsWith("Vasco.Buffer") ||
+                        shape.Name.StartsWith("Vasco.Inventory") ||
+                        shape.Name.StartsWith("Vasco.Supermarket")
                         )
             {
                 // become move pending
@@ -532,9 +523,9 @@ namespace RalraRa
                 {
                     // A PinX or PinY change means the shape moved. The cache refresh is deferred
                     // to idle time, while the mode switch and move event happen now.
-                    ActiveZenmerexDocument.Mode = ZenmerexDocument.ModeType.DesignMode;
+                    ActiveZenmerexDocument.Mode = VascoDocument.ModeType.DesignMode;
                     _PendingUpdateCache = true;
-                    Globals.ZenmerexAddIn.ActiveZenmerexDocument.FireZenmerexShapeMoved(shape.ZenmerexShape());
+                    Globals.VascoAddIn.ActiveZenmerexDocument.FireVascoShapeMoved(shape.ZenmerexShape());
                 }
             }
         }
@@ -547,16 +538,14 @@ namespace RalraRa
             }
             if (Cell.Shape is Microsoft.Office.Interop.Visio.Shape)
             {
-                if(Cell.Shape.Name.StartsWith("Zenmerex."))
+                if(Cell.Shape.Name.StartsWith("Vasco."))
                 {
                     CheckForPendingMoves(Cell, Cell.Shape);
                 }
-                // Cells of sub-shapes inside an Zenmerex group are checked as well, but the name
-                // checks run on the sub-shape itself, so a sub-shape only counts when its own name
-                // starts with one of those prefixes.
-                if (Cell.Shape.Parent is Microsoft.Office.Interop.Visio.Shape && ((Microsoft.Office.Interop.Visio.Shape)Cell.Shape.Parent).Name.StartsWith("Zenmerex."))
+                // Cells of sub-shapes inside a Vasco group count as moves of the group.
+                if (Cell.Shape.Parent is Microsoft.Office.Interop.Visio.Shape && ((Microsoft.Office.Interop.Visio.Shape)Cell.Shape.Parent).Name.StartsWith("Vasco."))
                 {
-                    CheckForPendingMoves(Cell, Cell.Shape);
+                    CheckForPendingMoves(Cell, (Microsoft.Office.Interop.Visio.Shape)Cell.Shape.Parent);
                 }
             }
         }
@@ -575,7 +564,7 @@ namespace RalraRa
             {
                 return;
             }
-            if (shape.Name.StartsWith("Zenmerex."))
+            if (shape.Name.StartsWith("Vasco."))
             {
                 // The mode switch waits for idle time because the shape still exists during
                 // BeforeShapeDelete.
@@ -591,7 +580,7 @@ namespace RalraRa
             {
                 return;
             }
-            if (Utilities.IsZenmerexShape(shape))
+            if (Utilities.IsVascoShape(shape))
             {
                 ActivePageController.UpdateCache();
             }
@@ -606,12 +595,12 @@ namespace RalraRa
             // A copied shape keeps the source name with an extra part; the first three dot parts
             // give the source model ID. It gets a new ID, and the source model is copied into the
             // new model before it is saved to the shape.
-            if (Utilities.IsZenmerexCopiedShape(shape))
+            if (Utilities.IsVascoCopiedShape(shape))
             {
                 string old_ID = shape.Name.Split('.')[0] + "." + shape.Name.Split('.')[1] + "." + shape.Name.Split('.')[2];
-                ModelBase old_shape = Globals.ZenmerexAddIn.ActivePageController.GetZenmerexModel(old_ID);
-                shape.Name = Utilities.GenerateZenmerexId(shape.Name.Split('.')[1]);
-                ModelBase model = Utilities.createVSMDataModel(shape, Globals.ZenmerexAddIn.ActivePageController.Model);
+                ModelBase old_shape = Globals.VascoAddIn.ActivePageController.GetVascoModel(old_ID);
+                shape.Name = Utilities.GenerateVascoId(shape.Name.Split('.')[1]);
+                ModelBase model = Utilities.createVSMDataModel(shape, Globals.VascoAddIn.ActivePageController.Model);
                 model.SetupLocalCalculations();
 
                 RalraRa.Shapes.ZenmerexShape zenmerexShape = Utilities.createVSMShape(shape);
@@ -626,7 +615,7 @@ namespace RalraRa
                 // right away.
                 foreach(object connect in Globals.Application.ActivePage.Shapes)
                 {
-                    if(((Microsoft.Office.Interop.Visio.Shape)connect).Name.StartsWith("ZENMEREX.Supplier."))
+                    if(((Microsoft.Office.Interop.Visio.Shape)connect).Name.StartsWith("Vasco.SupplierModel."))
                     {
                         System.Windows.MessageBox.Show("VSM diagram already contains a supplier!");
                         shape.DeleteEx((short) Microsoft.Office.Interop.Visio.VisDeleteFlags.visDeleteNormal);
@@ -641,7 +630,7 @@ namespace RalraRa
               shape.Name == "InternalFlow" ||
               shape.Name == "Supermarket" ||
               shape.Name == "ExternalFlow" ||
-              shape.Name == "InternalFlow")
+              shape.Name == "Supplier")
             {
                 // A newly dropped stencil shape puts the document back into design mode once Visio
                 // is idle.
@@ -658,7 +647,7 @@ namespace RalraRa
                     }
                 }
                 // Fired even when the factory returned null, so handlers can receive a null shape.
-                Globals.ZenmerexAddIn.ActiveZenmerexDocument.FireZenmerexModelCreated(visioShape);
+                Globals.VascoAddIn.ActiveZenmerexDocument.FireVascoModelCreated(visioShape);
             }
 
         }
@@ -684,9 +673,9 @@ namespace RalraRa
             {
                 string ModelID;
                 Microsoft.Office.Interop.Visio.Shape shape = Window.Selection[1];
-                if (Utilities.IsZenmerexShape(Window.Selection[1], out ModelID))
+                if (Utilities.IsVascoShape(Window.Selection[1], out ModelID))
                 {
-                    ModelBase model = ActivePageController.GetZenmerexModel(Window.Selection[1].Name);
+                    ModelBase model = ActivePageController.GetVascoModel(Window.Selection[1].Name);
                     PropertiesFormHelper.ResetTabs(Globals.ActivePropertyTabs);
 
                     PropertiesFormHelper.ViewModel = new ViewModelBase(model);
@@ -721,9 +710,9 @@ namespace RalraRa
         private void application_DocumentCreated(Microsoft.Office.Interop.Visio.Document doc)
         {
             LOG.Info("application_DocumentCreated");
-            if (Utilities.IsZenmerexDocument(doc))
+            if (Utilities.IsVascoDocument(doc))
             {
-                string Path = Globals.ZenmerexAddIn.AssemblyPath + @"Template\CoreStencil.vss";
+                string Path = Globals.VascoAddIn.AssemblyPath + @"Template\CoreStencil.vss";
                 // CodeBase yields a file URI, so the "file:\" prefix is removed to get a plain
                 // path for Visio.
                 Path = Path.Replace(@"file:\", "");
@@ -734,9 +723,9 @@ namespace RalraRa
 
         private void Application_DocumentOpened(Microsoft.Office.Interop.Visio.Document doc)
         {
-            if (Utilities.IsZenmerexDocument(doc))
+            if (Utilities.IsVascoDocument(doc))
             {
-                string Path = Globals.ZenmerexAddIn.AssemblyPath + @"Template\CoreStencil.vss";
+                string Path = Globals.VascoAddIn.AssemblyPath + @"Template\CoreStencil.vss";
                 Path = Path.Replace(@"file:\", "");
                 Utilities.StencilDocuments.LoadStencil(Path, "ZENMEREX", false);
             }
@@ -744,7 +733,7 @@ namespace RalraRa
 
         private void application_BeforeDocumentClose(Microsoft.Office.Interop.Visio.Document doc)
         {
-            if (Utilities.IsZenmerexDocument(doc))
+            if (Utilities.IsVascoDocument(doc))
             {
                 PropertiesFormHelper.Close();
                 Utilities.StencilDocuments.CloseAll();
@@ -760,11 +749,11 @@ namespace RalraRa
             {
                 serializeData();
             }
-            if (Utilities.IsZenmerexDocument(Window.Document))
+            if (Utilities.IsVascoDocument(Window.Document))
             {
                 if (ActiveZenmerexDocument == null)
                 {
-                    ActiveZenmerexDocument = new ZenmerexDocument();
+                    ActiveZenmerexDocument = new VascoDocument();
                 }
                 if (!Object.ReferenceEquals(ActiveZenmerexDocument.Document, Window.Document))
                 {
@@ -831,12 +820,12 @@ namespace RalraRa
             _VisioAddin = visioAddIn;
             ShapeFactory = shapeFactory;
             Globals.Application = application;
+            SubscribeToApplicationEvents();
         }
 
 
         private void Application_Quit(object sender, EventArgs e)
         {
-            FirePluginOnDocumentOpened();
         }
     }
 

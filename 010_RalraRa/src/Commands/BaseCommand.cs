@@ -9,6 +9,17 @@ namespace RalraRa.Commands
     /// </summary>
     public abstract class BaseCommand : ICommand
     {
+        /// <summary>
+        /// Visio's window events make the command report that it may have become (un)able to run.
+        /// </summary>
+        protected BaseCommand()
+        {
+            Globals.Application.WindowActivated += OnWindowActivated;
+            Globals.Application.WindowOpened += OnWindowOpened;
+            Globals.Application.WindowChanged += OnWindowChanged;
+            Globals.Application.BeforeWindowClosed += OnWindowClosed;
+        }
+
         public abstract void Execute(object parameter);
 
         public event EventHandler CanExecuteChanged;
@@ -29,7 +40,7 @@ namespace RalraRa.Commands
 
         public virtual bool CanExecute(object parameter)
         {
-            return Utilities.IsZenmerexDocument(Globals.Application.ActiveDocument);
+            return Utilities.IsVascoDocument(Globals.Application.ActiveDocument);
         }
 
         /// <summary>

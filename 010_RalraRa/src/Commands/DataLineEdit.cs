@@ -17,8 +17,8 @@ namespace RalraRa.Commands
 
         public override void Execute(object parameter)
         {
-            PropertyModel<System.Collections.Generic.List<Core.Models.DataLineModel>> DataLines =
-                Globals.ZenmerexAddIn?.ActivePageController?.Model.DataLinesVisible;
+            PropertyModel<System.Collections.Generic.List<WelnoVex.Models.DataLineModel>> DataLines =
+                Globals.VascoAddIn?.ActivePageController?.Model.DataLinesVisible;
             if (DataLines == null) return;
             var dataLinesOnPage = DataLineManager.Instance.getDataLines();
             //remove models which are not in page dataLines
@@ -33,7 +33,7 @@ namespace RalraRa.Commands
             m.ShowDialog();
             // Always serialized after the dialog closes, whatever the user chose, so the pruning
             // above is persisted too.
-            VisioShapeSerialization.Serialize(Globals.ZenmerexAddIn.ActivePageController.Model, Globals.Application.ActivePage.PageSheet);
+            VisioShapeSerialization.Serialize(Globals.VascoAddIn.ActivePageController.Model, Globals.Application.ActivePage.PageSheet);
             DataLineManager.Instance.UpdataDataLines();
         }
     }

@@ -15,22 +15,22 @@ namespace RalraRa.Commands
 
         public override void Execute(object parameter)
         {
-            if (Globals.ZenmerexAddIn?.ActivePageController == null)
+            if (Globals.VascoAddIn?.ActivePageController == null)
                 return;
 
-            ZENMEREX.Models.GeneralPropertiesViewModel model =
-                new ZENMEREX.Models.GeneralPropertiesViewModel(Globals.ZenmerexAddIn.ActivePageController.Model);
+            VASCO.Models.GeneralPropertiesViewModel model =
+                new VASCO.Models.GeneralPropertiesViewModel(Globals.VascoAddIn.ActivePageController.Model);
             var form = new GeneralPropertiesForm("General Properties", model);
 
             // Plugins get the form before it is shown, so they can add to it.
-            Globals.ZenmerexAddIn.plugin_TriggerOnGlobalPropertiesFormOpen(form);
+            Globals.VascoAddIn.plugin_TriggerOnGlobalPropertiesFormOpen(form);
             // The results are saved when the dialog returns false or no result; after saving,
             // every shape's databox is redrawn with the new values.
             if (form.ShowDialog().GetValueOrDefault() == false)
             {
                 model.Save();
-                VisioShapeSerialization.Serialize(Globals.ZenmerexAddIn.ActivePageController.Model, Globals.Application.ActivePage.PageSheet);
-                foreach (var shape in Globals.ZenmerexAddIn.ActivePageController.GetShapes())
+                VisioShapeSerialization.Serialize(Globals.VascoAddIn.ActivePageController.Model, Globals.Application.ActivePage.PageSheet);
+                foreach (var shape in Globals.VascoAddIn.ActivePageController.GetShapes())
                 {
                     shape.UpdateDatabox();
                 }

@@ -11,7 +11,7 @@ namespace RalraRa.Commands
         {
             get
             {
-                string path = Path.Combine(Globals.ZenmerexAddIn.AssemblyPath, "Template", "ZENMEREX.vstx");
+                string path = Path.Combine(Globals.VascoAddIn.AssemblyPath, "Template", "ZENMEREX.vstx");
                 // Strips a URI prefix that the assembly path may carry, so that File.Exists
                 // receives a plain file path.
                 path = path.Replace("file:\\", "");

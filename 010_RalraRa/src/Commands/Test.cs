@@ -16,6 +16,11 @@ namespace RalraRa.Commands
         /// <inheritdoc />
         public event EventHandler CanExecuteChanged;
 
+        public Test()
+        {
+            Globals.Application.WindowSelectionChanged += visio_WindowSelectionChanged;
+        }
+
         public bool CanExecute(object parameter)
         {
             return true;

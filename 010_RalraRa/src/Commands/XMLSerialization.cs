@@ -10,13 +10,11 @@ using System.Windows.Forms;
 using RalraRa.Models;
 using WelnoVex.Models;
 using System.Linq;
-using WelviDor.Commands;
 using WelviDor.ViewModels;
 using WelviDor.Views;
 using System.Windows;
 using WelnoVex;
 using WelnoVex.Graph;
-using WelnoVex.Visio;
 using RalraRa.Shapes;
 namespace RalraRa.Commands
 {
@@ -85,7 +83,7 @@ namespace RalraRa.Commands
                             // "models" member or a model without ID or Fields only fails at run
                             // time, inside the try block.
                             dynamic obj = new JsonReader().Read(Text);
-                            PageModel page = Globals.ZenmerexAddIn.ActivePageController.Model;
+                            PageModel page = Globals.VascoAddIn.ActivePageController.Model;
                             ModelBase setting;
                             foreach (var model in obj.models)
                             {
@@ -129,8 +127,8 @@ namespace RalraRa.Commands
                     JsonDataModel dataModel = new JsonDataModel();
                     // globalproperties and version are left at their defaults, so an exported file
                     // carries them as empty values.
-                    dataModel.pagemodel = Globals.ZenmerexAddIn.ActivePageController.Model;
-                    dataModel.models = Globals.ZenmerexAddIn.ActivePageController.Model.AllModels.ToList();
+                    dataModel.pagemodel = Globals.VascoAddIn.ActivePageController.Model;
+                    dataModel.models = Globals.VascoAddIn.ActivePageController.Model.AllModels.ToList();
 
                     // The XmlResolverStrategy decides how member names are written, so the JSON
                     // member names must stay in line with what Import reads back (models, ID,
@@ -179,8 +177,8 @@ namespace RalraRa.Commands
             if (selection != null && selection.Count == 2)
             {
                 // Sort Shapes by PinX
-                ZenmerexShape shape1 = Globals.ZenmerexAddIn.ActivePageController.GetZenmerexShape(selection[1].Name);
-                ZenmerexShape shape2 = Globals.ZenmerexAddIn.ActivePageController.GetZenmerexShape(selection[2].Name);
+                ZenmerexShape shape1 = Globals.VascoAddIn.ActivePageController.GetVascoShape(selection[1].Name);
+                ZenmerexShape shape2 = Globals.VascoAddIn.ActivePageController.GetVascoShape(selection[2].Name);
                 // PinX is null when a selected shape is not an Zenmerex shape. Comparing with a
                 // null value is false, so no swap happens, and the type checks below then reject
                 // the pair.
@@ -209,7 +207,7 @@ namespace RalraRa.Commands
             if (!CanExecute(parameter))
                 return;
             // Get the active page's controller
-            PageController page = Globals.ZenmerexAddIn.ActivePageController;
+            PageController page = Globals.VascoAddIn.ActivePageController;
 
             // Create a new ShapeModel-Shape
             ZenmerexShape shapemodel = null;
@@ -225,7 +223,7 @@ namespace RalraRa.Commands
                 shape1 = s;
             }
             // Create shape model
-            if (shape1.Name.StartsWith("Zenmerex.SupplierModel.") || shape2.Name.StartsWith("Zenmerex.CustomerModel."))
+            if (shape1.Name.StartsWith("Vasco.SupplierModel.") || shape2.Name.StartsWith("Vasco.CustomerModel."))
             {
                 // Create ExternalFlowModel
                 shapemodel = Globals.ShapeFactory.Create(typeof(ExternalFlowModel), shape1.Right("inch"), shape1.Top("inch"));
@@ -263,7 +261,7 @@ namespace RalraRa.Commands
             Selection selection = Globals.Application.ActiveWindow?.Selection;
             if (selection != null && selection.Count == 1)
             {
-                var zenmerexShape = Globals.ZenmerexAddIn?.ActivePageController?.GetZenmerexShape(selection[1].Name);
+                var zenmerexShape = Globals.VascoAddIn?.ActivePageController?.GetVascoShape(selection[1].Name);
                 return zenmerexShape != null;
             }
             return false;
@@ -274,13 +272,13 @@ namespace RalraRa.Commands
                 return;
             // Get the active Modell
             Selection selection = Globals.Application.ActiveWindow.Selection;
-            ModelBase model = Globals.ZenmerexAddIn.ActivePageController.GetZenmerexShape(selection[1].Name).Model;
+            ModelBase model = Globals.VascoAddIn.ActivePageController.GetVascoShape(selection[1].Name).Model;
             // Some Setup
-            Globals.ZenmerexAddIn.plugin_TriggerOnViewModelCreatingEvent(model);
+            Globals.VascoAddIn.plugin_TriggerOnViewModelCreatingEvent(model);
             // This view model is passed only to the plugin event; the form gets its own instance
             // on the next lines.
             ViewModelBase viewModelBase = new ViewModelBase(model);
-            Globals.ZenmerexAddIn.plugin_TriggerOnViewModelCreatedEvent(viewModelBase);
+            Globals.VascoAddIn.plugin_TriggerOnViewModelCreatedEvent(viewModelBase);
             // The tabs are reset before the view model is set and the customer tab is added, so
             // tabs from an earlier shape do not carry over.
             PropertiesFormHelper.ResetTabs(Globals.ActivePropertyTabs);
@@ -291,7 +289,7 @@ namespace RalraRa.Commands
             }
             // Plugins get the open event after all tabs are in place and just before the form is
             // shown.
-            Globals.ZenmerexAddIn.plugin_TriggerOnPropertiesFormOpenEvent(model);
+            Globals.VascoAddIn.plugin_TriggerOnPropertiesFormOpenEvent(model);
             // Show the Form
             WelviDor.Views.PropertiesFormHelper.Show(Globals.Application.WindowHandle32);
         }
@@ -326,7 +324,7 @@ namespace RalraRa.Commands
             Selection selection = Globals.Application.ActiveWindow?.Selection;
             if (selection != null && selection.Count == 1)
             {
-                var zenmerexShape = Globals.ZenmerexAddIn?.ActivePageController?.GetZenmerexShape(selection[1].Name);
+                var zenmerexShape = Globals.VascoAddIn?.ActivePageController?.GetVascoShape(selection[1].Name);
                 // A supplier allows only a serial successor. Processes and buffers allow both
                 // serial and parallel placement.
                 return zenmerexShape?.Model is ProcessModel || zenmerexShape?.Model is BufferModel || (zenmerexShape?.Model is SupplierModel && position == AddVsmShapeCommandParameter.PositionType.Serial);
@@ -337,7 +335,7 @@ namespace RalraRa.Commands
         public override void Execute(object parameter)
         {
             // Get the active page's controller
-            PageController page = Globals.ZenmerexAddIn.ActivePageController;
+            PageController page = Globals.VascoAddIn.ActivePageController;
             var param = parameter as AddVsmShapeCommandParameter;
             // param is read before this check, but it is first used only after CanExecute has
             // passed.
@@ -347,13 +345,13 @@ namespace RalraRa.Commands
             ZenmerexShape shapemodel = null;
             // Get the parameters
             Microsoft.Office.Interop.Visio.Shape shape1 = Globals.Application.ActiveWindow.Selection[1];
-            ZenmerexShape vsm1 = Globals.ZenmerexAddIn.ActivePageController.GetZenmerexShape(shape1.Name);
+            ZenmerexShape vsm1 = Globals.VascoAddIn.ActivePageController.GetVascoShape(shape1.Name);
             // Constants, Position of the new Shape
             double x, y;
             if (param.Position == AddVsmShapeCommandParameter.PositionType.Serial)
             {
                 string modelShapeType = "";
-                Utilities.IsZenmerexShape(shape1, out modelShapeType);
+                Utilities.IsVascoShape(shape1, out modelShapeType);
                 // A wider gap is used when either the selected shape or the new shape is a buffer.
                 // Example: a 0.64 inch gap beside a buffer versus 0.915 inch otherwise; with a
                 // long flow the gaps are 2.2 and 1.9 inch.
@@ -423,14 +421,14 @@ namespace RalraRa.Commands
         {
             // CanExecute depends on the document mode, so every mode change has to re-query the
             // command state.
-            ZenmerexDocument.ZenmerexModeChanged += (os, oe) => FireCanExecuteChanged(this);
+            VascoDocument.VascoModeChanged += (os, oe) => FireCanExecuteChanged(this);
         }
 
         public override bool CanExecute(object parameter)
         {
             // The command is enabled only while the document is already in calculation mode, yet
             // Execute is what switches the document into that mode.
-            return (Globals.ZenmerexAddIn?.ActiveZenmerexDocument?.Mode == ZenmerexDocument.ModeType.CalculationMode) ? true : false;
+            return (Globals.VascoAddIn?.ActiveZenmerexDocument?.Mode == VascoDocument.ModeType.CalculationMode) ? true : false;
         }
 
         public override void Execute(object parameter)
@@ -441,7 +439,7 @@ namespace RalraRa.Commands
             // parameter must be a boxed bool; true turns calculation mode on and false turns it
             // off.
             bool mode = (bool)parameter;
-            PageController page = Globals.ZenmerexAddIn?.ActivePageController;
+            PageController page = Globals.VascoAddIn?.ActivePageController;
             if (page == null)
                 return;
             VsmCalculation vsm = page.VSM;
@@ -475,16 +473,16 @@ namespace RalraRa.Commands
                         // up, and the mode is set only after that.
                         vsm.EnableGraphCalculations();
                         progress.InvokeProgress(this, new ProgressEventArgs(4, 4, "Finish", ""));
-                        Globals.ZenmerexAddIn.ActiveZenmerexDocument.Mode = ZenmerexDocument.ModeType.CalculationMode;
+                        Globals.VascoAddIn.ActiveZenmerexDocument.Mode = VascoDocument.ModeType.CalculationMode;
                     }
                     else
                     {
                         // The invalid node may have no shape on the page; in that case only the
                         // message is shown, without selecting anything.
-                        Microsoft.Office.Interop.Visio.Shape shape = page.GetZenmerexShape(result.Node)?.Shape;
+                        Microsoft.Office.Interop.Visio.Shape shape = page.GetVascoShape(result.Node)?.Shape;
                         if (shape != null)
                         {
-                            ModelBase model = page.GetZenmerexModel(result.Node);
+                            ModelBase model = page.GetVascoModel(result.Node);
                             shape.Select(true);
                             System.Windows.MessageBoxResult x1 = System.Windows.MessageBox.Show(result.Msg + " " + model.Print() + " \n(" + shape.Name + ")", "VSM Graph Validation Failed", MessageBoxButton.OK, MessageBoxImage.Error);
                         }
@@ -494,7 +492,7 @@ namespace RalraRa.Commands
                         }
                         // When validation fails, the document is put back into design mode and
                         // listeners are told to re-check the command.
-                        Globals.ZenmerexAddIn.ActiveZenmerexDocument.Mode = ZenmerexDocument.ModeType.DesignMode;
+                        Globals.VascoAddIn.ActiveZenmerexDocument.Mode = VascoDocument.ModeType.DesignMode;
                         FireCanExecuteChanged(this, EventArgs.Empty);
                     }
                 }
@@ -511,7 +509,7 @@ namespace RalraRa.Commands
             else
             {
                 vsm.DisableGraphCalculations();
-                Globals.ZenmerexAddIn.ActiveZenmerexDocument.Mode = ZenmerexDocument.ModeType.DesignMode;
+                Globals.VascoAddIn.ActiveZenmerexDocument.Mode = VascoDocument.ModeType.DesignMode;
             }
         }
     }

@@ -115,7 +115,7 @@ namespace RalraRa.Config
         ///
         /// <returns>   True if it succeeds, false if it fails. </returns>
         ///
-        public bool Read(string filename, string hash, string nameSpace="Zenmerex", bool suppressMessage = false)
+        public bool Read(string filename, string hash, string nameSpace="Vasco", bool suppressMessage = false)
         {
             try
             {
@@ -136,37 +136,37 @@ namespace RalraRa.Config
                     // Each model's existing definition is fetched and then updated in place from
                     // its worksheet. A missing worksheet throws, which ends the whole read with
                     // false.
-                    var definition = Core.Models.ModelBase.GetConfig(typeof(ProcessModel), nameSpace);
+                    var definition = WelnoVex.Models.ModelBase.GetConfig(typeof(ProcessModel), nameSpace);
                     definition = createDefinitionFromExcel(excel, definition, "Process");
 
-                    var definition2 = Core.Models.ModelBase.GetConfig(typeof(BufferModel), nameSpace);
+                    var definition2 = WelnoVex.Models.ModelBase.GetConfig(typeof(BufferModel), nameSpace);
                     definition2 = createDefinitionFromExcel(excel, definition2, "Buffer");
 
-                    var definition3 = Core.Models.ModelBase.GetConfig(typeof(InternalFlowModel), nameSpace);
+                    var definition3 = WelnoVex.Models.ModelBase.GetConfig(typeof(InternalFlowModel), nameSpace);
                     definition3 = createDefinitionFromExcel(excel, definition3, "InternalFlow");
 
-                    var definition4 = Core.Models.ModelBase.GetConfig(typeof(ExternalFlowModel), nameSpace);
+                    var definition4 = WelnoVex.Models.ModelBase.GetConfig(typeof(ExternalFlowModel), nameSpace);
                     definition4 = createDefinitionFromExcel(excel, definition4, "ExternalFlow");
 
-                    var definition5 = Core.Models.ModelBase.GetConfig(typeof(CustomerModel), nameSpace);
+                    var definition5 = WelnoVex.Models.ModelBase.GetConfig(typeof(CustomerModel), nameSpace);
                     definition5 = createDefinitionFromExcel(excel, definition5, "Customer");
 
-                    var definition6 = Core.Models.ModelBase.GetConfig(typeof(PageShiftModel), nameSpace);
+                    var definition6 = WelnoVex.Models.ModelBase.GetConfig(typeof(PageShiftModel), nameSpace);
                     definition6 = createDefinitionFromExcel(excel, definition6, "ShiftModels");
 
-                    var definition7 = Core.Models.ModelBase.GetConfig(typeof(CustomerShiftModel), nameSpace);
+                    var definition7 = WelnoVex.Models.ModelBase.GetConfig(typeof(CustomerShiftModel), nameSpace);
                     definition7 = createDefinitionFromExcel(excel, definition7, "CustomerShiftModels");
 
-                    var definition8 = Core.Models.ModelBase.GetConfig(typeof(CostsModel), nameSpace);
+                    var definition8 = WelnoVex.Models.ModelBase.GetConfig(typeof(CostsModel), nameSpace);
                     definition8 = createDefinitionFromExcel(excel, definition8, "Costs");
 
-                    var definition9 = Core.Models.ModelBase.GetConfig(typeof(GlobalProperties), nameSpace);
+                    var definition9 = WelnoVex.Models.ModelBase.GetConfig(typeof(GlobalProperties), nameSpace);
                     definition9 = createDefinitionFromExcel(excel, definition9, "Global_Properties");
 
-                    var definition10 = Core.Models.ModelBase.GetConfig(typeof(TransportationSystemModel), nameSpace);
+                    var definition10 = WelnoVex.Models.ModelBase.GetConfig(typeof(TransportationSystemModel), nameSpace);
                     definition10 = createDefinitionFromExcel(excel, definition10, "TransportationSystem");
 
-                    var definition11 = Core.Models.ModelBase.GetConfig(typeof(SupplierModel), nameSpace);
+                    var definition11 = WelnoVex.Models.ModelBase.GetConfig(typeof(SupplierModel), nameSpace);
                     definition11 = createDefinitionFromExcel(excel, definition11, "Supplier");
                     // Reaching this line only means every worksheet was opened; rows that failed
                     // individually were already reported and skipped.
@@ -185,7 +185,7 @@ namespace RalraRa.Config
         /// <summary>
         /// Writes one worksheet per model into a new workbook and overwrites the target file.
         /// </summary>
-        public void Write(string filename, string nameSpace = "Zenmerex")
+        public void Write(string filename, string nameSpace = "Vasco")
         {
             var file = new FileInfo(filename);
 
@@ -216,7 +216,7 @@ namespace RalraRa.Config
 
             var sheet = excel.Workbook.Worksheets.Add(worksheet);
 
-            var definition = Core.Models.ModelBase.GetConfig(modelbase, nameSpace);
+            var definition = WelnoVex.Models.ModelBase.GetConfig(modelbase, nameSpace);
 
             sheet.Cells[1, 1].Value = "Model";
             sheet.Cells[1, 11].Value = "Databox";
@@ -280,7 +280,7 @@ namespace RalraRa.Config
         /// Replaces or adds one field definition per non-empty row of the named worksheet and
         /// returns the same definition object, now updated.
         /// </summary>
-        public Core.Config.ModelConfig createDefinitionFromExcel(ExcelPackage excel, Core.Config.ModelConfig definition, string worksheet)
+        public WelnoVex.Config.ModelConfig createDefinitionFromExcel(ExcelPackage excel, WelnoVex.Config.ModelConfig definition, string worksheet)
         {
             ExcelWorksheet sheet = excel.Workbook.Worksheets[worksheet];
 
@@ -366,8 +366,8 @@ namespace RalraRa.Config
                 {
                     // One bad row is shown to the user with its Id and does not stop the remaining
                     // rows.
-                    System.Windows.MessageBox.Show("Error on Configline: " + id + "! \n\n\n " + ex.Message + " \n\n" +
-                                                   ex.StackTrace);
+                    RalraRa.Extensions.MessageBoxHelper.Show("Error on Configline: " + id + "! \n\n\n " + ex.Message + " \n\n" +
+                                                   ex.StackTrace, false);
                 }
             }
 

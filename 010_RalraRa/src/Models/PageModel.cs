@@ -8,11 +8,10 @@ using WelnoVex.Graph;
 using WelnoVex.Models;
 using WelnoVex.Models.Serialization;
 using RalraRa.Model.DataLines;
-using RalraRa.View.DataLines;
 
 namespace RalraRa.Models
 {
-    public class PageModel : ZenmerexModel
+    public class PageModel : VascoModel
     {
         /// <summary>
         /// Static, so it is shared by every page instance.
@@ -31,8 +30,8 @@ namespace RalraRa.Models
             List<DataLineModel> emptyDataLinesList = new List<DataLineModel>();
             this.DataLinesVisible.Name = "DataLinesVisible";
             this.DataLinesVisible.Value = emptyDataLinesList;
-            var collection = this.GetPropertiesByNamespace("Zenmerex");
-            // Registers the list under the "Zenmerex" namespace so it is serialized with the other
+            var collection = this.GetPropertiesByNamespace("Vasco");
+            // Registers the list under the "Vasco" namespace so it is serialized with the other
             // properties.
             collection.DataLinesVisible = DataLinesVisible;
 

@@ -384,7 +384,7 @@ namespace RalraRa.Shapes
 
                 // TM needs a constructor that takes the active page's model. Any other signature
                 // makes CreateInstance throw.
-                ModelBase model = Activator.CreateInstance(TM, new object[] { Globals.ZenmerexAddIn.ActivePageController.Model }) as ModelBase;
+                ModelBase model = Activator.CreateInstance(TM, new object[] { Globals.VascoAddIn.ActivePageController.Model }) as ModelBase;
                 model.SetupLocalCalculations();
 
                 DataboxViewModel databoxViewModel = new DataboxViewModel(model);
@@ -405,7 +405,7 @@ namespace RalraRa.Shapes
                 }
 
 
-                string id = Utilities.GenerateZenmerexId(modelName);
+                string id = Utilities.GenerateVascoId(modelName);
 
                 // TS needs the (string, Shape, Shape, Shape[]) constructor. The icon argument is
                 // null, because any other value throws.
@@ -482,14 +482,14 @@ namespace RalraRa.Shapes
                     databox.Cells["LocPinY"].FormulaU = $"=GUARD(Height*1)";
                 }
 
+                // The model ID is set to the group's name, so the model and the shape can be
+                // matched by ID; serializing names the shape after it.
+                model.ID = id;
+
                 // Serialization happens before Model is assigned. Assigning Model then runs
                 // BindToModel, which rebuilds the box.
                 RalraRa.Model.Serialization.VisioShapeSerialization.Serialize(model, shape.Shape);
                 shape.Model = model;
-
-                // The model ID is set to the group's name, so the model and the shape can be
-                // matched by ID.
-                model.ID = id;
                 plugin_TriggerOnZenmerexShapeCreated(model, shape);
             }
 

@@ -25,8 +25,8 @@ namespace RalraRa.ViewModels
                 ProcessModel process = model as ProcessModel;
                 LOG.Info(property.Name);
 
-                ZenmerexModel zenmerexModel = model.ZenmerexModel;
-                var processFields = process.GetPropertiesByNamespace("Zenmerex");
+                VascoModel zenmerexModel = model.ZenmerexModel;
+                var processFields = process.GetPropertiesByNamespace("Vasco");
                 // SingleOrDefault throws if two technology models share the selected key; none
                 // found falls through to the global reference values.
                 var technologyModel = zenmerexModel.TechnologyModels.Value.Where(tm =>
@@ -100,7 +100,7 @@ namespace RalraRa.ViewModels
 
             foreach (string nSpace in Globals.ActiveNamespaces)
             {
-                var propertyModelNamePairs = this.Model.GetPropertiesByNamespace(nSpace);
+                IDictionary<string, object> propertyModelNamePairs = this.Model.GetPropertiesByNamespace(nSpace);
                 var config = ModelBase.GetConfig(Model.GetType(), nSpace);
 
                 foreach (string key in propertyModelNamePairs.Keys)

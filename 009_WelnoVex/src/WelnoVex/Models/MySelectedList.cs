@@ -6,6 +6,10 @@ namespace WelnoVex.Models
 	public class MySelectedList
 	{
 		public PropertyModel<string> SelectedItem { get; set; }
+		/// <summary>
+		/// The key of the selected item, e.g. the technology a process uses.
+		/// </summary>
+		public string IMMKey => SelectedItem.Value;
 		public string SelectedItemDisplayName
 		{
 			get {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Office.Interop.Visio;
 using WelnoVex.Models;
-using RalraRa.Helpers;
 
 namespace RalraRa.Model.DataLines
 {
@@ -16,15 +15,29 @@ namespace RalraRa.Model.DataLines
         {
             Dashed = 9,
             Solid = 1,
-            NoLine = 0
+            NoLine = 0,
+            TransportLineStyle = Dashed
         }
         public enum Sinktype
         {
             Normal = 0,
             Stair,
             Cycle,
-            InvisibleTop
+            InvisibleTop,
+            // The plain dip under a process, as the plug-ins' lines name it.
+            Input = Normal,
+            End = Normal,
+            Outbound = Normal,
+            Process = Normal
         }
+
+        /// <summary>
+        /// Labels of the plug-ins' lines: one per process, one per connection, and the namespace
+        /// their fields are read from.
+        /// </summary>
+        protected Dictionary<ProcessModel, string> processData = new Dictionary<ProcessModel, string>();
+        protected List<string> connectionData = new List<string>();
+        protected string nameSpace = "";
 
         public double yTopOffset = 0.0;
         public double yBottomOffset = 0.0;
@@ -145,9 +158,9 @@ namespace RalraRa.Model.DataLines
             // Path must start with a SupplierModel; its left edge is where the first connection
             // begins.
             SupplierModel suppA = (Path.First() as SupplierModel);
-            PageController pageController = Globals.ZenmerexAddIn.ActivePageController;
+            PageController pageController = Globals.VascoAddIn.ActivePageController;
 
-            var lastEnd = pageController.GetZenmerexShape(suppA.ID).Left("inch");
+            var lastEnd = pageController.GetVascoShape(suppA.ID).Left("inch");
             int counter = 0;
             Shape summaryLine = null;
 
@@ -156,7 +169,7 @@ namespace RalraRa.Model.DataLines
             {
                 if (model is ProcessModel)
                 {
-                    var sinkShape = pageController.GetZenmerexShape((model as ProcessModel).ID);
+                    var sinkShape = pageController.GetVascoShape((model as ProcessModel).ID);
                     var end = sinkShape.Left("inch");
 
 
@@ -173,10 +186,10 @@ namespace RalraRa.Model.DataLines
 
                 }
             }
-            var lastOne = pageController.GetZenmerexShape(Path.Last().ID).Left("inch");
+            var lastOne = pageController.GetVascoShape(Path.Last().ID).Left("inch");
             // Takes the third-from-last path entry as the last process, so Path needs at least
             // three entries.
-            var lastProcess = pageController.GetZenmerexShape(Path[Path.Count - 3].ID).Right("inch");
+            var lastProcess = pageController.GetVascoShape(Path[Path.Count - 3].ID).Right("inch");
             // A connecting segment is drawn to the final shape only if it lies right of the last
             // process.
             if (lastOne > lastProcess)
@@ -279,7 +292,7 @@ namespace RalraRa.Model.DataLines
                 firstFivePoints = new double[8];
                 toAdd = null;
                 var pattern = ((int)lineStyle).ToString();
-                var processShape = Globals.ZenmerexAddIn.ActivePageController.GetZenmerexShape(process.ID);
+                var processShape = Globals.VascoAddIn.ActivePageController.GetVascoShape(process.ID);
                 var shapeLeft = (processShape.Left("inch"));
                 var shapeRight = (processShape.Right("inch"));
 
@@ -306,8 +319,8 @@ namespace RalraRa.Model.DataLines
                 Shape elem = null;
                 int pattern = (int) lineStyle;
                 var linePattern = pattern.ToString();
-                var shapeLeft = (Globals.ZenmerexAddIn.ActivePageController.GetZenmerexShape(process.ID).Shape.Left("inch"));
-                var shapeRight = (Globals.ZenmerexAddIn.ActivePageController.GetZenmerexShape(process.ID).Shape.Right("inch"));
+                var shapeLeft = (Globals.VascoAddIn.ActivePageController.GetVascoShape(process.ID).Shape.Left("inch"));
+                var shapeRight = (Globals.VascoAddIn.ActivePageController.GetVascoShape(process.ID).Shape.Right("inch"));
                 // Half the shape width, so stair and cycle parts split at the horizontal middle of
                 // the process.
                 var smallMarginShapeCenter = (shapeRight - shapeLeft) / 2;
@@ -470,14 +483,14 @@ namespace RalraRa.Model.DataLines
         /// Clears the text background, colors every character of the text and widens the text block
         /// to at least eight character sizes.
         /// </summary>
-        public static void AddLineText(Shape shape, string text, short colorIndex)
+        public static void AddLineText(Shape shape, string text, short colorIndex = 0)
         {
             shape.get_CellsSRC((short)VisSectionIndices.visSectionObject, (short)VisRowIndices.visRowText, (short)VisCellIndices.visTxtBlkBkgnd).FormulaU = "0";
             shape.Text = text;
             var characters = shape.Characters;
             characters.Begin = 0;
             characters.End = text.Count();
-            characters[(short)VisCellIndices.visCharacterColor] = colorIndex;
+            characters.CharProps[(short)VisCellIndices.visCharacterColor] = colorIndex;
             shape.get_Cells("TxtWidth").FormulaU = "MAX(TEXTWIDTH(TheText),8*Char.Size)";
         }
 

@@ -5,7 +5,6 @@ using System.Runtime.Remoting.Contexts;
 using System.Threading.Tasks;
 using Microsoft.Office.Interop.Visio;
 using WelnoVex.Models;
-using RalraRa.Helpers;
 using Application = Microsoft.Office.Interop.Visio.Application;
 using Task = System.Threading.Tasks.Task;
 using RalraRa.Models;
@@ -31,7 +30,7 @@ namespace RalraRa.Model.DataLines
         {
             // A mode change redraws from the active page's visible data line list, so leaving
             // calculation mode clears every drawn line.
-            ZenmerexDocument.ZenmerexModeChanged += (es, ea) => { UpdataDataLines(); };
+            VascoDocument.VascoModeChanged += (es, ea) => { UpdataDataLines(); };
             PageModel.DataLineVisibilityChanged += (es, ea) => { UpdataDataLines(ea.dataLines); };
         }
 
@@ -84,8 +83,8 @@ namespace RalraRa.Model.DataLines
         public void UpdataDataLines(List<DataLineModel> lines = null)
         {
             if (lines == null)
-                lines = Globals.ZenmerexAddIn?.ActivePageController?.Model.DataLinesVisible.Value;
-            if (Globals.ZenmerexAddIn?.ActiveZenmerexDocument?.Mode == ZenmerexDocument.ModeType.CalculationMode)
+                lines = Globals.VascoAddIn?.ActivePageController?.Model.DataLinesVisible.Value;
+            if (Globals.VascoAddIn?.ActiveZenmerexDocument?.Mode == VascoDocument.ModeType.CalculationMode)
             {
                 RemoveDataLines();
                 DrawDataLine(lines);
