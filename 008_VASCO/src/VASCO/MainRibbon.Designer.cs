@@ -199,7 +199,7 @@ namespace VASCO
                 this.cmdGlobalPropertiesFormOpen.Execute(null);
             };
 
-            this.cmdNewVascoDocument = new RalraRa.Commands.NewVascoDocument();
+            this.cmdNewVascoDocument = new RalraRa.Commands.NewZenmerexDocument();
             this.NewVascoDocumentButton.Enabled = true;
             this.NewVascoDocumentButton.Click += delegate
             {
@@ -213,12 +213,12 @@ namespace VASCO
             };
             this.xmlExport.Click += delegate
             {
-                this.xmlSerialization.Execute(new RalraRa.Commands.XMLSerialization.XMLSerializationDirection { Direction = RalraRa.Commands.XMLSerialization.XMLSerializationDirection.DirectionType.ExportToXml });
+                this.xmlSerialization.Execute(new RalraRa.Commands.XMLSerialization.XMLSerializationDirection { Direction = RalraRa.Commands.XMLSerialization.XMLSerializationDirection.DirectionType.Export });
             };
 
             this.xmlImport.Click += delegate
             {
-                this.xmlSerialization.Execute(new RalraRa.Commands.XMLSerialization.XMLSerializationDirection { Direction = RalraRa.Commands.XMLSerialization.XMLSerializationDirection.DirectionType.ImportFromXml });
+                this.xmlSerialization.Execute(new RalraRa.Commands.XMLSerialization.XMLSerializationDirection { Direction = RalraRa.Commands.XMLSerialization.XMLSerializationDirection.DirectionType.Import });
             };
 
         }
@@ -228,10 +228,12 @@ namespace VASCO
             this.cmdChangeCalculationMode.Execute(this.ActivateCalculatonButton.Checked);
             var activateCalculationState = this.ActivateCalculatonButton;
             activateCalculationState.Checked =
-                Globals.ThisAddIn.VascoAddIn.ActiveVascoDocument?.Mode == RalraRa.VascoDocument.ModeType.Calculation;
+                Globals.ThisAddIn.VascoAddIn.ActiveZenmerexDocument?.Mode == RalraRa.VascoDocument.ModeType.CalculationMode;
         }
 
         #region Designer generated code
+
+        private System.ComponentModel.IContainer components = null;
 
         public MainRibbon()
             : base(Globals.Factory.GetRibbonFactory())

@@ -9,6 +9,24 @@ namespace VASCO
 {
     public partial class MainRibbon
     {
+        private RalraRa.Commands.ToggleInternalFlowPushPullCommand cmdInternalFlowPushPull;
+        private RalraRa.Commands.AddVsmShape cmdAddVsmObject;
+        private RalraRa.Commands.AddConnection cmdAddConnection;
+        private RalraRa.Commands.ChangeBufferStencil cmdChangeBufferStencil;
+        private RalraRa.Commands.ActivateCalculationMode cmdChangeCalculationMode;
+        private RalraRa.Commands.PluginMenu cmdPluginMenu;
+        private RalraRa.Commands.PropertiesEdit cmdEditProperties;
+        private RalraRa.Commands.MultiPropertiesEdit cmdMultiEditProperties;
+        private RalraRa.Commands.DataLineEdit cmdDataLineManager;
+        private RalraRa.Commands.GlobalPropertiesOpen cmdGlobalPropertiesFormOpen;
+        private RalraRa.Commands.NewZenmerexDocument cmdNewVascoDocument;
+        private RalraRa.Commands.XMLSerialization xmlSerialization;
+
+        private System.Drawing.Image _calculationOnImage;
+        private System.Drawing.Image _calculationOffImage;
+        private System.Drawing.Image _longFlowImage;
+        private System.Drawing.Image _shortFlowImage;
+
         #region Plugins
 
         private void plugins_Click(object sender, RibbonControlEventArgs e)
@@ -115,8 +133,8 @@ namespace VASCO
         {
             (sender as RibbonToggleButton).Image =
                 (sender as RibbonToggleButton).Checked ?
-                this._shortFlowImage :
-                this._longFlowImage;
+                this._longFlowImage :
+                this._shortFlowImage;
         }
         private void Button_Click_About(object sender, RibbonControlEventArgs e)
         {
