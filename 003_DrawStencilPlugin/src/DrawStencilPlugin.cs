@@ -3,20 +3,13 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.IO;
 using WelnoVex;
-using WelnoVex.BaseObjects;
-using WelnoVex.General;
-using WelnoVex.Model;
 using WelnoVex.Plugin;
 using RalraRa;
 using RalraRa.Config;
-using RalraRa.Utilities;
-using RalraRa.VascoPages;
+using static RalraRa.Utilities;
 using RalraRa.Plugins;
-using MSAccess = Microsoft.Office.Interop.Access;
-using MSExcel = Microsoft.Office.Interop.Excel;
 using MSOffice = Microsoft.Office.Core;
 using MSVisio = Microsoft.Office.Interop.Visio;
-using MSWord = Microsoft.Office.Interop.Word;
 
 namespace DrawStencilPlugin
 {
@@ -43,7 +36,7 @@ namespace DrawStencilPlugin
             //nothing to dispose
         }
 
-        VascoAddIn vascoAddin;
+        ZenmerexAddIn vascoAddin;
 
         public override void Initialize(object VascoPluginParameters)
         {
@@ -69,6 +62,7 @@ namespace DrawStencilPlugin
         }
         public override void Uninitialize()
         {
+            vascoAddin.OnDocumentOpened -= OnDocumentOpened;
             StencilDocuments.UnloadStencil(Namespace);
             this.IsEnabled = false;
         }

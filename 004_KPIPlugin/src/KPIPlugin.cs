@@ -24,7 +24,7 @@ namespace KPIPlugin
 		/// </summary>
 		private string visioShapeKey = "KPIPlugin_Info";
 
-		private VascoAddIn VascoAddIn { get; set; }
+		private ZenmerexAddIn VascoAddIn { get; set; }
 
 		public override string Description => "This plugin adds a KPI on the page.";
 
@@ -65,7 +65,7 @@ namespace KPIPlugin
 
 			if (vascoDocument != null)
 			{
-				if (vascoDocument.Mode == VascoDocument.ModeType.Calculated)
+				if (vascoDocument.Mode == VascoDocument.ModeType.CalculationMode)
 				{
 					OnCalculationsEnabled(vascoDocument.PageController.Model);
 				}
@@ -113,7 +113,7 @@ namespace KPIPlugin
 
 				CalculateProductionWorkers(productionEmployees);
 
-				var totalProductionTime = dynModelProperty.totalProductionTime as PropertyModel<VascoTimeSpan>;
+				var totalProductionTime = dynModelProperty.totalProductionTime as PropertyModel<ZenmerexTimeSpan>;
 
 				calculateTotalProductionTime(totalProductionTime);
 
@@ -157,7 +157,7 @@ namespace KPIPlugin
 		private void CalculateemployeeProductivity(PropertyModel<double> employeeProductivity)
 		{
 			List<PropertyModel> dependsOnModelList = new List<PropertyModel>();
-			var someSpecificProcess = VascoAddIn.ActivePageController.ProcessesEx.Last().First().Model;
+			var someSpecificProcess = VascoAddIn.ActivePageController.ProcessesEx.LastOrDefault()?.First().Model;
 			PropertyModel<List<ShiftModel>> currentShiftModels = (VascoAddIn.ActivePageController.Model as VascoModel).PageShiftModels;
 			dependsOnModelList.Add(currentShiftModels);
 
@@ -357,9 +357,9 @@ namespace KPIPlugin
 		private void CalculateProductionWorkers(PropertyModel<double> totalProductionWorkers)
 		{
 			List<PropertyModel> dependsOnModelList = new List<PropertyModel>();
-			var someSpecificProcess = VascoAddIn.ActivePageController.ProcessesEx.Last().First().Model as ProcessModel;
+			var someSpecificProcess = VascoAddIn.ActivePageController.ProcessesEx.LastOrDefault()?.First().Model as ProcessModel;
 			PropertyModel<List<ShiftModel>> currentShiftModels = (VascoAddIn.ActivePageController.Model as VascoModel).PageShiftModels;
-			dynamic dynProcessPropertyModel = someSpecificProcess.GetPropertiesByNamespace("Vasco");
+			dynamic dynProcessPropertyModel = someSpecificProcess?.GetPropertiesByNamespace("Vasco");
 			dependsOnModelList.Add(currentShiftModels);
 
 			List<PropertyModel<double>> productionProcess = new List<PropertyModel<double>>();
@@ -445,9 +445,9 @@ namespace KPIPlugin
 		private void calculateLogisticWorkers(PropertyModel<double> totalLogisticWorkers)
 		{
 			List<PropertyModel> dependsOnModelList = new List<PropertyModel>();
-			var someSpecificProcess = VascoAddIn.ActivePageController.ProcessesEx.Last().First().Model as ProcessModel;
+			var someSpecificProcess = VascoAddIn.ActivePageController.ProcessesEx.LastOrDefault()?.First().Model as ProcessModel;
 			PropertyModel<List<ShiftModel>> currentShiftModels = (VascoAddIn.ActivePageController.Model as VascoModel).PageShiftModels;
-			dynamic dynProcessPropertyModel = someSpecificProcess.GetPropertiesByNamespace("Vasco");
+			dynamic dynProcessPropertyModel = someSpecificProcess?.GetPropertiesByNamespace("Vasco");
 			dependsOnModelList.Add(currentShiftModels);
 
 			List<PropertyModel<double>> logisticProcess = new List<PropertyModel<double>>();
@@ -533,9 +533,9 @@ namespace KPIPlugin
 		private void caclulateTotalWorkers(PropertyModel<double> totalEmployees)
 		{
 			List<PropertyModel> dependsOnModelList = new List<PropertyModel>();
-			var someSpecificProcess = VascoAddIn.ActivePageController.ProcessesEx.Last().First().Model as ProcessModel;
+			var someSpecificProcess = VascoAddIn.ActivePageController.ProcessesEx.LastOrDefault()?.First().Model as ProcessModel;
 			PropertyModel<List<ShiftModel>> currentShiftModels = (VascoAddIn.ActivePageController.Model as VascoModel).PageShiftModels;
-			dynamic dynProcessPropertyModel = someSpecificProcess.GetPropertiesByNamespace("Vasco");
+			dynamic dynProcessPropertyModel = someSpecificProcess?.GetPropertiesByNamespace("Vasco");
 			dependsOnModelList.Add(currentShiftModels);
 
 			List<PropertyModel<double>> productionProcess = new List<PropertyModel<double>>();
@@ -685,12 +685,12 @@ namespace KPIPlugin
 
 		/// <summary>
 		/// Sums the ProcessTime seconds of every process on the critical path. Buffers and other
-		/// path elements add nothing. The double sum is converted back to VascoTimeSpan for
+		/// path elements add nothing. The double sum is converted back to ZenmerexTimeSpan for
 		/// storage.
 		/// </summary>
-		private void calculateTotalProductionTime(PropertyModel<VascoTimeSpan> totalProductionTime)
+		private void calculateTotalProductionTime(PropertyModel<ZenmerexTimeSpan> totalProductionTime)
 		{
-			List<PropertyModel<VascoTimeSpan>> dependsOnModelList = new List<PropertyModel<VascoTimeSpan>>();
+			List<PropertyModel<ZenmerexTimeSpan>> dependsOnModelList = new List<PropertyModel<ZenmerexTimeSpan>>();
 			dynamic dynModelProperty = Globals.VascoAddIn.ActivePageController.Model.GlobalProperties.GetPropertiesByNamespace("Vasco");
 
 			var criticalPathProperty = dynModelProperty.CriticalPath as PropertyModel<VSMPath>;
@@ -700,7 +700,7 @@ namespace KPIPlugin
 			foreach (ProcessModel processModel in VascoAddIn.ActivePageController.VSM.Processes)
 			{
 				dynamic dynProcessPropertyModel = processModel.GetPropertiesByNamespace("Vasco");
-				var processTime = dynProcessPropertyModel.ProcessTime as PropertyModel<VascoTimeSpan>;
+				var processTime = dynProcessPropertyModel.ProcessTime as PropertyModel<ZenmerexTimeSpan>;
 				dependsOnModelList.Add(processTime);
 			}
 
@@ -714,13 +714,13 @@ namespace KPIPlugin
 					if (path[i] is ProcessModel)
 					{
 						dynamic dynProcessModel = (path[i] as ProcessModel).GetPropertiesByNamespace("Vasco");
-						var processTime = dynProcessModel.ProcessTime as PropertyModel<VascoTimeSpan>;
+						var processTime = dynProcessModel.ProcessTime as PropertyModel<ZenmerexTimeSpan>;
 						// Only the Seconds member is summed, so the total is in the same unit that
 						// GetData reports with " s".
 						sunOfTheProcessTimeOFTheCriticalPath += processTime.Value.Seconds;
 					}
 				}
-				totalProductionTime.CalcSetValue((VascoTimeSpan)sunOfTheProcessTimeOFTheCriticalPath);
+				totalProductionTime.CalcSetValue((ZenmerexTimeSpan)sunOfTheProcessTimeOFTheCriticalPath);
 			}, dependsOnModelList);
 		}
 
@@ -778,7 +778,7 @@ namespace KPIPlugin
 			{
 				globalVasco.Add(flowRate.Name, flowRate);
 			}
-			var totalProductionTime = new PropertyModel<VascoTimeSpan>();
+			var totalProductionTime = new PropertyModel<ZenmerexTimeSpan>();
 			totalProductionTime.Name = "totalProductionTime";
 			if (!globalVasco.ContainsKey(totalProductionTime.Name))
 			{
@@ -815,9 +815,9 @@ namespace KPIPlugin
 				var key = propertyModel.GetType().GetProperty("Name").GetValue(propertyModel).ToString();
 				// Time spans are rendered in a readable form, and their unit goes into a separate
 				// label named key + "Unit".
-				if (propertyModel.GetType() == typeof(PropertyModel<VascoTimeSpan>))
+				if (propertyModel.GetType() == typeof(PropertyModel<ZenmerexTimeSpan>))
 				{
-					var p = propertyModel as PropertyModel<VascoTimeSpan>;
+					var p = propertyModel as PropertyModel<ZenmerexTimeSpan>;
 					string unit = "";
 					text = p.Value.ToHumanString(out unit);
 					Utilities.SetValueOnShapeLabel(shape, key + "Unit", "[" + unit + "]");
@@ -844,49 +844,64 @@ namespace KPIPlugin
 
 			deleteValuesFromActivePage();
 
-			VascoAddIn.ActivePageController.DeleteInfoBox(visioShapeKey);
+			VascoAddIn.ActivePageController?.DeleteInfoBox(visioShapeKey);
 
 			IsEnabled = false;
 		}
 
 		/// <summary>
-		/// Removes the field configuration for the listed KPI names from the page model type's
-		/// config for this namespace.
+		/// Removes the listed KPI properties from the page model's properties of this namespace.
 		/// </summary>
 		private void deleteValuesFromActivePage()
 		{
-			ModelConfig pageConfig = ModelBase.GetConfig(VascoAddIn.ActivePageController.Model.GetType(), Namespace);
+			if (VascoAddIn.ActivePageController == null)
+			{
+				return;
+			}
+			IDictionary<string, object> pageConfig = VascoAddIn.ActivePageController.Model.GetPropertiesByNamespace(Namespace);
 			var total_employees = new PropertyModel<double>();
 			total_employees.Name = "totalEmployees";
-			if (pageConfig.Fields.ContainsKey(total_employees.Name))
+			if (pageConfig.ContainsKey(total_employees.Name))
 			{
-				pageConfig.Fields.Remove(total_employees.Name);
+				pageConfig.Remove(total_employees.Name);
 			}
 			var production_employees = new PropertyModel<double>();
 			production_employees.Name = "productionEmployees";
-			if (pageConfig.Fields.ContainsKey(production_employees.Name))
+			if (pageConfig.ContainsKey(production_employees.Name))
 			{
-				pageConfig.Fields.Remove(production_employees.Name);
+				pageConfig.Remove(production_employees.Name);
 			}
 
 			var logistic_employees = new PropertyModel<double>();
 			logistic_employees.Name = "logisticEmployees";
-			if (pageConfig.Fields.ContainsKey(logistic_employees.Name))
+			if (pageConfig.ContainsKey(logistic_employees.Name))
 			{
-				pageConfig.Fields.Remove(logistic_employees.Name);
+				pageConfig.Remove(logistic_employees.Name);
 			}
 			var flowRate = new PropertyModel<double>();
 			flowRate.Name = "flowRate";
-			if (pageConfig.Fields.ContainsKey(flowRate.Name))
+			if (pageConfig.ContainsKey(flowRate.Name))
 			{
-				pageConfig.Fields.Remove(flowRate.Name);
+				pageConfig.Remove(flowRate.Name);
+			}
+			var totalProductionTime = new PropertyModel<ZenmerexTimeSpan>();
+			totalProductionTime.Name = "totalProductionTime";
+			if (pageConfig.ContainsKey(totalProductionTime.Name))
+			{
+				pageConfig.Remove(totalProductionTime.Name);
+			}
+			var leadTime = new PropertyModel<double>();
+			leadTime.Name = "leadTime";
+			if (pageConfig.ContainsKey(leadTime.Name))
+			{
+				pageConfig.Remove(leadTime.Name);
 			}
 			var employeeProductivity = new PropertyModel<double>();
 			employeeProductivity.Name = "employeeProductivity";
 
-			if (pageConfig.Fields.ContainsKey(employeeProductivity.Name))
+			if (pageConfig.ContainsKey(employeeProductivity.Name))
 			{
-				pageConfig.Fields.Remove(employeeProductivity.Name);
+				pageConfig.Remove(employeeProductivity.Name);
 			}
 		}
 
@@ -902,7 +917,7 @@ namespace KPIPlugin
 			var totalEmployees = p.totalEmployees as PropertyModel<double>;
 			var logisticEmployees = p.logisticEmployees as PropertyModel<double>;
 			var productionEmployees = p.productionEmployees as PropertyModel<double>;
-			var totalProductionTime = p.totalProductionTime as PropertyModel<VascoTimeSpan>;
+			var totalProductionTime = p.totalProductionTime as PropertyModel<ZenmerexTimeSpan>;
 			var leadTime = p.leadTime as PropertyModel<double>;
 			var employeeProductivity = p.employeeProductivity as PropertyModel<double>;
 			data.FlowRate = flowRate.Value;

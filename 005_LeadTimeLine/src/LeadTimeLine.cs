@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Dynamic;
+using System.Linq;
+using WelnoVex.Data;
 using WelnoVex.Graph;
 using WelnoVex.Models;
-using WelnoVex.Service.Logger;
 using RalraRa;
 using RalraRa.Model.DataLines;
 using Microsoft.Office.Interop.Visio;
@@ -15,6 +16,10 @@ namespace LeadTimeLine
 {
     public class LeadTimeLine : DataLine
     {
+        private string timeunit;
+        private double leadTimeFactoryDays;
+        private double totalProcessTime;
+
         public LeadTimeLine(Page page, string nameSpace) : base(page, "VASCO.LeadtimeLine", "Lead Time Line")
         {
             // Both collections start empty, so lookups before they are filled throw and are
@@ -48,6 +53,41 @@ namespace LeadTimeLine
             _registeredHandlers.Add(tempPath, CriticalPath_PropertyChanged);
 
             Path = tempPath.Value;
+        }
+
+        /// <summary>
+        /// Walks the critical path as KPIPlugin's lead time does: each connection carries the largest
+        /// per-part buffer range before its process, each process its process time.
+        /// </summary>
+        protected override void InitData()
+        {
+            SetPath();
+            connectionData = new List<string>();
+            processData = new Dictionary<ProcessModel, string>();
+            leadTimeFactoryDays = 0;
+            totalProcessTime = 0;
+            var wips = new Dictionary<string, double>();
+            foreach (var model in Path ?? new VSMPath())
+            {
+                if (model is ProcessModel process)
+                {
+                    double wip = wips.Values.DefaultIfEmpty(0).Max();
+                    leadTimeFactoryDays += wip;
+                    connectionData.Add(string.Format("{0:0.#} fd", wip));
+                    wips.Clear();
+
+                    dynamic processProperties = process.GetPropertiesByNamespace("Vasco");
+                    double time = (processProperties.ProcessTime as PropertyModel<ZenmerexTimeSpan>).Value.Convert(timeunit);
+                    totalProcessTime += time;
+                    processData[process] = string.Format("{0:0.#} {1}", time, timeunit);
+                }
+                else if (model is BufferModel buffer)
+                {
+                    dynamic bufferProperties = buffer.GetPropertiesByNamespace("Vasco");
+                    string key = (bufferProperties.PartIdentifier as PropertyModel<string>).Value ?? "";
+                    wips[key] = (wips.ContainsKey(key) ? wips[key] : 0) + (bufferProperties.RangeOfBuffer as PropertyModel<double>).Value;
+                }
+            }
         }
 
         /// <summary>
@@ -128,7 +168,7 @@ namespace LeadTimeLine
             dynamicDataSet.VA = new List<string>();
             // Process times are listed in path order, skipping path elements that are not
             // processes.
-            for(int i = 0; i < Path.Count; i++)
+            for(int i = 0; i < Path?.Count; i++)
             {
                 ProcessModel process = Path[i] as ProcessModel;
                 if(process != null)

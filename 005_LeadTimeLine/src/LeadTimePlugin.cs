@@ -14,7 +14,7 @@ namespace LeadTimeLine
     [Export(typeof(VascoPlugin))]
     public class LeadTimePlugin : RalraRaPlugins, System.IDisposable
     {
-        private VascoAddIn vascoAddIn;
+        private ZenmerexAddIn vascoAddIn;
 
         public override string Name { get { return "Lead Time Line Plugin"; } }
 
@@ -53,6 +53,7 @@ namespace LeadTimeLine
             // identity data rather than by reference.
             LeadTimeLine lt = new LeadTimeLine(Globals.Application.ActivePage, Namespace);
             manager.RemoveDataLineFromManager(lt);
+            IsEnabled = false;
         }
 
         /// <summary>

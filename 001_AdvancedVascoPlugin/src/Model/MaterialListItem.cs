@@ -1,5 +1,6 @@
+using WelnoVex.Config;
 using WelnoVex.Models;
-using RalraRa.Globals;
+using static RalraRa.Globals;
 
 namespace AdvancedVascoPlugin.Model
 {
@@ -8,7 +9,30 @@ namespace AdvancedVascoPlugin.Model
     /// </summary>
     public class MaterialListItem : ModelBase
     {
-        
+        private static readonly ModelConfig Config = new ModelConfig(typeof(MaterialListItem), "Advanced_Plugin");
+
+        public MaterialListItem() : this(null)
+        {
+        }
+
+        /// <summary>
+        /// No configuration sheet holds this type, so its five fields are defined here.
+        /// </summary>
+        public MaterialListItem(VascoModel vascoModel) : base(vascoModel)
+        {
+            MaterialId = new PropertyModel<string>(Field("MaterialId", "string")) { Name = "MaterialId", Value = "" };
+            MaterialLabel = new PropertyModel<string>(Field("MaterialLabel", "string")) { Name = "MaterialLabel", Value = "" };
+            TakeRate = new PropertyModel<double>(Field("TakeRate", "double")) { Name = "TakeRate" };
+            Count = new PropertyModel<double>(Field("Count", "double")) { Name = "Count" };
+            Prize = new PropertyModel<double>(Field("Prize", "double")) { Name = "Prize" };
+            InitExpandoFields();
+        }
+
+        private static VsmFieldDefinition Field(string id, string type)
+        {
+            return new VsmFieldDefinition(Config) { Id = id, Type = type, Unit = "", Default = "", LocalC = "", GraphC = "", DefaultC = "", ValueRangeC = "", IsVisible = true };
+        }
+
         /// <summary>
         /// Initialisiert die Expando Felder für Dynamisch hinzugefügte Eigenschaften der hinzugefügten Elemente
         /// </summary>

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using AdvancedVascoPlugin.Model;
 using WelnoVex.Models;
-using RalraRa.Globals;
+using static RalraRa.Globals;
 
 namespace AdvancedVascoPlugin.Views
 {
@@ -61,7 +61,7 @@ namespace AdvancedVascoPlugin.Views
         private void Button_Click_AddNewReferenceValue(object sender, RoutedEventArgs e)
         {
             // This needs an active page, because each new row is built against its model.
-            Model.Value.Add(new MaterialListItem(VascoAddIn.ActivePageController.Model.VascoModel));
+            Model.Value.Add(new MaterialListItem(VascoAddIn.ActivePageController.Model.ZenmerexModel));
             // This forces a refresh for the same reason as in the remove action.
             DataContext = null;
             DataContext = Model.Value;

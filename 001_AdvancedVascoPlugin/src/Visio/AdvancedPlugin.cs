@@ -37,7 +37,7 @@ namespace AdvancedVascoPlugin.Visio
         //Variable for visio shape that is used for add on
         private string visioShapeKey = "AdvancedKPIPlugin_Info";
         private bool configLoaded = false;
-        private VascoAddIn VascoAddIn;
+        private ZenmerexAddIn VascoAddIn;
         private RibbonMenu ribbonMenu;
         private RibbonMenu ribCtrl;
         private RibbonButton importMaterial;
@@ -148,8 +148,6 @@ namespace AdvancedVascoPlugin.Visio
 
             LOG.Debug("Removing model fields...");
 
-            // Removes the KPI fields from the shared VascoModel configuration, not the values held
-            // by the page model.
             DeleteValuesFromActivePage();
 
             LOG.Debug("Deleting info boxes...");
@@ -184,6 +182,7 @@ namespace AdvancedVascoPlugin.Visio
                 importMaterial.Click -= ImportMaterialList;
                 importMaterial = null;
             }
+            ribbonMenu?.Items.Remove(ribCtrl);
             ribCtrl = null;
             // Event handlers are already removed above, so VascoAddIn is not used afterwards.
             VascoAddIn = null;
@@ -201,7 +200,7 @@ namespace AdvancedVascoPlugin.Visio
                 // The plugin entry is looked up by Namespace in the licence XML. A missing or
                 // mismatching entry unregisters the plugin and throws, and Initialize rethrows
                 // this after setting the startup message.
-                XmlElement quickSwitchLicence = (XmlElement)VascoAddIn.Licence.SelectSingleNode("/Licencse/Plugins/Plugin[Namespace=\"" + this.Namespace + "\"]");
+                XmlElement quickSwitchLicence = (XmlElement)VascoAddIn.Licence?.SelectSingleNode("/Licencse/Plugins/Plugin[Namespace=\"" + this.Namespace + "\"]");
                 if (quickSwitchLicence == null || quickSwitchLicence.GetElementsByTagName("Namespace")[0].InnerText != this.Namespace)
                 {
                     LOG.Info("Invalid plugin license " + Namespace);
@@ -241,7 +240,7 @@ namespace AdvancedVascoPlugin.Visio
 
                 // Entering simulation builds the KPI calculations. Any other mode clears all
                 // calculated values of this namespace.
-                if (vascoDoc.Mode == VascoDocument.ModeType.simulation)
+                if (vascoDoc.Mode == VascoDocument.ModeType.CalculationMode)
                 {
                     OnCalculationsEnabled(vascoDoc.PageController.Model);
                 }
@@ -354,6 +353,7 @@ namespace AdvancedVascoPlugin.Visio
                     materialListItem.MaterialId.FieldDefinition = defaultMaterialList.MaterialId.FieldDefinition;
                     materialListItem.MaterialLabel.FieldDefinition = defaultMaterialList.MaterialLabel.FieldDefinition;
                     materialListItem.Prize.FieldDefinition = defaultMaterialList.Prize.FieldDefinition;
+                    materialListItem.Count.FieldDefinition = defaultMaterialList.Count.FieldDefinition;
                     materialListItem.TakeRate.FieldDefinition = defaultMaterialList.TakeRate.FieldDefinition;
                 }
             }
@@ -447,7 +447,6 @@ namespace AdvancedVascoPlugin.Visio
         private void ImportMaterialList(object sender, RibbonControlEventArgs e)
         {
             OpenFileDialog openFileDialog = new OpenFileDialog();
-            Stream fileStream = null;
 
             openFileDialog.InitialDirectory = "c:\\";
             openFileDialog.Filter = "Excel Files|*.xls;*.xlsx;*.xlsm";
@@ -456,14 +455,24 @@ namespace AdvancedVascoPlugin.Visio
 
             DialogResult result = openFileDialog.ShowDialog();
 
+            ImportMaterialList(result == DialogResult.OK ? openFileDialog.OpenFile : (Func<Stream>)null);
+        }
+
+        /// <summary>
+        /// Reads the workbook that openFile opens, if any, into the material lists of the page's
+        /// processes.
+        /// </summary>
+        private void ImportMaterialList(Func<Stream> openFile)
+        {
+            Stream fileStream = null;
             List<MaterialListImportItem> materialList = new List<MaterialListImportItem>(); ;
 
 
-            if (result == DialogResult.OK)
+            if (openFile != null)
             {
                 try
                 {
-                    if ((fileStream = openFileDialog.OpenFile()) != null)
+                    if ((fileStream = openFile()) != null)
                     {
                         using (fileStream)
                         {
@@ -507,7 +516,7 @@ namespace AdvancedVascoPlugin.Visio
             // then empty or partial, so nothing or only the rows read so far get applied.
             foreach (dynamic ps in VascoAddIn.ActivePageController.ProcessesEx)
             {
-                foreach (VascoShape v in ps)
+                foreach (ZenmerexShape v in ps)
                 {
                     var props = v.Model.GetPropertiesByNamespace("Vasco");
                     var ProcessNumber = props.ProcessNumber as PropertyModel<string>;
@@ -591,7 +600,7 @@ namespace AdvancedVascoPlugin.Visio
                 targetProperties.Add(transportDistance.Name, transportDistance);
 
             //Add transport time
-            PropertyModel<VascoTimeSpan> transportTime = new PropertyModel<VascoTimeSpan>();
+            PropertyModel<ZenmerexTimeSpan> transportTime = new PropertyModel<ZenmerexTimeSpan>();
             transportTime.Name = "transportTime";
 
             if (!targetProperties.ContainsKey(transportTime.Name))
@@ -624,56 +633,58 @@ namespace AdvancedVascoPlugin.Visio
         /// </summary>
         private void DeleteValuesFromActivePage()
         {
-            var config = ModelBase.GetConfig(typeof(VascoModel), Namespace);
+            if (VascoAddIn.ActivePageController == null)
+                return;
+            IDictionary<string, object> properties = VascoAddIn.ActivePageController.Model.GetPropertiesByNamespace(Namespace);
 
             //Remove Costs
             PropertyModel<double> costs = new PropertyModel<double>();
             costs.Name = "costs";
 
-            if (config.Fields.ContainsKey(costs.Name))
-                config.Fields.Remove(costs.Name);
+            if (properties.ContainsKey(costs.Name))
+                properties.Remove(costs.Name);
 
             //Remove Buffer Costs
             PropertyModel<double> bufferCosts = new PropertyModel<double>();
             bufferCosts.Name = "bufferCosts";
 
-            if (config.Fields.ContainsKey(bufferCosts.Name))
-                config.Fields.Remove(bufferCosts.Name);
+            if (properties.ContainsKey(bufferCosts.Name))
+                properties.Remove(bufferCosts.Name);
 
             //Remove transport distance
             PropertyModel<double> transportDistance = new PropertyModel<double>();
             transportDistance.Name = "transportDistance";
 
-            if (config.Fields.ContainsKey(transportDistance.Name))
-                config.Fields.Remove(transportDistance.Name);
+            if (properties.ContainsKey(transportDistance.Name))
+                properties.Remove(transportDistance.Name);
 
             //Remove transport time
-            PropertyModel<VascoTimeSpan> transportTime = new PropertyModel<VascoTimeSpan>();
+            PropertyModel<ZenmerexTimeSpan> transportTime = new PropertyModel<ZenmerexTimeSpan>();
             transportTime.Name = "transportTime";
 
-            if (config.Fields.ContainsKey(transportTime.Name))
-                config.Fields.Remove(transportTime.Name);
+            if (properties.ContainsKey(transportTime.Name))
+                properties.Remove(transportTime.Name);
 
             //Remove space ratio
             PropertyModel<double> spaceRatio = new PropertyModel<double>();
             spaceRatio.Name = "spaceRatio";
 
-            if (config.Fields.ContainsKey(spaceRatio.Name))
-                config.Fields.Remove(spaceRatio.Name);
+            if (properties.ContainsKey(spaceRatio.Name))
+                properties.Remove(spaceRatio.Name);
 
             //Remove space production
             PropertyModel<double> spaceProduction = new PropertyModel<double>();
             spaceProduction.Name = "spaceProduction";
 
-            if (config.Fields.ContainsKey(spaceProduction.Name))
-                config.Fields.Remove(spaceProduction.Name);
+            if (properties.ContainsKey(spaceProduction.Name))
+                properties.Remove(spaceProduction.Name);
 
             //Remove space logistics
             PropertyModel<double> spaceLogistics = new PropertyModel<double>();
             spaceLogistics.Name = "spaceLogistics";
 
-            if (config.Fields.ContainsKey(spaceLogistics.Name))
-                config.Fields.Remove(spaceLogistics.Name);
+            if (properties.ContainsKey(spaceLogistics.Name))
+                properties.Remove(spaceLogistics.Name);
         }
 
         /// <summary>
@@ -693,9 +704,9 @@ namespace AdvancedVascoPlugin.Visio
 
                 // Time spans are shown as a readable number plus a separate unit label named by
                 // the property name with "Unit" appended.
-                if (propertyModel.GetType() == typeof(PropertyModel<VascoTimeSpan>))
+                if (propertyModel.GetType() == typeof(PropertyModel<ZenmerexTimeSpan>))
                 {
-                    PropertyModel<VascoTimeSpan> TimeSpanModel = propertyModel as PropertyModel<VascoTimeSpan>;
+                    PropertyModel<ZenmerexTimeSpan> TimeSpanModel = propertyModel as PropertyModel<ZenmerexTimeSpan>;
                     string unit = "";
                     shapeInfo = TimeSpanModel.Value.ToHumanString(out unit);
                     vascoKPIInfoBox.SetValueOnShapeLabel(propertyName, shapeInfo);
@@ -749,7 +760,7 @@ namespace AdvancedVascoPlugin.Visio
                 var transportDistance = targetProperties.transportDistance as PropertyModel<double>;
                 CalculateTransportDistance(transportDistance);
 
-                var transportTime = targetProperties.transportTime as PropertyModel<VascoTimeSpan>;
+                var transportTime = targetProperties.transportTime as PropertyModel<ZenmerexTimeSpan>;
                 CalculateTransportTime(transportTime);
 
                 var spaceRatio = targetProperties.spaceRatio as PropertyModel<double>;
@@ -885,21 +896,21 @@ namespace AdvancedVascoPlugin.Visio
         }
 
         /// <summary>
-        /// Calculates and sets value for PropertyModel&lt;VascoTimeSpan&gt; "Transport Time"
+        /// Calculates and sets value for PropertyModel&lt;ZenmerexTimeSpan&gt; "Transport Time"
         /// </summary>
         /// <param name="transportTime"></param>
-        private void CalculateTransportTime(PropertyModel<VascoTimeSpan> transportTime)
+        private void CalculateTransportTime(PropertyModel<ZenmerexTimeSpan> transportTime)
         {
-            List<PropertyModel<VascoTimeSpan>> totalFlowsOperator = new List<PropertyModel<VascoTimeSpan>>();
-            List<PropertyModel<VascoTimeSpan>> totalFlowsEquipment = new List<PropertyModel<VascoTimeSpan>>();
+            List<PropertyModel<ZenmerexTimeSpan>> totalFlowsOperator = new List<PropertyModel<ZenmerexTimeSpan>>();
+            List<PropertyModel<ZenmerexTimeSpan>> totalFlowsEquipment = new List<PropertyModel<ZenmerexTimeSpan>>();
 
             foreach (var flow in VascoAddIn.ActivePageController.VSM.InternalFlows)
             {
                 var vascoProperties = flow.GetPropertiesByNamespace(Namespace);
-                PropertyModel<VascoTimeSpan> operatorTransportTime = vascoProperties.OperatorTransportTime as PropertyModel<VascoTimeSpan>;
+                PropertyModel<ZenmerexTimeSpan> operatorTransportTime = vascoProperties.OperatorTransportTime as PropertyModel<ZenmerexTimeSpan>;
                 totalFlowsOperator.Add(operatorTransportTime);
 
-                PropertyModel<VascoTimeSpan> equipmentTransportTime = vascoProperties.EquipmentTransportTime as PropertyModel<VascoTimeSpan>;
+                PropertyModel<ZenmerexTimeSpan> equipmentTransportTime = vascoProperties.EquipmentTransportTime as PropertyModel<ZenmerexTimeSpan>;
                 totalFlowsEquipment.Add(equipmentTransportTime);
             }
 
@@ -923,7 +934,7 @@ namespace AdvancedVascoPlugin.Visio
                             transTime = transTime + Math.Max(totalFlowsOperator[i].Value.Seconds, totalFlowsEquipment[i].Value.Seconds);
                         }
 
-                        transportTime.CalcSetValue((VascoTimeSpan)transTime);
+                        transportTime.CalcSetValue((ZenmerexTimeSpan)transTime);
                     }
                 , totalFlowsOperator.Concat(totalFlowsEquipment));
         }
@@ -1052,7 +1063,7 @@ namespace AdvancedVascoPlugin.Visio
             var costs = targetProperties.costs as PropertyModel<double>;
             var bufferCosts = targetProperties.bufferCosts as PropertyModel<double>;
             var transportDistance = targetProperties.transportDistance as PropertyModel<double>;
-            var transportTime = targetProperties.transportTime as PropertyModel<VascoTimeSpan>;
+            var transportTime = targetProperties.transportTime as PropertyModel<ZenmerexTimeSpan>;
             var spaceRatio = targetProperties.spaceRatio as PropertyModel<double>;
             var spaceProduction = targetProperties.spaceProduction as PropertyModel<double>;
             var spaceLogistics = targetProperties.spaceLogistics as PropertyModel<double>;

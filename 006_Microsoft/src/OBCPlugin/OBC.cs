@@ -6,7 +6,7 @@ using RalraRa.Config;
 using RalraRa.Plugins;
 using System.ComponentModel.Composition;
 using Microsoft.Office.Interop.Visio;
-using RalraRa.Utilities;
+using static RalraRa.Utilities;
 using WelnoVex;
 
 namespace OBCPlugin
@@ -18,7 +18,7 @@ namespace OBCPlugin
     [Export(typeof(WelnoVex.Plugin.VascoPlugin))]
     public class OBC : RalraRaPlugins, IDisposable
     {
-        private VascoAddIn vascoAddIn;
+        private ZenmerexAddIn vascoAddIn;
 
         /// <summary>
         /// Key under which the page controller stores and finds the chart frame; the same key is
@@ -93,7 +93,7 @@ namespace OBCPlugin
             vascoAddIn.OnDocumentOpened -= OnDocumentOpened;
             VascoDocument.VascoModeChanged -= VascoDocument_VascoModeChanged;
             obc?.ClearOBC();
-            vascoAddIn.ActivePageController.DeleteInfoBox(visioShapeKey);
+            vascoAddIn.ActivePageController?.DeleteInfoBox(visioShapeKey);
 
             IsEnabled = false;
         }
@@ -106,7 +106,7 @@ namespace OBCPlugin
             var doc = sender as VascoDocument;
             if (doc != null)
             {
-                if (doc.Mode == VascoDocument.ModeType.Modeling)
+                if (doc.Mode == VascoDocument.ModeType.CalculationMode)
                 {
                     OnCalculationsEnabled();
                 }
@@ -151,20 +151,18 @@ namespace OBCPlugin
                 obc.RebuildObc();
             }
 
-            // When no frame existed, frameShape is still the null lookup result here.
-            frameShape.MarkActive();
+            // The frame is looked up again, as RebuildObc adds it when none existed.
+            vascoAddIn.ActivePageController.GetInfoBox(visioShapeKey)?.MarkActive();
         }
 
         private void OnCalculationsEnabled()
         {
-            // obc is only set once a page has been processed, so a mode change before that reaches
-            // a null reference.
-            obc.RebuildObc();
+            obc?.RebuildObc();
         }
 
         private void OnCalculationsDisabled()
         {
-            vascoAddIn.ActivePageController.DeleteInfoBox(visioShapeKey);
+            vascoAddIn.ActivePageController?.DeleteInfoBox(visioShapeKey);
         }
 
         /// <summary>

@@ -6,7 +6,6 @@ using System.Linq;
 using WelnoVex.Graph;
 using WelnoVex.Models;
 using RalraRa;
-using RalraRa.Utilities;
 
 namespace OBCPlugin
 {
@@ -16,7 +15,7 @@ namespace OBCPlugin
     /// </summary>
     public class OBCShape
     {
-        private VascoAddIn vascoAddIn;
+        private ZenmerexAddIn vascoAddIn;
 
         private PropertyModel<VSMPath> criticalPath;
         private List<Shape> obcBars = new List<Shape>();
@@ -31,7 +30,7 @@ namespace OBCPlugin
 
         private string shapeName = "OBC.Bar Chart";
 
-        public OBCShape(string nameSpace, string visioShapeKey, PropertyModel<VSMPath> CriticalPath, VascoAddIn vascoAddIn,  Shape frameShape = null)
+        public OBCShape(string nameSpace, string visioShapeKey, PropertyModel<VSMPath> CriticalPath, ZenmerexAddIn vascoAddIn,  Shape frameShape = null)
         {
             this.vascoAddIn = vascoAddIn;
             criticalPath = CriticalPath;
@@ -95,9 +94,9 @@ namespace OBCPlugin
                     processModelList.Add(processModel);
                     var globalProperties = processModel.GetPropertiesByNamespace("Vasco");
 
-                    var att = globalProperties.ATT as PropertyModel<WelnoVex.Data.VascoTimeSpan>;
-                    var ctt = globalProperties.CTT as PropertyModel<WelnoVex.Data.VascoTimeSpan>;
-                    var cycleTime = globalProperties.CycleTime as PropertyModel<WelnoVex.Data.VascoTimeSpan>;
+                    var att = globalProperties.ATT as PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>;
+                    var ctt = globalProperties.CTT as PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>;
+                    var cycleTime = globalProperties.CycleTime as PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>;
                     var utilisationProces = globalProperties.UtilisationProcess as PropertyModel<double>;
 
                     maxAtt = Math.Max(maxAtt, att.Value.Seconds);
@@ -204,9 +203,9 @@ namespace OBCPlugin
                 locPinX += 0.6;
 
                 var globalProperties = processModel.GetPropertiesByNamespace("Vasco");
-                var cycleTime = globalProperties.CycleTime as PropertyModel<WelnoVex.Data.VascoTimeSpan>;
-                var ctt = globalProperties.CTT as PropertyModel<WelnoVex.Data.VascoTimeSpan>;
-                var att = globalProperties.ATT as PropertyModel<WelnoVex.Data.VascoTimeSpan>;
+                var cycleTime = globalProperties.CycleTime as PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>;
+                var ctt = globalProperties.CTT as PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>;
+                var att = globalProperties.ATT as PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>;
                 var processNumber = globalProperties.ProcessNumber as PropertyModel<string>;
                 var utilisationProces = globalProperties.UtilisationProcess as PropertyModel<double>;
 
@@ -225,13 +224,13 @@ namespace OBCPlugin
 
                 // Values are written as formulas ("=" prefix) so the shape evaluates them as
                 // numbers.
-                obcBars[i]["Prop.YamazumiBarChart_CTT"].SetValue(string.Format("={0}", (ctt.Value.Seconds*100*utilisationProces.Value) / denimator));
-                obcBars[i]["Prop.YamazumiBarChart_APTT"].SetValue(string.Format("={0}", (att.Value.Seconds *100*utilisationProces.Value) / denimator));
+                obcBars[i].CellsU["Prop.YamazumiBarChart_CTT"].SetValue(string.Format("={0}", (ctt.Value.Seconds*100*utilisationProces.Value) / denimator));
+                obcBars[i].CellsU["Prop.YamazumiBarChart_APTT"].SetValue(string.Format("={0}", (att.Value.Seconds *100*utilisationProces.Value) / denimator));
                 // This value is written quoted, so the shape stores it as text.
-                obcBars[i]["Prop.YamazumiBarChart_ProcessAPTT"].SetValue(string.Format("\"{0}\"", att.Value.Seconds * utilisationProces.Value));
-                obcBars[i]["Prop.YamazumiBarChart_VA"].SetValue(string.Format("={0}", (va * 100) / denimator));
-                obcBars[i]["Prop.YamazumiBarChart_NVA"].SetValue(string.Format("={0}", (nva * 100) / denimator));
-                obcBars[i]["Prop.YamazumiBarChart_ProcessID"].SetValue(processNumber.Value);
+                obcBars[i].CellsU["Prop.YamazumiBarChart_ProcessAPTT"].SetValue(string.Format("\"{0}\"", att.Value.Seconds * utilisationProces.Value));
+                obcBars[i].CellsU["Prop.YamazumiBarChart_VA"].SetValue(string.Format("={0}", (va * 100) / denimator));
+                obcBars[i].CellsU["Prop.YamazumiBarChart_NVA"].SetValue(string.Format("={0}", (nva * 100) / denimator));
+                obcBars[i].CellsU["Prop.YamazumiBarChart_ProcessID"].SetValue(processNumber.Value);
 
                 AddObcChangedCallback(cycleTime);
                 AddObcChangedCallback(ctt);

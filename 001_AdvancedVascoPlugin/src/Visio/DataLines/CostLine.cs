@@ -14,6 +14,9 @@ namespace AdvancedVascoPlugin.Visio.DataLines
 {
     public class  CostLine: DataLine
     {
+        private double cumulatedConnectionCosts;
+        private double cumulatedProcessCosts;
+
         public CostLine(Page page, string nameSpace)
             : base(page, "VASCO.CostLine", "Cost Line")
         {
@@ -69,7 +72,7 @@ namespace AdvancedVascoPlugin.Visio.DataLines
 
             cumulatedConnectionCosts = 0.0;
             cumulatedProcessCosts = 0.0;
-            var processedBuffers = new List<VascoShape>();
+            var processedBuffers = new List<ZenmerexShape>();
             foreach (var layer1process in controller.ProcessesEx)
             {
                 var bufferCosts = 0.0;
@@ -172,8 +175,8 @@ namespace AdvancedVascoPlugin.Visio.DataLines
 
         private void CostLineChanged_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            // Cost settings only trigger a recompute and relabel in edit mode.
-            if (Globals.VascoAddIn.ActiveVascoDocument.Mode == VascoDocument.ModeType.Edit)
+            // Cost settings trigger a recompute and relabel of the drawn line, i.e. in calculation mode.
+            if (Globals.VascoAddIn.ActiveZenmerexDocument.Mode == VascoDocument.ModeType.CalculationMode)
             {
                 InitData();
                 ReLabel();

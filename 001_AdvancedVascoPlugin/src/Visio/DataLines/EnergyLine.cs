@@ -2,7 +2,7 @@ using Microsoft.Office.Interop.Visio;
 using WelnoVex.Graph;
 using WelnoVex.Models;
 using RalraRa;
-using RalraRa.Globals;
+using static RalraRa.Globals;
 using RalraRa.Model.DataLines;
 using System;
 using System.Collections.Generic;
@@ -15,6 +15,7 @@ namespace AdvancedVascoPlugin.Visio.DataLines
     public class EnergyLine : DataLine
     {
         private string nameSpace = "";
+        private double totalEnergy;
 
         public EnergyLine(Page page, string nameSpace) : base(page, "VASCO.EnergyLine", "Energy Line")
         {
@@ -55,6 +56,7 @@ namespace AdvancedVascoPlugin.Visio.DataLines
             var controller = VascoAddIn.ActivePageController;
 
             processData = new Dictionary<ProcessModel, string>();
+            totalEnergy = 0;
 
             // Old callbacks go before new ones are registered, so a rebuild does not leave
             // duplicate observers.
@@ -100,7 +102,6 @@ namespace AdvancedVascoPlugin.Visio.DataLines
 
 
                 }
-                // totalEnergy is not reset here, so repeated InitData calls keep adding to it.
                 totalEnergy += powerMax;
                 // Add throws if two chains start with the same process model.
                 processData.Add(curProcess, string.Format("{0} kWh\n", powerMax));

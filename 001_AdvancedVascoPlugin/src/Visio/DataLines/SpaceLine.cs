@@ -15,6 +15,9 @@ namespace AdvancedVascoPlugin.Visio.DataLines
 {
     public class SpaceLine : DataLine
     {
+        private double totalSpaceLogistic;
+        private double totalSpaceProduction;
+
         public SpaceLine(Page page, string nameSpace) : base(page, "VASCO.SpaceLine", "Space Line")
         {
             connectionData = new List<string>();
@@ -38,7 +41,7 @@ namespace AdvancedVascoPlugin.Visio.DataLines
             VSMPath path = new VSMPath {page.VSM.Suppliers.First()};
 
             path.Add(new InternalFlowModel(null));
-            foreach (List<VascoShape> lvs in page.ProcessesEx)
+            foreach (List<ZenmerexShape> lvs in page.ProcessesEx)
             {
                 path.Add(lvs.First().Model);
                 path.Add(new InternalFlowModel(null));
@@ -69,12 +72,12 @@ namespace AdvancedVascoPlugin.Visio.DataLines
             // Prime the enumerator so Current points at the first buffer. The scan below stops
             // when Current is null.
             blockBufferIt.MoveNext();
-            foreach (List<VascoShape> list in page.ProcessesEx)
+            foreach (List<ZenmerexShape> list in page.ProcessesEx)
             {
                 ProcessModel processModel = null;
                 externalSpaceUsage = 0;
                 internalSpaceUsage = 0;
-                foreach (VascoShape vs in list)
+                foreach (ZenmerexShape vs in list)
                 {
                     var pm = vs.Model as ProcessModel;
                     // Only the first shape of a group becomes the process key and triggers the

@@ -7,14 +7,16 @@ using WelnoVex.Data;
 using WelnoVex.Graph;
 using WelnoVex.Models;
 using RalraRa.Model.DataLines;
-using RalraRa.View.InternalFlows.Legend;
-using RalraRa.View.Processes.Legend;
 
 
 namespace AdvancedVascoPlugin.Visio.DataLines
 {
     public class TransportationLine : DataLine
     {
+        private ZenmerexTimeSpan totalDuration;
+        private double totalDistance;
+        private string timeunit;
+
         public TransportationLine(Page page, String nameSpace) : base(page, "VASCO.TransportationLine", "Transportation Line")
         {
             connectionData = new List<String>();
@@ -44,7 +46,7 @@ namespace AdvancedVascoPlugin.Visio.DataLines
             SetPath();
             this.lineStyle = LineStyle.TransportLineStyle;
             double length = 0;
-            VascoTimeSpan time = 0;
+            ZenmerexTimeSpan time = 0;
             totalDistance = 0;
             totalDuration = 0;
             // Observers are dropped before the walk re-registers them, so a rebuild does not stack
@@ -89,8 +91,8 @@ namespace AdvancedVascoPlugin.Visio.DataLines
                     lastWasInternal = true;
                     InternalFlowModel internalFlow = Path[r] as InternalFlowModel;
                     var p = internalFlow.GetPropertiesByNamespace(nameSpace);
-                    var propTime = p.EquipmentTransportTime as PropertyModel<VascoTimeSpan>;
-                    var propIntTime = p.OperatorTransportTime as PropertyModel<VascoTimeSpan>;
+                    var propTime = p.EquipmentTransportTime as PropertyModel<ZenmerexTimeSpan>;
+                    var propIntTime = p.OperatorTransportTime as PropertyModel<ZenmerexTimeSpan>;
                     var propLength = p.EquipmentTransportDistance as PropertyModel<double>;
                     var propIntLength = p.OperatorTransportDistance as PropertyModel<double>;
 

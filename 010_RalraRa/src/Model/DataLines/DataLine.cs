@@ -28,7 +28,11 @@ namespace RalraRa.Model.DataLines
             Input = Normal,
             End = Normal,
             Outbound = Normal,
-            Process = Normal
+            Process = Normal,
+            Carbon = Normal,
+            Right = Normal,
+            Normed = Normal,
+            InvisbleCycle = InvisibleTop
         }
 
         /// <summary>
