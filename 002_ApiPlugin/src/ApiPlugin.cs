@@ -32,7 +32,7 @@ namespace ApiPlugin
         public static int ServiceHostPort
         {
             get { return serviceHostPort; }
-            set { serviceHostPort = value; Start(); }
+            set { serviceHostPort = value; }
         }
 
         public static void Start()
@@ -341,7 +341,7 @@ namespace ApiPlugin.Commands
             var vs = pageController.ProcessesEx.Last().First();
 
             // get all customers
-            List<VascoShape> customers = pageController.GetShapes<CustomerModel>();
+            List<ZenmerexShape> customers = pageController.GetShapes<CustomerModel>();
 
             // compute the distance
             double space = 0.1;
@@ -355,7 +355,7 @@ namespace ApiPlugin.Commands
                 pos += space;
 
                 // set the new position
-                customer.Shape.SetPinX(pos, "inch");
+                customer.Shape.SetPinX(pos + customer.Shape.LocPinX("inch"), "inch");
 
                 pos += customer.Shape.Width("inch");
 
@@ -421,7 +421,7 @@ namespace ApiPlugin.Commands
                 return;
             }
 
-            var prop = model.GetPropertiesByNamespace(param.Namespace)[param.Property] as PropertyModel;
+            var prop = ((IDictionary<string, object>)model.GetPropertiesByNamespace(param.Namespace))[param.Property] as PropertyModel;
             var type = prop.PropType;
             
             var value = param.Value;
@@ -436,9 +436,9 @@ namespace ApiPlugin.Commands
                     prop.SetObjValue(dValue);
                 }
             }
-            else if (type == typeof(VascoTimeSpan))
+            else if (type == typeof(ZenmerexTimeSpan))
             {
-                if (VascoTimeSpan.ParseFromString(value, out VascoTimeSpan time, "s"))
+                if (ZenmerexTimeSpan.ParseFromString(value, out ZenmerexTimeSpan time, "s"))
                 {
                     prop.SetObjValue(time);
                 }

@@ -60,7 +60,7 @@ namespace ApiPlugin
                 // the command leaving the created shape as the only or first selected item. Visio
                 // collections start at index 1.
                 Visio.Shape shape = Globals.Application.ActiveWindow.Selection[1];
-                VascoShape newShape = Globals.VascoAddIn.ActivePageController.GetVascoShape(shape.Name);
+                ZenmerexShape newShape = Globals.VascoAddIn.ActivePageController.GetVascoShape(shape.Name);
                 newShape.Model.GetPropertiesByNamespace("Vasco");
                 // Name and Id are both the Visio shape name, so a client can pass either back as a
                 // shape id.
@@ -108,7 +108,7 @@ namespace ApiPlugin
             {
                 LongFlowConnection = false,
                 ModelType = modelType.AssemblyQualifiedName,
-                Position = RalraRa.Commands.AddVsmShape.AddVsmShapeCommandParameter.PositionType.After,
+                Position = RalraRa.Commands.AddVsmShape.AddVsmShapeCommandParameter.PositionType.Serial,
                 StencilName = stencil
             };
             // The new shape is placed after shapeId. It is read back from the selection, as in
@@ -118,7 +118,7 @@ namespace ApiPlugin
             if (wait.WaitOne(10000))
             {
                 Visio.Shape shape = Globals.Application.ActiveWindow.Selection[1];
-                VascoShape vascoShape = Globals.VascoAddIn.ActivePageController.GetVascoShape(shape.Name);
+                ZenmerexShape vascoShape = Globals.VascoAddIn.ActivePageController.GetVascoShape(shape.Name);
                 var pp = vascoShape.Model.GetPropertiesByNamespace("Vasco");
                 return new VascoItemInfo() { Name = shape.Name, Id = shape.Name.ToString() };
             }
@@ -357,7 +357,7 @@ namespace ApiPlugin
         public Stream GetDataLines()
         {
             // A missing document and a document outside calculation mode both produce 503.
-            if (ThisPlugin.VascoAddIn.ActiveVascoDocument == null || ThisPlugin.VascoAddIn.ActiveVascoDocument.Mode != VascoDocument.ModeType.Calculation)
+            if (ThisPlugin.VascoAddIn.ActiveZenmerexDocument == null || ThisPlugin.VascoAddIn.ActiveZenmerexDocument.Mode != VascoDocument.ModeType.CalculationMode)
             {
                 throw new WebFaultException<string>("CalculationMode is not activated on the active VASCO document!", HttpStatusCode.ServiceUnavailable);
             }
@@ -394,7 +394,7 @@ namespace ApiPlugin
                 throw new WebFaultException<string>($"Plugin with name '{pluginName}' not found!", HttpStatusCode.NotFound);
             }
 
-            if (ThisPlugin.VascoAddIn.ActiveVascoDocument == null || ThisPlugin.VascoAddIn.ActiveVascoDocument.Mode != VascoDocument.ModeType.Calculation)
+            if (ThisPlugin.VascoAddIn.ActiveZenmerexDocument == null || ThisPlugin.VascoAddIn.ActiveZenmerexDocument.Mode != VascoDocument.ModeType.CalculationMode)
             {
                 throw new WebFaultException<string>("CalculationMode is not activated on the active VASCO document!", HttpStatusCode.ServiceUnavailable);
             }
