@@ -31,7 +31,7 @@ namespace SustainabilityPlugin.Visio
     [Export(typeof(VascoPlugin))]
     public class SustainabilityPlugin : RalraRaPlugins, IDisposable
     {
-        private VascoAddIn vascoAddIn;
+        private ZenmerexAddIn vascoAddIn;
 
         private RibbonMenu ribbon;
         
@@ -74,12 +74,11 @@ namespace SustainabilityPlugin.Visio
                 // AddKPI take their field lists from ModelBase.GetConfig, which depends on the
                 // loaded definitions.
                 LoadConfig();
-                // With no page open at start-up, the fields are added later by OnDocumentOpened.
-                // That handler keeps running as long as initialized is false.
+                // With no page open at start-up, the fields are added later by OnDocumentOpened,
+                // which also gives them to every document opened afterwards.
                 if (vascoAddIn.ActivePageController != null)
                 {
                     AddFieldsToCurrentPage(vascoAddIn.ActivePageController);
-                    initialized = true;
                 }
 
                 // Subscribe only after the existing models have been handled. Models already on
@@ -125,7 +124,7 @@ namespace SustainabilityPlugin.Visio
                 // The licence document is queried for the plugin node whose Namespace child equals
                 // this plugin's Namespace. The path is matched literally against the licence XML,
                 // so it must keep the same element names as that document.
-                var pluginLic = (XmlElement)vascoAddIn.Licence.SelectSingleNode($"/Licencse/Plugins/Plugin[Namespace=\"{Namespace}\"]");
+                var pluginLic = (XmlElement)vascoAddIn.Licence?.SelectSingleNode($"/Licencse/Plugins/Plugin[Namespace=\"{Namespace}\"]");
                 if (pluginLic == null)
                 {
                     // With no licence entry, the local data file is read with an empty hash. If
@@ -338,6 +337,7 @@ namespace SustainabilityPlugin.Visio
             vascoAddIn.OnPropertiesFormOpen -= OnPropertiesFormOpen;
             vascoAddIn.OnDocumentOpened -= OnDocumentOpened;
             vascoAddIn.OnGlobalPropertiesFormOpen -= OnGlobalPropertiesFormOpen;
+            ModelBase.ModelBaseCreated -= OnModelBaseCreated;
             var dataLineManager = DataLineManager.Instance;
             // Fresh line instances for the active page and namespace are handed to the manager for
             // removal. These are the same three line types, in the same order, that
@@ -350,11 +350,9 @@ namespace SustainabilityPlugin.Visio
 
             var dataLine3 = new SustainCostLine(Globals.Application.ActivePage, Namespace);
             dataLineManager.RemoveDataLineFromManager(dataLine3);
-            // Clearing initialized lets OnDocumentOpened add fields again, but only after the
-            // handlers have been re-subscribed.
+            ribbon?.Items.Remove(ribCtrl);
             ribbon = null;
             vascoAddIn = null;
-            initialized = false;
             IsEnabled = false;
         }
 
@@ -367,22 +365,18 @@ namespace SustainabilityPlugin.Visio
 
         internal void OnDocumentOpened(object sender, OnDocumentOpenedArgs args)
         {
-            // initialized is set only in Initialize. Each document opened while it is false
-            // therefore runs AddFieldsToCurrentPage again.
-            if (!initialized)
+            // Each document opened gets its own page model, so each one gets the fields.
+            try
             {
-                try
-                {
-                    AddFieldsToCurrentPage(vascoAddIn.ActivePageController);
-                }
-                catch (CalculationException x) when (!x.Handled)
-                {
-                    MessageBox.Show("Calculation failed!", Name);
-                }
-                catch (Exception x)
-                {
-                    LOG.Info(x.ToString());
-                }
+                AddFieldsToCurrentPage(vascoAddIn.ActivePageController);
+            }
+            catch (CalculationException x) when (!x.Handled)
+            {
+                MessageBox.Show("Calculation failed!", Name);
+            }
+            catch (Exception x)
+            {
+                LOG.Info(x.ToString());
             }
         }
 
@@ -431,10 +425,8 @@ namespace SustainabilityPlugin.Visio
 
         private void AddKPI(PageController activePageController)
         {
-            // This reads through Model.VascoModel.GlobalProperties, while sustainKPI and
-            // OnGlobalPropertiesFormOpen read through Model.GlobalProperties.
             var globalProperties =
-                activePageController.Model.VascoModel.GlobalProperties.GetPropertiesByNamespace(Namespace);
+                activePageController.Model.GlobalProperties.GetPropertiesByNamespace(Namespace);
 
 
             // Each call replaces the CDE and KPI property models with new, empty ones. Values
@@ -890,12 +882,6 @@ namespace SustainabilityPlugin.Visio
             }
         }
         
-        /// <summary>
-        /// True once the page fields have been added from Initialize. While it is false,
-        /// OnDocumentOpened adds them.
-        /// </summary>
-        private bool initialized;
-
         /// <summary>
         /// True only after a licensed config has been fully read and the spreadsheet definitions
         /// have been added.

@@ -1,7 +1,5 @@
 using System.Xml.Serialization;
 using WelnoVex.Models;
-using WelnoVex.Models.PropertyTypes;
-using WelnoVex.Models.Save;
 
 namespace SustainabilityPlugin.Core.Models
 {

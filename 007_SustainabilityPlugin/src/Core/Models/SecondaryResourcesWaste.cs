@@ -1,6 +1,4 @@
 using WelnoVex.Models;
-using WelnoVex.Models.PropertyTypes;
-using WelnoVex.Models.Save;
 
 namespace SustainabilityPlugin.Core.Models
 {

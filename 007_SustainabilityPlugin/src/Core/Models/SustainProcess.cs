@@ -1,5 +1,4 @@
 using WelnoVex.Models;
-using WelnoVex.Models.PropertyTypes;
 
 namespace SustainabilityPlugin.Core.Models
 {

@@ -4,11 +4,9 @@ using System.Collections.Generic;
 using System.Linq;
 using WelnoVex.Graph;
 using WelnoVex.Models;
-using WelnoVex.Models.PropertyTypes;
 using RalraRa;
 using RalraRa.Model.DataLines;
 using RalraRa.Shapes;
-using RalraRa.Utils;
 using VISIO = Microsoft.Office.Interop.Visio;
 
 namespace SustainabilityPlugin.Visio.DataLines
@@ -24,6 +22,8 @@ namespace SustainabilityPlugin.Visio.DataLines
     /// </summary>
     private Dictionary<ProcessModel, string> processData = new Dictionary<ProcessModel, string>();
     private string nameSpace = "";
+    private double cumulatedTDisp;
+    private double cumulatedDisp;
 
     public DisposalLine(VISIO.Page page, string nameSpace)
         : base(page, "VASCO.DisposalLine", "Disposal Line")
@@ -105,8 +105,8 @@ namespace SustainabilityPlugin.Visio.DataLines
             // give csum 3.5.
             csum += disposalModel.Value;
             // Any change to a disposal value triggers a recompute; the callback is tied to the
-            // current shape's process.
-            AddProcessChangedCallback(disposalModel, processModel);            
+            // branch's process, under which its sink is drawn.
+            AddProcessChangedCallback(disposalModel, process);            
           }
         }
         // Both totals get the same sum, so T-DISP and DISP always match.

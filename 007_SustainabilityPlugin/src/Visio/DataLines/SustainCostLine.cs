@@ -15,6 +15,9 @@ namespace SustainabilityPlugin.Visio.DataLines
 {
     public class SustainCostLine : DataLine
     {
+        private double costOk;
+        private double ratio;
+
         public SustainCostLine(Microsoft.Office.Interop.Visio.Page page, string nameSpace) : base(page, "VASCO.SustainCostLine", "Sustain Costs Line")
         {
             processData = new Dictionary<ProcessModel, string>();
@@ -89,8 +92,8 @@ namespace SustainabilityPlugin.Visio.DataLines
                     eurOkSum += sumok.Value;
                     // Both sum properties get a callback, so a change to either one triggers a
                     // refresh of this line.
-                    AddProcessChangedCallback(sum, processModel);
-                    AddProcessChangedCallback(sumok, processModel);
+                    AddProcessChangedCallback(sum, process.First().Model);
+                    AddProcessChangedCallback(sumok, process.First().Model);
                 }
                 // ReSharper disable once StringLiteralTypo
                 processData[process.First().Model as ProcessModel] =

@@ -1,5 +1,4 @@
 using SustainabilityPlugin.Core.Models.KPI;
-using SustainabilityPlugin.Visio.Options;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -15,6 +14,12 @@ namespace SustainabilityPlugin.Visio.DataLines
 {
     public class SustainEnergyLine : DataLine
     {
+        private Dictionary<ProcessModel, string> processStairData;
+        private Dictionary<ProcessModel, string> processCycleData;
+        private Dictionary<ProcessModel, string> processInvisibleCycleData;
+        private double sumKWH;
+        private double sumCDE;
+
         /// <summary>
         ///   contains information for initializing the KPIs and more
         /// </summary>
@@ -74,9 +79,8 @@ namespace SustainabilityPlugin.Visio.DataLines
         /// <param name="e"></param>
         private void SustainEnergyChanged_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // Data is rebuilt and relabelled only in Normal mode. Changes made in other document
-            // modes leave the labels as they are until the next change in Normal mode.
-            if (Globals.VascoAddIn.ActiveVascoDocument.Mode == VascoDocument.ModeType.Normal)
+            // Data is rebuilt and relabelled only while the line is drawn, i.e. in calculation mode.
+            if (Globals.VascoAddIn.ActiveZenmerexDocument.Mode == VascoDocument.ModeType.CalculationMode)
             {
                 InitData();
                 ReLabel();
@@ -100,7 +104,7 @@ namespace SustainabilityPlugin.Visio.DataLines
 
             UnregisterObservers();
 
-            var usesBuffers = new List<VascoShape>();
+            var usesBuffers = new List<ZenmerexShape>();
 
             // Each group of shapes in ProcessesEx yields one data point. Its text is keyed by the
             // first shape's model, while the sums cover every shape in the group.

@@ -12,10 +12,6 @@ namespace SustainabilityPlugin.Wpf.Controls
     /// </summary>
     public partial class SustainabilityKPI : UserControl
     {
-        /// <summary>
-        /// The constructor writes the namespace into Name rather than into this field, so the field
-        /// stays "" for the config lookup below.
-        /// </summary>
         private string nameSpace = "";
         /// <summary>
         /// The KPI properties are dynamic, so a member missing from them fails only at run time.
@@ -26,7 +22,7 @@ namespace SustainabilityPlugin.Wpf.Controls
         {
             this.InitializeComponent();
             this.sustainProperties = sustainProperties;
-            this.Name = nameSpace;
+            this.nameSpace = nameSpace;
             
         }
 

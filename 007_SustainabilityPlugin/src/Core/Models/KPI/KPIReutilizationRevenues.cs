@@ -1,6 +1,5 @@
 using System.Linq;
 using WelnoVex.Models;
-using WelnoVex.Models.PropertyTypes;
 
 namespace SustainabilityPlugin.Core.Models.KPI
 {
