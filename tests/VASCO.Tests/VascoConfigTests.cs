@@ -22,19 +22,39 @@ namespace VASCO.Tests
 
         private static string Sha256(byte[] data) => string.Concat(new SHA256Managed().ComputeHash(data).Select(b => b.ToString("x2")));
 
-        public VascoConfigTests()
+        /// <summary>
+        /// Runs a test in a domain of its own whose core fields come from the workbook, as at the
+        /// start, so that the pages of other tests keep theirs.
+        /// </summary>
+        private static void Load()
         {
-            // The formulas' "using QuickGraph" is found among the loaded assemblies, since xunit
-            // shadow-copies each assembly to a folder of its own.
-            Assert.NotNull(typeof(VsmGraph).BaseType);
             Assert.True(Configuration.Instance.Read(Workbook, Sha256(File.ReadAllBytes(Workbook)), "Vasco", true));
             ModelBase.recompileNameSpace("Vasco");
+        }
+
+        private static void Isolated(CrossAppDomainDelegate test)
+        {
+            var setup = AppDomain.CurrentDomain.SetupInformation;
+            setup.ApplicationBase = Path.GetDirectoryName(new Uri(typeof(VascoConfigTests).Assembly.CodeBase).LocalPath);
+            setup.ShadowCopyFiles = "false";
+            var domain = AppDomain.CreateDomain("VascoConfig", null, setup);
+            try
+            {
+                domain.DoCallBack(Load);
+                domain.DoCallBack(test);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
         }
 
         private static dynamic F(ModelBase model) => model.GetPropertiesByNamespace("Vasco");
 
         [Fact]
-        public void ShippedWorkbookLoadsAndCompiles()
+        public void ShippedWorkbookLoadsAndCompiles() => Isolated(ShippedWorkbookLoadsAndCompilesInDomain);
+
+        private static void ShippedWorkbookLoadsAndCompilesInDomain()
         {
             Assert.NotNull(ModelBase.getAssemblyForNameSpace("Vasco"));
             foreach (var type in ModelBase.GetConfigTypes())
@@ -47,7 +67,9 @@ namespace VASCO.Tests
         }
 
         [Fact]
-        public void NewModelsHaveTheFieldsTheCodeReadsWithTheirDefaults()
+        public void NewModelsHaveTheFieldsTheCodeReadsWithTheirDefaults() => Isolated(NewModelsHaveTheFieldsTheCodeReadsWithTheirDefaultsInDomain);
+
+        private static void NewModelsHaveTheFieldsTheCodeReadsWithTheirDefaultsInDomain()
         {
             var vm = new PageModel();
             var models = new ModelBase[] { new ProcessModel(vm), new BufferModel(vm), new InternalFlowModel(vm), new ExternalFlowModel(vm),
@@ -79,7 +101,9 @@ namespace VASCO.Tests
         /// S -> E1 -> P1 -> I1 -> B1, then B1 -> I2 -> P2 -> E2 -> C and B1 -> I3 -> P3 -> E3 -> C, half the parts each way.
         /// </summary>
         [Fact]
-        public void CalculationModeComputesFromTheInputs()
+        public void CalculationModeComputesFromTheInputs() => Isolated(CalculationModeComputesFromTheInputsInDomain);
+
+        private static void CalculationModeComputesFromTheInputsInDomain()
         {
             var vm = new PageModel();
             var nodes = new Dictionary<string, ModelBase>();
@@ -133,7 +157,9 @@ namespace VASCO.Tests
         }
 
         [Fact]
-        public void AChangedByteIsRefusedByTheOldHash()
+        public void AChangedByteIsRefusedByTheOldHash() => Isolated(AChangedByteIsRefusedByTheOldHashInDomain);
+
+        private static void AChangedByteIsRefusedByTheOldHashInDomain()
         {
             var bytes = File.ReadAllBytes(Workbook);
             string hash = Sha256(bytes);
