@@ -93,6 +93,8 @@ namespace VASCO.Plugins
                         {
                             LoadErrors.Add(String.Format("Error loading '{0}': {1}", currentFileName, exSub.Message));
                         }
+                        // The types of the file that did load still offer their exports.
+                        this.Catalog.Catalogs.Add(new TypeCatalog(ex.Types.Where(t => t != null)));
                     }
                     catch (Exception ex)
                     {
