@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using System.Reflection;
+using WelnoVex.Models;
+using WelviDor.Config;
+using WelviDor.ViewModels;
+using Xunit;
+
+namespace VASCO.Tests
+{
+    public class WelviDorTests
+    {
+        [Fact]
+        public void ViewModelShowsAConfiguredFieldAndWritesEditsBack()
+        {
+            const string ns = "View_Test";
+            TestConfig.Core();
+            var config = ModelBase.GetConfig(typeof(SupplierModel), ns);
+            config.Fields["Lead"] = new VsmFieldDefinition(config)
+            {
+                Id = "Lead", Type = "double", Default = "3", Unit = "d", LocalC = "", GraphC = "", DefaultC = "", ValueRangeC = "", IsVisible = true,
+                Databox = new DataBoxFieldDefinition(), PropertyForm = new PropertyDialogFieldDefinition { Label = "Lead time", Category = "Times", Format = "0.0" }
+            };
+            var supplier = new SupplierModel(new VascoModel());
+            var viewModel = new ViewModelBase(supplier);
+            viewModel.RebindModel(ns);
+
+            // The grid's descriptors name the WPF editor, which Mono lacks, so the entry is read
+            // from the view model's members.
+            var members = (Dictionary<string, PropertyViewModel>)typeof(DynamicViewModel)
+                .GetField("members", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(viewModel.GetPropertiesByNamespace(ns));
+            var lead = members["Lead"];
+            Assert.Equal("Lead time", lead.Label);
+            Assert.Equal("Times", lead.Category);
+            Assert.Equal("d", lead.Unit);
+            Assert.Equal(3.0, lead.Value);
+
+            lead.Value = 4.5;
+            Assert.Equal(4.5, ((dynamic)supplier.GetPropertiesByNamespace(ns)).Lead.Value);
+        }
+    }
+}
