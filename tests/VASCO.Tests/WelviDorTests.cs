@@ -14,14 +14,14 @@ namespace VASCO.Tests
         {
             const string ns = "View_Test";
             TestConfig.Core();
-            var config = ModelBase.GetConfig(typeof(SupplierModel), ns);
+            var config = ModelBase.GetConfig(typeof(CostsModel), ns);
             config.Fields["Lead"] = new VsmFieldDefinition(config)
             {
                 Id = "Lead", Type = "double", Default = "3", Unit = "d", LocalC = "", GraphC = "", DefaultC = "", ValueRangeC = "", IsVisible = true,
                 Databox = new DataBoxFieldDefinition(), PropertyForm = new PropertyDialogFieldDefinition { Label = "Lead time", Category = "Times", Format = "0.0" }
             };
-            var supplier = new SupplierModel(new VascoModel());
-            var viewModel = new ViewModelBase(supplier);
+            var costs = new CostsModel(new VascoModel());
+            var viewModel = new ViewModelBase(costs);
             viewModel.RebindModel(ns);
 
             // The grid's descriptors name the WPF editor, which Mono lacks, so the entry is read
@@ -35,7 +35,7 @@ namespace VASCO.Tests
             Assert.Equal(3.0, lead.Value);
 
             lead.Value = 4.5;
-            Assert.Equal(4.5, ((dynamic)supplier.GetPropertiesByNamespace(ns)).Lead.Value);
+            Assert.Equal(4.5, ((dynamic)costs.GetPropertiesByNamespace(ns)).Lead.Value);
         }
     }
 }
