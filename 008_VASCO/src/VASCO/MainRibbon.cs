@@ -53,33 +53,7 @@ namespace VASCO
                 {
                     if (vascoPlugin.LoadOnStartup)
                     {
-                        try
-                        {
-                            vascoPlugin.Initialize(new RalraRa.Plugins.VascoPluginVisioParameters
-                            {
-                                factory = Globals.Factory,
-                                vascoAddIn = Globals.ThisAddIn.VascoAddIn,
-                                pluginMenu = this.getPluginMenu()
-                            });
-                            // Raised only after Initialize succeeds, so listeners see the new
-                            // plugin's namespaces.
-                            RalraRa.Globals.ActiveNamespacesChanged?.Invoke(this, EventArgs.Empty);
-
-                            // set saved enable state
-                            Utilities.WriteRegistryKey(vascoPlugin.Name, 1);
-                        }
-                        catch (WelnoVex.Plugin.PluginLicenseException)
-                        {
-                            WelnoVex.LOG.Info("...invalid license " + plugin.Name + "!");
-                        }
-                        catch (Exception ex)
-                        {
-                            WelnoVex.LOG.Error("...could not load plugin " + plugin.Name, ex);
-                        }
-                        finally
-                        {
-                            WelnoVex.LOG.Info($"...plugin '{plugin.Name}' loaded!");
-                        }
+                        InitializePlugin(vascoPlugin);
                     }
                     else
                     {
@@ -107,6 +81,40 @@ namespace VASCO
                     }
                 }
 
+            }
+        }
+
+        /// <summary>
+        /// Loads a plug-in and records in the registry that it is loaded on start-up.
+        /// </summary>
+        internal void InitializePlugin(RalraRa.Plugins.RalraRaPlugins vascoPlugin)
+        {
+            try
+            {
+                vascoPlugin.Initialize(new RalraRa.Plugins.VascoPluginVisioParameters
+                {
+                    factory = Globals.Factory,
+                    vascoAddIn = Globals.ThisAddIn.VascoAddIn,
+                    pluginMenu = this.getPluginMenu()
+                });
+                // Raised only after Initialize succeeds, so listeners see the new
+                // plugin's namespaces.
+                RalraRa.Globals.ActiveNamespacesChanged?.Invoke(this, EventArgs.Empty);
+
+                // set saved enable state
+                Utilities.WriteRegistryKey(vascoPlugin.Name, 1);
+            }
+            catch (WelnoVex.Plugin.PluginLicenseException)
+            {
+                WelnoVex.LOG.Info("...invalid license " + vascoPlugin.Name + "!");
+            }
+            catch (Exception ex)
+            {
+                WelnoVex.LOG.Error("...could not load plugin " + vascoPlugin.Name, ex);
+            }
+            finally
+            {
+                WelnoVex.LOG.Info($"...plugin '{vascoPlugin.Name}' loaded!");
             }
         }
         #endregion

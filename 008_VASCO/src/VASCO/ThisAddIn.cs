@@ -55,25 +55,7 @@ namespace VASCO
                 if (Utilities.ReadRegistryKey(plugin.Name) == null)
                     continue;
                 plugin.LoadOnStartup = true;
-                try
-                {
-                    plugin.Initialize(new VascoPluginVisioParameters
-                    {
-                        factory = Globals.Factory,
-                        vascoAddIn = VascoAddIn,
-                        pluginMenu = Globals.Ribbons.MainRibbon.getPluginMenu()
-                    });
-                    RalraRa.Globals.ActiveNamespacesChanged?.Invoke(this, EventArgs.Empty);
-                    LOG.Info($"...plugin '{plugin.Name}' loaded!");
-                }
-                catch (PluginLicenseException)
-                {
-                    LOG.Info("...invalid license " + plugin.Name + "!");
-                }
-                catch (Exception ex)
-                {
-                    LOG.Error("...could not load plugin " + plugin.Name, ex);
-                }
+                Globals.Ribbons.MainRibbon.InitializePlugin(plugin);
             }
 
             VascoAddIn.IsInitialized = true;
