@@ -15,7 +15,7 @@ namespace CSScriptLibrary
 
     public class Settings
     {
-        public List<string> SearchDirs { get; } = new List<string>();
+        internal List<string> SearchDirs { get; } = new List<string>();
 
         public void AddSearchDir(string dir)
         {

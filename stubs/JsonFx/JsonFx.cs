@@ -1,5 +1,5 @@
 // Stand-in for JsonFx: JsonWriter writes objects as JSON and JsonReader reads JSON into
-// ExpandoObjects and lists, both handing on to Newtonsoft.Json.
+// ExpandoObjects and arrays, both handing on to Newtonsoft.Json.
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
@@ -16,7 +16,7 @@ namespace JsonFx.Serialization
     public class DataWriterSettings
     {
         public DataWriterSettings(IResolverStrategy resolverStrategy) { ResolverStrategy = resolverStrategy; }
-        public IResolverStrategy ResolverStrategy { get; }
+        internal IResolverStrategy ResolverStrategy { get; }
     }
 }
 

@@ -37,7 +37,7 @@ namespace SwaggerWcf.Attributes
         public string Description { get; }
     }
 
-    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Class)]
+    [AttributeUsage(AttributeTargets.Method)]
     public class SwaggerWcfHiddenAttribute : Attribute
     {
     }

@@ -19,13 +19,8 @@ namespace SwaggerWcf.Models
 {
     public class Info
     {
-        public string Title { get; set; }
         public string Version { get; set; }
         public string Description { get; set; }
-    }
-
-    public class SecurityDefinitions : Dictionary<string, object>
-    {
     }
 }
 
@@ -42,13 +37,11 @@ namespace SwaggerWcf
     public class SwaggerWcfEndpoint : ISwaggerWcfEndpoint
     {
         private static Info info = new Info();
-        private static SecurityDefinitions securityDefinitions;
         private static string basePath;
 
-        public static void Configure(Info info, SecurityDefinitions securityDefinitions = null, string basePath = null)
+        public static void Configure(Info info, object securityDefinitions = null, string basePath = null)
         {
             SwaggerWcfEndpoint.info = info ?? new Info();
-            SwaggerWcfEndpoint.securityDefinitions = securityDefinitions;
             SwaggerWcfEndpoint.basePath = basePath;
         }
 
@@ -60,7 +53,7 @@ namespace SwaggerWcf
 
         /// <summary>
         /// The document: one path per operation of each [SwaggerWcf] class's service contracts,
-        /// its verb and route from WebGet/WebInvoke, the rest from the SwaggerWcf attributes on the
+        /// its verb and route from WebInvoke, the rest from the SwaggerWcf attributes on the
         /// contract's or the class's method.
         /// </summary>
         public static JObject Build()
@@ -68,15 +61,13 @@ namespace SwaggerWcf
             var doc = new JObject
             {
                 ["swagger"] = "2.0",
-                ["info"] = new JObject { ["title"] = info.Title ?? "", ["version"] = info.Version ?? "", ["description"] = info.Description ?? "" },
+                ["info"] = new JObject { ["title"] = "", ["version"] = info.Version ?? "", ["description"] = info.Description ?? "" },
                 ["basePath"] = basePath ?? "/",
                 ["paths"] = new JObject()
             };
-            if (securityDefinitions != null)
-                doc["securityDefinitions"] = JObject.FromObject(securityDefinitions);
             var tags = new SortedSet<string>();
             foreach (Type service in AppDomain.CurrentDomain.GetAssemblies().SelectMany(Types)
-                .Where(t => t.IsDefined(typeof(SwaggerWcfAttribute), false) && !t.IsDefined(typeof(SwaggerWcfHiddenAttribute), false)))
+                .Where(t => t.IsDefined(typeof(SwaggerWcfAttribute), false)))
             {
                 var serviceInfo = service.GetCustomAttribute<SwaggerWcfServiceInfoAttribute>();
                 if (serviceInfo != null)
@@ -111,19 +102,15 @@ namespace SwaggerWcf
 
         private static JObject Operation(MethodInfo method, List<Attribute> attributes, out string verb, out string route)
         {
-            var get = attributes.OfType<WebGetAttribute>().FirstOrDefault();
-            var invoke = attributes.OfType<WebInvokeAttribute>().FirstOrDefault();
-            verb = get != null ? "GET" : invoke?.Method ?? "POST";
-            string template = get?.UriTemplate ?? invoke?.UriTemplate ?? method.Name;
-            WebMessageFormat format = get?.ResponseFormat ?? invoke?.ResponseFormat ?? WebMessageFormat.Xml;
-            route = template.Split('?')[0];
-            string query = template.Contains("?") ? template.Substring(template.IndexOf('?')) : "";
+            var invoke = attributes.OfType<WebInvokeAttribute>().First();
+            verb = invoke.Method;
+            route = invoke.UriTemplate;
 
             var path = new JObject
             {
                 ["tags"] = new JArray(attributes.OfType<SwaggerWcfTagAttribute>().Select(t => t.Name)),
                 ["operationId"] = method.Name,
-                ["produces"] = new JArray(format == WebMessageFormat.Json ? "application/json" : "application/xml")
+                ["produces"] = new JArray(invoke.ResponseFormat == WebMessageFormat.Json ? "application/json" : "application/xml")
             };
             var summary = attributes.OfType<SwaggerWcfPathAttribute>().FirstOrDefault();
             if (summary != null)
@@ -134,10 +121,8 @@ namespace SwaggerWcf
             var parameters = new JArray();
             foreach (ParameterInfo parameter in method.GetParameters())
             {
-                string marker = "{" + parameter.Name + "}";
-                string place = route.IndexOf(marker, StringComparison.OrdinalIgnoreCase) >= 0 ? "path"
-                    : query.IndexOf(marker, StringComparison.OrdinalIgnoreCase) >= 0 ? "query" : "body";
-                var item = new JObject { ["name"] = parameter.Name, ["in"] = place, ["required"] = place != "query" };
+                string place = route.IndexOf("{" + parameter.Name + "}", StringComparison.OrdinalIgnoreCase) >= 0 ? "path" : "body";
+                var item = new JObject { ["name"] = parameter.Name, ["in"] = place, ["required"] = true };
                 if (place == "body")
                     item["schema"] = Schema(parameter.ParameterType);
                 else
@@ -157,14 +142,8 @@ namespace SwaggerWcf
 
         private static JObject Schema(Type type)
         {
-            if (type == typeof(string) || type == typeof(char) || type == typeof(DateTime) || type == typeof(Guid))
+            if (type == typeof(string))
                 return new JObject { ["type"] = "string" };
-            if (type == typeof(bool))
-                return new JObject { ["type"] = "boolean" };
-            if (type == typeof(int) || type == typeof(long) || type == typeof(short) || type == typeof(byte))
-                return new JObject { ["type"] = "integer" };
-            if (type == typeof(double) || type == typeof(float) || type == typeof(decimal))
-                return new JObject { ["type"] = "number" };
             if (typeof(Stream).IsAssignableFrom(type))
                 return new JObject { ["type"] = "string", ["format"] = "binary" };
             if (type.IsArray)

@@ -25,7 +25,6 @@ namespace Microsoft.Office.Tools
 {
     public interface IAddInExtension : IEntryPoint
     {
-        IRibbonExtensibility CreateRibbonExtensibilityObject();
         IRibbonExtension[] CreateRibbonObjects();
     }
 
@@ -43,19 +42,11 @@ namespace Microsoft.Office.Tools
 
         protected AddInBase(Factory factory, IServiceProvider serviceProvider, string primaryCookie, string identifier)
         {
-            ItemFactory = factory;
             _hostContext = serviceProvider;
-            PrimaryCookie = primaryCookie;
-            Identifier = identifier;
         }
 
         public event EventHandler Startup;
         public event EventHandler Shutdown;
-
-        public Factory ItemFactory { get; }
-        public string PrimaryCookie { get; }
-        public string Identifier { get; }
-        public IServiceProvider HostContext => _hostContext;
 
         /// <summary>The host's object of that type (the Visio Application), from the host's service provider.</summary>
         protected T GetHostItem<T>(Type type, string primaryCookie) => (T)_hostContext.GetService(type);
@@ -65,8 +56,6 @@ namespace Microsoft.Office.Tools
         protected virtual void FinishInitialization() { }
         protected virtual void OnStartup() => Startup?.Invoke(this, EventArgs.Empty);
         protected virtual void OnShutdown() => Shutdown?.Invoke(this, EventArgs.Empty);
-
-        protected virtual IRibbonExtensibility CreateRibbonExtensibilityObject() => null;
 
         /// <summary>One of each ribbon class of the add-in's assembly, as VSTO finds them by default.</summary>
         protected virtual IRibbonExtension[] CreateRibbonObjects() => GetType().Assembly.GetTypes()
@@ -83,28 +72,19 @@ namespace Microsoft.Office.Tools
         void IEntryPoint.FinishInitialization() => FinishInitialization();
         void IEntryPoint.OnStartup() => OnStartup();
         void IEntryPoint.OnShutdown() => OnShutdown();
-        IRibbonExtensibility IAddInExtension.CreateRibbonExtensibilityObject() => CreateRibbonExtensibilityObject();
         IRibbonExtension[] IAddInExtension.CreateRibbonObjects() => CreateRibbonObjects();
     }
 }
 
 namespace Microsoft.Office.Core
 {
-    public interface IRibbonExtensibility
-    {
-        string GetCustomUI(string RibbonID);
-    }
-
     public interface IRibbonUI
     {
-        void Invalidate();
-        void InvalidateControl(string ControlID);
         void ActivateTab(string ControlID);
     }
 
     public enum RibbonControlSize
     {
-        RibbonControlSizeRegular = 0,
         RibbonControlSizeLarge = 1
     }
 }

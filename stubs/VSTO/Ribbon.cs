@@ -56,7 +56,6 @@ namespace Microsoft.Office.Tools.Ribbon
     public class RibbonComponent : Component
     {
         public string Name { get; set; }
-        public object Tag { get; set; }
 
         public void SuspendLayout() { }
         public void ResumeLayout(bool performLayout) { }
@@ -77,25 +76,17 @@ namespace Microsoft.Office.Tools.Ribbon
         public IRibbonUI RibbonUI { get; private set; }
         public string RibbonType { get; set; }
         public IList<RibbonTab> Tabs { get; } = new List<RibbonTab>();
-        /// <summary>The tab last activated through RibbonUI.ActivateTab.</summary>
-        public string ActiveTab { get; private set; }
 
         /// <summary>What Office does once it has shown the ribbon: sets RibbonUI and raises Load.</summary>
         public void PerformLoad()
         {
-            RibbonUI = new LoadedRibbonUI(this);
+            RibbonUI = new LoadedRibbonUI();
             Load?.Invoke(this, new RibbonUIEventArgs(RibbonUI));
         }
 
         private class LoadedRibbonUI : IRibbonUI
         {
-            private readonly RibbonBase _ribbon;
-
-            public LoadedRibbonUI(RibbonBase ribbon) { _ribbon = ribbon; }
-
-            public void Invalidate() { }
-            public void InvalidateControl(string ControlID) { }
-            public void ActivateTab(string ControlID) => _ribbon.ActiveTab = ControlID;
+            public void ActivateTab(string ControlID) { }
         }
     }
 

@@ -68,7 +68,7 @@ namespace Microsoft.Office.Interop.Visio
         public event EApplication_BeforeWindowClosedEventHandler BeforeWindowClosed;
 
         public Documents Documents { get; }
-        public Windows Windows { get; }
+        internal Windows Windows { get; }
         /// <summary>The application's own main window.</summary>
         public Window Window { get; }
         public Window ActiveWindow { get; private set; }
@@ -116,7 +116,6 @@ namespace Microsoft.Office.Interop.Visio
         internal void OnShapeChanged(Shape s) => Raise(() => ShapeChanged?.Invoke(s));
         internal void OnShapeAdded(Shape s) => Raise(() => ShapeAdded?.Invoke(s));
         internal void OnWindowSelectionChanged(Window w) => Raise(() => WindowSelectionChanged?.Invoke(w));
-        internal void OnWindowTurnedToPage(Window w) => Raise(() => WindowTurnedToPage?.Invoke(w));
 
         internal void OpenWindow(Document doc)
         {
@@ -152,7 +151,6 @@ namespace Microsoft.Office.Interop.Visio
         internal Documents(Application app) { _app = app; }
 
         public short Count => (short)List.Count;
-        public Application Application => _app;
 
         /// <summary>Index from 1, or a document's Name or FullName.</summary>
         public Document this[object index] => index is string s
@@ -224,12 +222,10 @@ namespace Microsoft.Office.Interop.Visio
         }
     }
 
-    public class Windows : IEnumerable
+    internal class Windows : IEnumerable
     {
         internal readonly List<Window> List = new List<Window>();
 
-        public short Count => (short)List.Count;
-        public Window this[short index] => List[index - 1];
         public IEnumerator GetEnumerator() => List.ToList().GetEnumerator();
     }
 
@@ -244,30 +240,18 @@ namespace Microsoft.Office.Interop.Visio
             _app = app;
             Document = doc;
             _page = doc?.Pages.List.FirstOrDefault();
-            _selection = new Selection(app, _page);
+            _selection = new Selection(app);
         }
 
-        public Application Application => _app;
         public Document Document { get; }
-        public string Caption => Document?.Name ?? _app.ProductName;
-
-        public Page Page
-        {
-            get => _page;
-            set
-            {
-                _page = value;
-                _selection = new Selection(_app, _page);
-                _app.OnWindowTurnedToPage(this);
-            }
-        }
+        internal Page Page => _page;
 
         public Selection Selection
         {
             get => _selection;
             set
             {
-                _selection = new Selection(_app, _page);
+                _selection = new Selection(_app);
                 _selection.List.AddRange(value.List);
                 _app.OnWindowSelectionChanged(this);
             }
@@ -275,18 +259,11 @@ namespace Microsoft.Office.Interop.Visio
 
         public void Activate() => _app.ActivateWindow(this);
 
-        public void Close() => _app.CloseWindow(this);
+        internal void Close() => _app.CloseWindow(this);
 
         public void Select(object SheetObject, short SelectAction)
         {
             _selection.Select((Shape)SheetObject, SelectAction);
-            _app.OnWindowSelectionChanged(this);
-        }
-
-        public void SelectAll()
-        {
-            _selection.List.Clear();
-            _selection.List.AddRange(_page.Shapes.List);
             _app.OnWindowSelectionChanged(this);
         }
 

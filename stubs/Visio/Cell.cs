@@ -30,15 +30,12 @@ namespace Microsoft.Office.Interop.Visio
         }
 
         public Shape Shape { get; }
-        public Application Application => Shape.Application;
+        internal Application Application => Shape.Application;
         public string Name => _row == null ? _name : _row.CellName(Column);
-        public short Section => _row?.Section ?? (short)VisSectionIndices.visSectionObject;
-        public short Row => _row?.Index ?? 0;
-        public short Column { get; }
+        internal short Column { get; }
 
         public string Formula { get => _formula; set => Change(value); }
         public string FormulaU { get => _formula; set => Change(value); }
-        public string FormulaForce { get => _formula; set => Change(value); }
         public string FormulaForceU { get => _formula; set => Change(value); }
 
         public double ResultIU
@@ -52,9 +49,9 @@ namespace Microsoft.Office.Interop.Visio
 
         public string get_ResultStr(object UnitsNameOrCode) => Value is double d ? (d * PerInch(UnitsNameOrCode)).ToString(CultureInfo.InvariantCulture) : (string)Value;
 
-        public double get_Result(object UnitsNameOrCode) => ResultIU * PerInch(UnitsNameOrCode);
+        private double get_Result(object UnitsNameOrCode) => ResultIU * PerInch(UnitsNameOrCode);
 
-        public void set_Result(object UnitsNameOrCode, double newValue) => ResultIU = newValue / PerInch(UnitsNameOrCode);
+        private void set_Result(object UnitsNameOrCode, double newValue) => ResultIU = newValue / PerInch(UnitsNameOrCode);
 
         /// <summary>Glues this cell's shape to the other cell; glue already on this cell is removed first.</summary>
         public void GlueTo(Cell CellObject)
@@ -112,14 +109,12 @@ namespace Microsoft.Office.Interop.Visio
     {
         internal readonly List<Shape> List = new List<Shape>();
 
-        internal Selection(Application app, Page page)
+        internal Selection(Application app)
         {
             Application = app;
-            ContainingPage = page;
         }
 
-        public Application Application { get; }
-        public Page ContainingPage { get; }
+        internal Application Application { get; }
         public int Count => List.Count;
 
         /// <summary>Index from 1.</summary>
@@ -160,12 +155,6 @@ namespace Microsoft.Office.Interop.Visio
         public void UpdateAlignmentBox()
         {
         }
-
-        public void Delete()
-        {
-            List.ToList().ForEach(s => s.Delete());
-            List.Clear();
-        }
     }
 
     public class Connects : IEnumerable
@@ -173,11 +162,6 @@ namespace Microsoft.Office.Interop.Visio
         private readonly List<Connect> _list;
 
         internal Connects(IEnumerable<Connect> connects) { _list = connects.ToList(); }
-
-        public short Count => (short)_list.Count;
-
-        /// <summary>Index from 1.</summary>
-        public Connect this[short index] => _list[index - 1];
 
         public IEnumerator GetEnumerator() => _list.GetEnumerator();
     }
@@ -192,7 +176,7 @@ namespace Microsoft.Office.Interop.Visio
 
         public Cell FromCell { get; }
         public Cell ToCell { get; }
-        public Shape FromSheet => FromCell.Shape;
-        public Shape ToSheet => ToCell.Shape;
+        internal Shape FromSheet => FromCell.Shape;
+        internal Shape ToSheet => ToCell.Shape;
     }
 }

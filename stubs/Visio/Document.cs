@@ -26,7 +26,6 @@ namespace Microsoft.Office.Interop.Visio
     {
         int NextId();
         List<Connect> ConnectList { get; }
-        Document Document { get; }
     }
 
     public class Document
@@ -41,20 +40,18 @@ namespace Microsoft.Office.Interop.Visio
             _fullName = fullName;
             _untitled = "Drawing" + ++_drawingCount;
             Pages = new Pages(this);
-            Masters = new Masters(this);
+            Masters = new Masters();
             DocumentSheet = new Shape(this, null, this);
             Fonts = new Fonts();
         }
 
         public Application Application { get; }
-        public Pages Pages { get; }
+        internal Pages Pages { get; }
         public Masters Masters { get; }
         public Shape DocumentSheet { get; }
         public Fonts Fonts { get; }
         public string FullName => _fullName ?? _untitled;
         public string Name => _fullName == null ? _untitled : System.IO.Path.GetFileName(_fullName);
-        public string Path => _fullName == null ? "" : System.IO.Path.GetDirectoryName(_fullName) + System.IO.Path.DirectorySeparatorChar;
-        public short Saved { get; internal set; } = -1;
 
         internal bool IsStencil => _fullName != null && System.IO.Path.GetExtension(_fullName).ToLowerInvariant().StartsWith(".vss");
 
@@ -130,11 +127,10 @@ namespace Microsoft.Office.Interop.Visio
                         new XAttribute("ToSheet", c.ToSheet.ID), new XAttribute("ToCell", c.ToCell.Name)))));
             }
             new XDocument(root).Save(path);
-            Saved = -1;
         }
     }
 
-    public class Pages : IEnumerable
+    internal class Pages
     {
         private readonly Document _doc;
         internal readonly List<Page> List = new List<Page>();
@@ -142,13 +138,6 @@ namespace Microsoft.Office.Interop.Visio
         internal Pages(Document doc) { _doc = doc; }
 
         public short Count => (short)List.Count;
-        public Document Document => _doc;
-
-        public Page this[object index] => get_ItemU(index);
-
-        public Page get_ItemU(object index) => index is string s
-            ? List.FirstOrDefault(p => string.Equals(p.Name, s, StringComparison.OrdinalIgnoreCase)) ?? throw new COMException("Invalid page identifier: " + s)
-            : List[Convert.ToInt32(index) - 1];
 
         public Page Add()
         {
@@ -156,8 +145,6 @@ namespace Microsoft.Office.Interop.Visio
             List.Add(page);
             return page;
         }
-
-        public IEnumerator GetEnumerator() => List.ToList().GetEnumerator();
     }
 
     public class Page : IShapeRoot
@@ -167,18 +154,15 @@ namespace Microsoft.Office.Interop.Visio
         internal Page(Document doc)
         {
             Document = doc;
-            Shapes = new Shapes(this, this);
+            Shapes = new Shapes(this);
             PageSheet = new Shape(doc, null, this);
         }
 
-        public Document Document { get; }
-        public Application Application => Document.Application;
+        internal Document Document { get; }
+        internal Application Application => Document.Application;
         public string Name { get; set; }
-        public string NameU { get => Name; set => Name = value; }
-        public short Index => (short)(Document.Pages.List.IndexOf(this) + 1);
         public Shapes Shapes { get; }
         public Shape PageSheet { get; }
-        public Connects Connects => new Connects(ConnectList);
         internal List<Connect> ConnectList { get; } = new List<Connect>();
         List<Connect> IShapeRoot.ConnectList => ConnectList;
 
@@ -262,7 +246,7 @@ namespace Microsoft.Office.Interop.Visio
 
         public Selection CreateSelection(VisSelectionTypes SelType, VisSelectMode IterationMode = VisSelectMode.visSelModeSkipSuper, object Data = null)
         {
-            var selection = new Selection(Application, this);
+            var selection = new Selection(Application);
             if (SelType == VisSelectionTypes.visSelTypeAll) selection.List.AddRange(Shapes.List);
             return selection;
         }
@@ -278,13 +262,9 @@ namespace Microsoft.Office.Interop.Visio
 
     public class Masters : IEnumerable
     {
-        private readonly Document _doc;
         internal readonly List<Master> List = new List<Master>();
 
-        internal Masters(Document doc) { _doc = doc; }
-
-        public short Count => (short)List.Count;
-        public Document Document => _doc;
+        internal Masters() { }
 
         public Master this[object index] => get_ItemU(index);
 
@@ -308,14 +288,13 @@ namespace Microsoft.Office.Interop.Visio
             Document = doc;
             Name = name ?? nameU;
             NameU = nameU ?? name;
-            Shapes = new Shapes(this, this);
+            Shapes = new Shapes(this);
         }
 
         public Document Document { get; }
-        public string Name { get; set; }
+        internal string Name { get; set; }
         public string NameU { get; set; }
-        public short Index => (short)(Document.Masters.List.IndexOf(this) + 1);
-        public Shapes Shapes { get; }
+        internal Shapes Shapes { get; }
         internal List<Connect> ConnectList { get; } = new List<Connect>();
         List<Connect> IShapeRoot.ConnectList => ConnectList;
 
@@ -342,19 +321,17 @@ namespace Microsoft.Office.Interop.Visio
         {
             get
             {
-                if (!(index is string name)) return new Font(_names[Convert.ToInt32(index) - 1], Convert.ToInt16(index));
+                string name = (string)index;
                 if (!_names.Contains(name)) _names.Add(name);
-                return new Font(name, (short)(_names.IndexOf(name) + 1));
+                return new Font((short)(_names.IndexOf(name) + 1));
             }
         }
     }
 
     public class Font
     {
-        internal Font(string name, short index) { Name = name; Index = index; }
+        internal Font(short index) { Index = index; }
 
-        public string Name { get; }
         public short Index { get; }
-        public short ID => Index;
     }
 }

@@ -26,7 +26,7 @@ namespace Microsoft.Office.Interop.Visio
             Root = root;
             ParentObject = parent;
             ID = root?.NextId() ?? 0;
-            Shapes = new Shapes(this, root);
+            Shapes = new Shapes(root);
             Characters = new Characters(this);
             Cells = new Indexer<string, Cell>(get_Cells);
             CellsU = new Indexer<string, Cell>(get_CellsU);
@@ -37,7 +37,7 @@ namespace Microsoft.Office.Interop.Visio
             CellsSRCExists = new Indexer<short, short, short, short, short>(get_CellsSRCExists);
         }
 
-        public Application Application => Doc.Application;
+        internal Application Application => Doc.Application;
         public int ID { get; private set; }
         public string NameID => ID == 0 ? "ThePage" : "Sheet." + ID;
         public Master Master { get; internal set; }
@@ -45,10 +45,7 @@ namespace Microsoft.Office.Interop.Visio
         public Characters Characters { get; }
         /// <summary>The group, page or master holding the shape.</summary>
         public dynamic Parent => ParentObject;
-        public Page ContainingPage => Root as Page;
-        public Shape ContainingShape => ParentObject as Shape;
         public short OneD { get; set; }
-        public short Type => (short)(Shapes.List.Count > 0 ? 2 : 3);
 
         public string Name
         {
@@ -76,14 +73,11 @@ namespace Microsoft.Office.Interop.Visio
         public Indexer<short, short, short> SectionExists { get; }
         public Indexer<short, short, short, short, short> CellsSRCExists { get; }
 
-        /// <summary>The named cell, as Cells[name].</summary>
-        public Cell this[string name] => get_CellsU(name);
-
         public Cell get_Cells(string localeSpecificCellName) => get_CellsU(localeSpecificCellName);
 
-        public Cell get_CellsU(string CellName) => FindCell(CellName, true) ?? throw new COMException("Unexpected end of file. Cell not found: " + CellName);
+        internal Cell get_CellsU(string CellName) => FindCell(CellName, true) ?? throw new COMException("Unexpected end of file. Cell not found: " + CellName);
 
-        public short get_CellExists(string localeSpecificCellName, short fExistsLocally) => get_CellExistsU(localeSpecificCellName, fExistsLocally);
+        private short get_CellExists(string localeSpecificCellName, short fExistsLocally) => get_CellExistsU(localeSpecificCellName, fExistsLocally);
 
         public short get_CellExistsU(string CellName, short fExistsLocally) => (short)(FindCell(CellName, false) != null ? -1 : 0);
 
@@ -101,7 +95,7 @@ namespace Microsoft.Office.Interop.Visio
         public short get_SectionExists(short Section, short fExistsLocally) =>
             (short)(Section == (short)VisSectionIndices.visSectionObject || Sections.ContainsKey(Section) ? -1 : 0);
 
-        public short get_CellsSRCExists(short Section, short Row, short Column, short fExistsLocally) =>
+        private short get_CellsSRCExists(short Section, short Row, short Column, short fExistsLocally) =>
             (short)(Section == (short)VisSectionIndices.visSectionObject || Sections.TryGetValue(Section, out var rows) && Row >= 0 && Row < rows.Count ? -1 : 0);
 
         public short AddSection(short Section)
@@ -115,10 +109,6 @@ namespace Microsoft.Office.Interop.Visio
 
         public short AddNamedRow(short Section, string RowName, short RowTag) => Insert(Section, (short)VisRowIndices.visRowLast, new Row(this, Section, RowName, RowTag));
 
-        public void DeleteRow(short Section, short Row) => Sections[Section].RemoveAt(Row);
-
-        public void DeleteSection(short Section) => Sections.Remove(Section);
-
         /// <summary>IDs of the shapes glued to this one (or, for a 1-D shape, those it is glued to).</summary>
         public Array GluedShapes(VisGluedShapesFlags Flags, string CategoryFilter, object pOtherConnectedShape = null)
         {
@@ -128,10 +118,6 @@ namespace Microsoft.Office.Interop.Visio
                 : connects.Where(c => c.ToSheet == this && c.FromCell.Name.StartsWith("Begin")).Select(c => c.FromSheet.ID);
             return ids.Distinct().ToArray();
         }
-
-        public Connects Connects => new Connects(Root?.ConnectList.Where(c => c.FromSheet == this) ?? Enumerable.Empty<Connect>());
-
-        public Connects FromConnects => new Connects(Root?.ConnectList.Where(c => c.ToSheet == this) ?? Enumerable.Empty<Connect>());
 
         public void Delete() => DeleteEx(0);
 
@@ -309,20 +295,16 @@ namespace Microsoft.Office.Interop.Visio
 
     public class Shapes : IEnumerable
     {
-        private readonly object _owner;
         private readonly IShapeRoot _root;
         internal readonly List<Shape> List = new List<Shape>();
 
-        internal Shapes(object owner, IShapeRoot root)
+        internal Shapes(IShapeRoot root)
         {
-            _owner = owner;
             _root = root;
-            ItemU = new Indexer<object, Shape>(get_ItemU);
             ItemFromID = new Indexer<int, Shape>(get_ItemFromID);
         }
 
         public short Count => (short)List.Count;
-        public Indexer<object, Shape> ItemU { get; }
         public Indexer<int, Shape> ItemFromID { get; }
 
         /// <summary>Index from 1, or the shape's name.</summary>
@@ -440,16 +422,7 @@ namespace Microsoft.Office.Interop.Visio
 
         public int Begin { get; set; }
         public int End { get; set; }
-        public Shape Shape => _shape;
         public Indexer<short, short> CharProps { get; }
-
-        public string Text
-        {
-            get => _shape.Text.Substring(Math.Min(Begin, _shape.Text.Length), Math.Max(0, Math.Min(End, _shape.Text.Length) - Begin));
-            set => _shape.Text = _shape.Text.Substring(0, Math.Min(Begin, _shape.Text.Length)) + value + _shape.Text.Substring(Math.Min(End, _shape.Text.Length));
-        }
-
-        public void set_CharProps(short CellIndex, short newValue) => CharProps[CellIndex] = newValue;
     }
 
     /// <summary>What C# cannot declare: a COM property with arguments, read as X[a] (or get_X(a)).</summary>

@@ -81,7 +81,7 @@ namespace Xceed.Wpf.AvalonDock.Layout
         public object Content { get; set; }
         public bool CanClose { get; set; } = true;
         public bool CanFloat { get; set; } = true;
-        public LayoutDocumentPane Parent { get; internal set; }
+        internal LayoutDocumentPane Parent { get; set; }
 
         public void Close()
         {

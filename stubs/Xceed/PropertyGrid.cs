@@ -99,11 +99,8 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid.Attributes
     [AttributeUsage(AttributeTargets.Property, AllowMultiple = true)]
     public class PropertyOrderAttribute : Attribute
     {
-        public int Order { get; private set; }
-
         public PropertyOrderAttribute(int order)
         {
-            Order = order;
         }
     }
 }

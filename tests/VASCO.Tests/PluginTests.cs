@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
-using System.Security.Cryptography;
 using AdvancedVascoPlugin.Model;
 using AdvancedVascoPlugin.Visio;
 using Microsoft.Office.Interop.Visio;
@@ -242,8 +241,7 @@ namespace VASCO.Tests
 
             // Behind the licence check: the plug-in's workbook with its real hash, as the licence entry gives it.
             string config = Path.Combine(Configuration.PluginPath, "AdvancedVascoPlugin", "AdvancedConfig.xlsx");
-            using (var sha = SHA256.Create())
-                Assert.True(Configuration.Instance.Read(config, string.Concat(sha.ComputeHash(File.ReadAllBytes(config)).Select(b => b.ToString("x2"))), "Advanced_Plugin", true));
+            Assert.True(Configuration.Instance.Read(config, TestConfig.Hash(config), "Advanced_Plugin", true));
             ModelBase.recompileNameSpace("Advanced_Plugin");
             Assert.NotNull(ModelBase.GetConfig(typeof(GlobalProperties), "Advanced_Plugin").Fields["LongestPath"].ScriptGraphCalculation);
             Assert.NotNull(ModelBase.GetConfig(typeof(ProcessModel), "Advanced_Plugin").Fields["CumulatedProductionProcessCosts"].ScriptGraphCalculation);

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
-using System.Security.Cryptography;
 using System.Threading;
 using System.Windows.Input;
 using Microsoft.Office.Interop.Visio;
@@ -73,6 +72,10 @@ namespace VASCO.Tests
                     field.SetValue(pageController, Activator.CreateInstance(field.FieldType));
             typeof(PageController).GetProperty("Page").SetValue(pageController, App.ActivePage);
             typeof(VascoDocument).GetProperty("PageController").SetValue(AddIn.ActiveZenmerexDocument, pageController);
+            // Mono's binder loads the members of the type a dynamic call is made in, once: for
+            // PageController, whose members name WPF types, the first load fails.
+            try { Microsoft.CSharp.RuntimeBinder.Binder.GetMember(0, "Model", typeof(PageController), null); }
+            catch (FileNotFoundException) { }
 
             // Mono lacks WPF: the add-in's ShapeAdded and selection handlers open WPF windows, and
             // the cache update after a shape change makes dynamic calls in PageController, whose
@@ -179,8 +182,7 @@ namespace VASCO.Tests
                 }
                 package.SaveAs(new FileInfo(file));
             }
-            using (var sha = SHA256.Create())
-                return string.Concat(sha.ComputeHash(File.ReadAllBytes(file)).Select(b => b.ToString("x2")));
+            return TestConfig.Hash(file);
         }
 
         [Fact]

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
-using System.Security.Cryptography;
 using Microsoft.Office.Interop.Visio;
 using Microsoft.Office.Tools;
 using Microsoft.Office.Tools.Ribbon;
@@ -52,8 +51,7 @@ namespace VASCO.Tests
                     DefaultC = "", ValueRangeC = "", IsVisible = f.IsVisible, Databox = new WelviDor.Config.DataBoxFieldDefinition() };
 
             string file = Path.Combine(Configuration.PluginPath, "SustainabilityPlugin", "SustainConfig.xlsx");
-            using (var sha = SHA256.Create())
-                Assert.True(Configuration.Instance.Read(file, string.Concat(sha.ComputeHash(File.ReadAllBytes(file)).Select(b => b.ToString("x2"))), Ns, true));
+            Assert.True(Configuration.Instance.Read(file, TestConfig.Hash(file), Ns, true));
             var loader = new Plugin();
             typeof(Plugin).GetField("sustainFile", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(loader, file);
             typeof(Plugin).GetMethod("AddFurtherModels", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(loader, null);
@@ -123,16 +121,7 @@ namespace VASCO.Tests
         private static dynamic Item(ModelBase process, string list, int index) => F(G(process, list).Value[index]);
 
         [Fact]
-        public void RefusesWithoutLicenceEntry()
-        {
-            var refused = new Plugin();
-            refused.Initialize(new VascoPluginVisioParameters { vascoAddIn = AddIn, factory = new Factory(), pluginMenu = new RibbonMenu() });
-            Assert.Equal("Plugin not included in current license.", refused.StartupMessage);
-            Assert.False(refused.IsEnabled);
-        }
-
-        [Fact]
-        public void PutsItsFieldsOnThePageAndItsLinesOnTheManager()
+        public void PutsItsFieldsOnThePageAndItsLinesOnTheManagerAndRefusesWithoutLicenceEntry()
         {
             Assert.True(plugin.IsEnabled);
             Assert.Equal(new[] { "1st Primary", "2nd Primary", "3rd Primary" }, ((List<ResourceManagement>)F(p2.Model).PrimaryResources.Value).Select(r => (string)F(r).Id.Value));
@@ -145,6 +134,11 @@ namespace VASCO.Tests
 
             // A process drawn after loading gets its lists too.
             Assert.Equal("Solvents", Item(Add(typeof(ProcessModel), 11, 4).Model, "SecondaryResourcesWaste", 0).Id.Value);
+
+            var refused = new Plugin();
+            refused.Initialize(new VascoPluginVisioParameters { vascoAddIn = AddIn, factory = new Factory(), pluginMenu = new RibbonMenu() });
+            Assert.Equal("Plugin not included in current license.", refused.StartupMessage);
+            Assert.False(refused.IsEnabled);
         }
 
         [Fact]

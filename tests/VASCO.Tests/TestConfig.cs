@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
 using WelnoVex.Config;
 using WelnoVex.Models;
 using Xunit;
@@ -32,6 +35,15 @@ namespace VASCO.Tests
             Field(typeof(TransportationSystemModel), "Vasco", "Costs", "double");
             Field(typeof(CustomerModel), "Vasco", "ListShiftModel", "LIST_ShiftModel");
             Field(typeof(InternalFlowModel), "Vasco", "MaterialSpreading", "double", "1");
+        }
+
+        /// <summary>
+        /// A file's SHA-256, as a licence entry gives it for a workbook.
+        /// </summary>
+        public static string Hash(string file)
+        {
+            using (var sha = SHA256.Create())
+                return string.Concat(sha.ComputeHash(File.ReadAllBytes(file)).Select(b => b.ToString("x2")));
         }
     }
 }

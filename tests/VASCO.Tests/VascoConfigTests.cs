@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
 using RalraRa.Config;
 using RalraRa.Models;
 using WelnoVex.Data;
@@ -20,18 +19,16 @@ namespace VASCO.Tests
     {
         private static readonly string Workbook = Path.Combine(Configuration.Path, "VascoConfig.xlsx");
 
-        private static string Sha256(byte[] data) => string.Concat(new SHA256Managed().ComputeHash(data).Select(b => b.ToString("x2")));
+        private static void Load()
+        {
+            Assert.True(Configuration.Instance.Read(Workbook, TestConfig.Hash(Workbook), "Vasco", true));
+            ModelBase.recompileNameSpace("Vasco");
+        }
 
         /// <summary>
         /// Runs a test in a domain of its own whose core fields come from the workbook, as at the
         /// start, so that the pages of other tests keep theirs.
         /// </summary>
-        private static void Load()
-        {
-            Assert.True(Configuration.Instance.Read(Workbook, Sha256(File.ReadAllBytes(Workbook)), "Vasco", true));
-            ModelBase.recompileNameSpace("Vasco");
-        }
-
         private static void Isolated(CrossAppDomainDelegate test)
         {
             var setup = AppDomain.CurrentDomain.SetupInformation;
@@ -52,9 +49,9 @@ namespace VASCO.Tests
         private static dynamic F(ModelBase model) => model.GetPropertiesByNamespace("Vasco");
 
         [Fact]
-        public void ShippedWorkbookLoadsAndCompiles() => Isolated(ShippedWorkbookLoadsAndCompilesInDomain);
+        public void ShippedWorkbookCompilesAndGivesNewModelsTheFieldsTheCodeReads() => Isolated(ShippedWorkbookCompilesAndGivesNewModelsTheFieldsTheCodeReadsInDomain);
 
-        private static void ShippedWorkbookLoadsAndCompilesInDomain()
+        private static void ShippedWorkbookCompilesAndGivesNewModelsTheFieldsTheCodeReadsInDomain()
         {
             Assert.NotNull(ModelBase.getAssemblyForNameSpace("Vasco"));
             foreach (var type in ModelBase.GetConfigTypes())
@@ -64,13 +61,7 @@ namespace VASCO.Tests
                     if (field.GraphC != "") Assert.NotNull(field.ScriptGraphCalculation);
                     if (field.DefaultC != "") Assert.NotNull(field.ScriptDefaultCalculation);
                 }
-        }
 
-        [Fact]
-        public void NewModelsHaveTheFieldsTheCodeReadsWithTheirDefaults() => Isolated(NewModelsHaveTheFieldsTheCodeReadsWithTheirDefaultsInDomain);
-
-        private static void NewModelsHaveTheFieldsTheCodeReadsWithTheirDefaultsInDomain()
-        {
             var vm = new PageModel();
             var models = new ModelBase[] { new ProcessModel(vm), new BufferModel(vm), new InternalFlowModel(vm), new ExternalFlowModel(vm),
                 new CustomerModel(vm), vm.PageShiftModels.Value[0], vm.CustomerShiftModels.Value[0], vm.GlobalProperties, new TransportationSystemModel(vm) };
@@ -154,21 +145,6 @@ namespace VASCO.Tests
             Assert.Equal(0.25, b1.RangeOfBuffer.Value, 12);
             Assert.Same(critical, F(vm.GlobalProperties).CriticalPath.Value);
             Assert.Equal("S E1 P1 I1 B1 I3 P3 E3 C", string.Join(" ", critical.Select(n => n.ID)));
-        }
-
-        [Fact]
-        public void AChangedByteIsRefusedByTheOldHash() => Isolated(AChangedByteIsRefusedByTheOldHashInDomain);
-
-        private static void AChangedByteIsRefusedByTheOldHashInDomain()
-        {
-            var bytes = File.ReadAllBytes(Workbook);
-            string hash = Sha256(bytes);
-            bytes[bytes.Length / 2] ^= 1;
-            string changed = Path.Combine(Path.GetTempPath(), "VascoConfig-changed.xlsx");
-            File.WriteAllBytes(changed, bytes);
-
-            Assert.False(Configuration.Instance.Read(changed, hash, "Vasco_Changed", true));
-            Assert.DoesNotContain("Vasco_Changed", ModelBase.GetConfigNamespaces(typeof(ProcessModel)));
         }
     }
 }

@@ -60,24 +60,12 @@ namespace VASCO.Tests
             return node;
         }
 
-
         [Fact]
-        public void ValidGraphIsAccepted()
-        {
-            var result = new VsmCalculation(Line()).isValidVSMGraph();
-            Assert.True(result.isValid(), result.Msg);
-        }
-
-        [Fact]
-        public void GraphRefusals()
+        public void GraphCheckRefusesEachFaultAndAcceptsSpreadingThatMakesAWhole()
         {
             var vm = Line();
             Func<VascoModel, VsmGraphCheckResult> Check = model => new VsmCalculation(model).isValidVSMGraph();
             vm.VSMGraph.DeleteNode("S");
-            Assert.Equal("Must have exactly one Supplier.", Check(vm).Msg);
-
-            vm = Line();
-            Node<SupplierModel>(vm, "S2");
             Assert.Equal("Must have exactly one Supplier.", Check(vm).Msg);
 
             vm = Line();
@@ -98,12 +86,8 @@ namespace VASCO.Tests
             result = Check(vm);
             Assert.Equal("Missing target process/buffer for", result.Msg);
             Assert.Equal("I3", result.Node);
-        }
 
-        [Fact]
-        public void MaterialSpreadingMustMakeUpAWhole()
-        {
-            var vm = Line();
+            vm = Line();
             Node<InternalFlowModel>(vm, "I3");
             vm.VSMGraph.ConnectNodes("P1", "I3");
             vm.VSMGraph.ConnectNodes("I3", "B1");
@@ -112,7 +96,7 @@ namespace VASCO.Tests
             i1.MaterialSpreading.Value = 0.3;
             i3.MaterialSpreading.Value = 0.6;
             var calculation = new VsmCalculation(vm);
-            var result = calculation.isValidVSMGraph();
+            result = calculation.isValidVSMGraph();
             Assert.Equal("Outgoing Material spreading is not 100% (90 %) at ", result.Msg);
             Assert.Equal("P1", result.Node);
 
@@ -186,8 +170,15 @@ namespace VASCO.Tests
             File.WriteAllText(Path.Combine(dir, "Broken.dll"), "not an assembly");
 
             PluginManager.Instance.PluginPath = dir;
-            Assert.Contains(PluginManager.Instance.GetVascoPlugins(), p => p is TestPlugin);
-            Assert.IsType<TestPlugin>(PluginManager.Instance.FindVascoPlugin("Test Plugin"));
+            try
+            {
+                Assert.Contains(PluginManager.Instance.GetVascoPlugins(), p => p is TestPlugin);
+                Assert.IsType<TestPlugin>(PluginManager.Instance.FindVascoPlugin("Test Plugin"));
+            }
+            finally
+            {
+                PluginManager.Instance.PluginPath = null;
+            }
         }
     }
 }

@@ -99,7 +99,7 @@ namespace OBCPlugin
         }
 
         /// <summary>
-        /// Modeling mode rebuilds the chart; any other mode removes the frame from the page.
+        /// Calculation mode rebuilds the chart; any other mode removes the frame from the page.
         /// </summary>
         private void VascoDocument_VascoModeChanged(object sender, EventArgs e)
         {

@@ -15,10 +15,6 @@ namespace WelviDor.ViewModels
     {
         private readonly Dictionary<string, PropertyViewModel> members = new Dictionary<string, PropertyViewModel>();
 
-        public DynamicViewModel()
-        {
-        }
-
         public void AddMember(string key, PropertyViewModel value)
         {
             members[key] = value;

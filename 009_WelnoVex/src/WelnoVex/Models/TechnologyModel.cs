@@ -36,7 +36,8 @@ namespace WelnoVex.Models
                 object property;
                 if (!fields.TryGetValue(PropertyModelName, out property))
                     return false;
-                double value = System.Convert.ToDouble((property as PropertyModel).ObjValue);
+                object fieldValue = (property as PropertyModel).ObjValue;
+                double value = fieldValue is Data.ZenmerexTimeSpan ? (fieldValue as Data.ZenmerexTimeSpan).Seconds : System.Convert.ToDouble(fieldValue);
                 return CompareOperator == OperatorType.LE ? value <= Threshold : value > Threshold;
             }
         }
