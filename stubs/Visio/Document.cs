@@ -22,10 +22,27 @@ using System.Xml.Linq;
 
 namespace Microsoft.Office.Interop.Visio
 {
-    internal interface IShapeRoot
+    /// <summary>
+    /// What a page and a master share: the ids of their shapes, their connects and reading them.
+    /// </summary>
+    public abstract class ShapeRoot
     {
-        int NextId();
-        List<Connect> ConnectList { get; }
+        private int _lastId;
+
+        internal List<Connect> ConnectList { get; } = new List<Connect>();
+
+        internal int NextId() => ++_lastId;
+
+        internal void ReadShapes(XElement parent, Document doc, Shapes shapes)
+        {
+            foreach (var e in parent.Elements("Shape"))
+            {
+                var shape = new Shape(doc, this, this);
+                shapes.List.Add(shape);
+                shape.ReadXml(e);
+                _lastId = Math.Max(_lastId, shape.Descendants().Max(d => d.ID));
+            }
+        }
     }
 
     public class Document
@@ -90,7 +107,7 @@ namespace Microsoft.Office.Interop.Visio
             foreach (var m in root.Elements("Master"))
             {
                 var master = new Master(doc, (string)m.Attribute("Name"), (string)m.Attribute("NameU"));
-                master.ReadShapes(m);
+                master.ReadShapes(m, doc, master.Shapes);
                 doc.Masters.List.Add(master);
             }
             foreach (var p in root.Elements("Page"))
@@ -99,7 +116,7 @@ namespace Microsoft.Office.Interop.Visio
                 page.Name = (string)p.Attribute("Name") ?? page.Name;
                 var pageSheet = p.Element("Sheet");
                 if (pageSheet != null) page.PageSheet.ReadXml(pageSheet);
-                page.ReadShapes(p);
+                page.ReadShapes(p, doc, page.Shapes);
                 foreach (var c in p.Elements("Connect"))
                 {
                     var from = page.Shapes.get_ItemFromID((int)c.Attribute("FromSheet"));
@@ -147,10 +164,8 @@ namespace Microsoft.Office.Interop.Visio
         }
     }
 
-    public class Page : IShapeRoot
+    public class Page : ShapeRoot
     {
-        private int _lastId;
-
         internal Page(Document doc)
         {
             Document = doc;
@@ -163,21 +178,6 @@ namespace Microsoft.Office.Interop.Visio
         public string Name { get; set; }
         public Shapes Shapes { get; }
         public Shape PageSheet { get; }
-        internal List<Connect> ConnectList { get; } = new List<Connect>();
-        List<Connect> IShapeRoot.ConnectList => ConnectList;
-
-        int IShapeRoot.NextId() => ++_lastId;
-
-        internal void ReadShapes(XElement parent)
-        {
-            foreach (var e in parent.Elements("Shape"))
-            {
-                var shape = new Shape(Document, this, this);
-                Shapes.List.Add(shape);
-                shape.ReadXml(e);
-                _lastId = Math.Max(_lastId, shape.Descendants().Max(d => d.ID));
-            }
-        }
 
         /// <summary>
         /// Drops a copy of the master's shape (a group when the master has several) with its pin at
@@ -279,10 +279,8 @@ namespace Microsoft.Office.Interop.Visio
         public IEnumerator GetEnumerator() => List.ToList().GetEnumerator();
     }
 
-    public class Master : IShapeRoot
+    public class Master : ShapeRoot
     {
-        private int _lastId;
-
         internal Master(Document doc, string name, string nameU)
         {
             Document = doc;
@@ -295,21 +293,7 @@ namespace Microsoft.Office.Interop.Visio
         internal string Name { get; set; }
         public string NameU { get; set; }
         internal Shapes Shapes { get; }
-        internal List<Connect> ConnectList { get; } = new List<Connect>();
-        List<Connect> IShapeRoot.ConnectList => ConnectList;
 
-        int IShapeRoot.NextId() => ++_lastId;
-
-        internal void ReadShapes(XElement parent)
-        {
-            foreach (var e in parent.Elements("Shape"))
-            {
-                var shape = new Shape(Document, this, this);
-                Shapes.List.Add(shape);
-                shape.ReadXml(e);
-                _lastId = Math.Max(_lastId, shape.Descendants().Max(d => d.ID));
-            }
-        }
     }
 
     public class Fonts

@@ -17,10 +17,10 @@ namespace Microsoft.Office.Interop.Visio
         private readonly Dictionary<string, Cell> _cells = new Dictionary<string, Cell>(StringComparer.OrdinalIgnoreCase);
         internal readonly Dictionary<short, List<Row>> Sections = new Dictionary<short, List<Row>>();
         internal readonly Document Doc;
-        internal readonly IShapeRoot Root;
+        internal readonly ShapeRoot Root;
         internal object ParentObject;
 
-        internal Shape(Document doc, IShapeRoot root, object parent)
+        internal Shape(Document doc, ShapeRoot root, object parent)
         {
             Doc = doc;
             Root = root;
@@ -242,7 +242,7 @@ namespace Microsoft.Office.Interop.Visio
             SetNumber("LocPinY", height / 2);
         }
 
-        internal Shape Copy(object parent, IShapeRoot root, Document doc)
+        internal Shape Copy(object parent, ShapeRoot root, Document doc)
         {
             var copy = new Shape(doc, root, parent) { _name = _name, _text = _text, OneD = OneD, Master = Master };
             foreach (var cell in _cells.Values) copy.ObjectCell(cell.Name, true).SetFormula(cell.FormulaU);
@@ -295,10 +295,10 @@ namespace Microsoft.Office.Interop.Visio
 
     public class Shapes : IEnumerable
     {
-        private readonly IShapeRoot _root;
+        private readonly ShapeRoot _root;
         internal readonly List<Shape> List = new List<Shape>();
 
-        internal Shapes(IShapeRoot root)
+        internal Shapes(ShapeRoot root)
         {
             _root = root;
             ItemFromID = new Indexer<int, Shape>(get_ItemFromID);
