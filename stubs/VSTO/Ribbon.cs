@@ -120,8 +120,11 @@ namespace Microsoft.Office.Tools.Ribbon
     {
         public event RibbonControlEventHandler Click;
 
-        /// <summary>What a user's click does: raises Click.</summary>
-        public void PerformClick() => Click?.Invoke(this, new RibbonControlEventArgs(this));
+        /// <summary>What a user's click does: raises Click, unless the button is disabled.</summary>
+        public void PerformClick()
+        {
+            if (Enabled) Click?.Invoke(this, new RibbonControlEventArgs(this));
+        }
     }
 
     public class RibbonToggleButton : RibbonControl
@@ -130,9 +133,10 @@ namespace Microsoft.Office.Tools.Ribbon
 
         public bool Checked { get; set; }
 
-        /// <summary>What a user's click does: flips Checked, then raises Click.</summary>
+        /// <summary>What a user's click does: flips Checked, then raises Click; nothing when disabled.</summary>
         public void PerformClick()
         {
+            if (!Enabled) return;
             Checked = !Checked;
             Click?.Invoke(this, new RibbonControlEventArgs(this));
         }

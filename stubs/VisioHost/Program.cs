@@ -2,7 +2,7 @@
 // stand-in's application, creates VASCO's ThisAddIn and starts it as VSTO does, creates its
 // ribbon and raises its Load, then performs the user's actions read from standard input, one a
 // line, printing what each did (and the add-in's log lines), or the exception that ended it.
-//   click <control name>            a ribbon button, toggle button or menu item
+//   click <control name>            a ribbon button, toggle button or menu item (not when disabled)
 //   ribbon                          the ribbon's controls with their enabled and checked states
 //   open <file> | save [<file>] | close    the active document
 //   select [<shape> ...]            the active window's selection (none: deselect all)
@@ -66,6 +66,7 @@ namespace VisioHost
             {
                 case "click":
                     var control = Controls().First(c => c.Name == args[0]);
+                    if (!control.Enabled) return control.Label + " is disabled";
                     if (control is RibbonToggleButton toggle) toggle.PerformClick();
                     else ((RibbonButton)control).PerformClick();
                     return "clicked " + control.Label;
@@ -147,7 +148,7 @@ namespace VisioHost
 
         private static void Print(Shape shape, string indent, List<string> lines)
         {
-            lines.Add($"{indent}{shape.ID} {shape.Name ?? "(page sheet)"}" + (shape.Master != null ? $" master={shape.Master.NameU}" : "") + (shape.OneD != 0 ? " 1-D" : "") + (shape.Text != "" ? $" text=\"{shape.Text}\"" : ""));
+            lines.Add($"{indent}{shape.ID} {shape.Name}" + (shape.Master != null ? $" master={shape.Master.NameU}" : "") + (shape.OneD != 0 ? " 1-D" : "") + (shape.Text != "" ? $" text=\"{shape.Text}\"" : ""));
             var cells = ObjectCells.Where(n => shape.CellExistsU[n, 0] != 0).Select(n => shape.CellsU[n]).ToList();
             foreach (short section in RowSections)
             {

@@ -10,13 +10,14 @@ namespace RalraRa.Commands
     public abstract class BaseCommand : ICommand
     {
         /// <summary>
-        /// Visio's window events make the command report that it may have become (un)able to run.
+        /// Visio's window and selection events make the command report that it may have become (un)able to run.
         /// </summary>
         protected BaseCommand()
         {
             Globals.Application.WindowActivated += OnWindowActivated;
             Globals.Application.WindowOpened += OnWindowOpened;
             Globals.Application.WindowChanged += OnWindowChanged;
+            Globals.Application.WindowSelectionChanged += OnWindowChanged;
             Globals.Application.BeforeWindowClosed += OnWindowClosed;
         }
 
