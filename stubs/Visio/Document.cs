@@ -59,6 +59,7 @@ namespace Microsoft.Office.Interop.Visio
             Pages = new Pages(this);
             Masters = new Masters();
             DocumentSheet = new Shape(this, null, this);
+            DocumentSheet.InitName("TheDoc");
             Fonts = new Fonts();
         }
 
@@ -171,6 +172,7 @@ namespace Microsoft.Office.Interop.Visio
             Document = doc;
             Shapes = new Shapes(this);
             PageSheet = new Shape(doc, null, this);
+            PageSheet.InitName("ThePage");
         }
 
         internal Document Document { get; }

@@ -257,7 +257,7 @@ namespace Microsoft.Office.Interop.Visio
         internal void ReadXml(XElement e)
         {
             if (Root != null && e.Attribute("ID") != null) ID = (int)e.Attribute("ID");
-            _name = (string)e.Attribute("Name") ?? (string)e.Attribute("NameU") ?? (Root != null ? "Sheet." + ID : null);
+            _name = (string)e.Attribute("Name") ?? (string)e.Attribute("NameU") ?? (Root != null ? "Sheet." + ID : _name);
             _text = (string)e.Attribute("Text") ?? "";
             OneD = (short?)e.Attribute("OneD") ?? 0;
             foreach (var c in e.Elements("Cell")) ObjectCell((string)c.Attribute("N"), true).SetFormula((string)c.Attribute("F"));

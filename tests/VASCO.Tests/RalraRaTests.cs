@@ -77,10 +77,11 @@ namespace VASCO.Tests
             try { Microsoft.CSharp.RuntimeBinder.Binder.GetMember(0, "Model", typeof(PageController), null); }
             catch (FileNotFoundException) { }
 
-            // Mono lacks WPF: the add-in's ShapeAdded and selection handlers open WPF windows, and
-            // the cache update after a shape change makes dynamic calls in PageController, whose
-            // constructor names a WPF window.
-            foreach (var handler in new[] { "ShapeAdded:application_ShapeAdded", "WindowSelectionChanged:application_SelectionChanged", "ShapeChanged:application_ShapeChanged" })
+            // Mono lacks WPF: the add-in's ShapeAdded, selection and save handlers open WPF
+            // windows, and the cache update after a shape change makes dynamic calls in
+            // PageController, whose constructor names a WPF window.
+            foreach (var handler in new[] { "ShapeAdded:application_ShapeAdded", "WindowSelectionChanged:application_SelectionChanged", "ShapeChanged:application_ShapeChanged",
+                "BeforeDocumentSaveAs:Application_BeforeDocumentSaveAs" })
             {
                 var e = typeof(Application).GetEvent(handler.Split(':')[0]);
                 var method = typeof(ZenmerexAddIn).GetMethod(handler.Split(':')[1], BindingFlags.Instance | BindingFlags.NonPublic);
@@ -156,6 +157,47 @@ namespace VASCO.Tests
             Assert.Equal("North \"A\"", (string)readFields.Name.Value);
             Assert.True(readFields.Lead.IsVisible);
             Assert.False(readFields.Name.IsVisible);
+        }
+
+        [Fact]
+        public void SelectingAShapeReEnablesTheSelectionCommands()
+        {
+            var command = new RalraRa.Commands.AddVsmShape();
+            var serial = new RalraRa.Commands.AddVsmShape.AddVsmShapeCommandParameter { Position = RalraRa.Commands.AddVsmShape.AddVsmShapeCommandParameter.PositionType.Serial };
+            var enabled = new List<bool>();
+            command.CanExecuteChanged += (sender, e) => enabled.Add(command.CanExecute(serial));
+            var process = Add(typeof(ProcessModel), 4, 10);
+
+            App.ActiveWindow.Select(process.Shape, (short)VisSelectArgs.visSelect);
+            App.ActiveWindow.DeselectAll();
+
+            Assert.Equal(new[] { true, false }, enabled);
+        }
+
+        [Fact]
+        public void PageModelComesBackFromASavedDrawing()
+        {
+            Page.Model.DataLinesVisible.Value.Add(new DataLineModel(Page.Model)
+            {
+                Visible = new PropertyModel<bool> { Name = "Visible", Value = true },
+                DataLineId = new PropertyModel<string> { Name = "DataLineId", Value = "SavedLine" },
+                Order = new PropertyModel<int> { Name = "Order", Value = 7 },
+                Name = new PropertyModel<string> { Name = "Name", Value = "Saved line" }
+            });
+
+            // As the save handler writes the page before Visio saves the drawing.
+            Page.Model.Serialize(App.ActivePage);
+            string file = Path.Combine(Dir, "saved.vsdx");
+            App.ActiveDocument.SaveAs(file);
+            var reopened = new Application();
+            reopened.Documents.Open(file);
+            var read = new RalraRa.Models.PageModel();
+            VisioShapeSerialization.Deserialize(reopened.ActivePage.PageSheet, read);
+
+            var line = read.DataLinesVisible.Value.Single(l => l.DataLineId.Value == "SavedLine");
+            Assert.True(line.Visible.Value);
+            Assert.Equal(7, line.Order.Value);
+            Assert.Equal("Saved line", line.Name.Value);
         }
 
         private static readonly string[] Sheets = { "Process", "Buffer", "InternalFlow", "ExternalFlow", "Customer", "ShiftModels",

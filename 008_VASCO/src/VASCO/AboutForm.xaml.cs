@@ -22,7 +22,7 @@ namespace VASCO
                 using (XmlTextWriter writer = new XmlTextWriter(textWriter))
                 {
                     writer.Formatting = Formatting.Indented;
-                    Globals.ThisAddIn.VascoAddIn.Licence.Save(writer);
+                    Globals.ThisAddIn.VascoAddIn.Licence?.Save(writer);
                 }
 
             }
