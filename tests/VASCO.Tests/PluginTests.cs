@@ -65,7 +65,7 @@ namespace VASCO.Tests
         [Fact] public void ObcChartHasABarPerProcessOfTheCriticalPathAndFollowsChanges() => Run(nameof(PluginCases.Obc));
         [Fact] public void LeadTimeLineIsLabelledFromTheCriticalPath() => Run(nameof(PluginCases.LeadTime));
         [Fact] public void DrawStencilOpensAndClosesItsStencil() => Run(nameof(PluginCases.DrawStencil));
-        [Fact] public void AdvancedRefusesWithoutLicenceAndImportsTheMaterialList() => Run(nameof(PluginCases.Advanced));
+        [Fact] public void AdvancedRefusesWithoutLicenceAndImportsTheMaterialListAndAddsItsLines() => Run(nameof(PluginCases.Advanced));
     }
 
     public class PluginCases
@@ -246,7 +246,10 @@ namespace VASCO.Tests
             Assert.NotNull(ModelBase.GetConfig(typeof(GlobalProperties), "Advanced_Plugin").Fields["LongestPath"].ScriptGraphCalculation);
             Assert.NotNull(ModelBase.GetConfig(typeof(ProcessModel), "Advanced_Plugin").Fields["CumulatedProductionProcessCosts"].ScriptGraphCalculation);
 
-            typeof(AdvancedPlugin).GetField("VascoAddIn", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(plugin, AddIn);
+            // The licensed load is done, so Initialize goes on to the page and its data lines.
+            typeof(AdvancedPlugin).GetField("configLoaded", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(plugin, true);
+            plugin.Initialize(Parameters());
+            Assert.Contains("VASCO.EnergyLine", RalraRa.Model.DataLines.DataLineManager.Instance.getDataLines().Select(l => l.DataLineID));
             typeof(AdvancedPlugin).GetMethod("InjectMaterialList", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(plugin, new object[] { p1.Model });
             var list = (List<MaterialListItem>)((dynamic)p1.Model.GetPropertiesByNamespace("Advanced_Plugin")).MaterialList.Value;
             list.Add(new MaterialListItem());
@@ -263,6 +266,8 @@ namespace VASCO.Tests
 
             Assert.Equal(new[] { "M-1 Screw 4 0.25 0.5", "M-2 Nut 2 0.1 1" },
                 list.Select(m => $"{m.MaterialId.Value} {m.MaterialLabel.Value} {m.Count.Value} {m.Prize.Value} {m.TakeRate.Value}"));
+            plugin.Uninitialize();
+            Assert.DoesNotContain("VASCO.EnergyLine", RalraRa.Model.DataLines.DataLineManager.Instance.getDataLines().Select(l => l.DataLineID));
         }
     }
 }

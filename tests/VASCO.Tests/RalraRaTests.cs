@@ -200,6 +200,19 @@ namespace VASCO.Tests
             Assert.Equal("Saved line", line.Name.Value);
         }
 
+        [Fact]
+        public void ALineAddedAgainReachesThePagesOfALaterDrawing()
+        {
+            var first = new RalraRa.Models.PageModel();
+            DataLineManager.Instance.AddDataLineToManager(new DataLine(App.ActivePage, "AgainLine", "Again"));
+            var second = new RalraRa.Models.PageModel();
+            DataLineManager.Instance.AddDataLineToManager(new DataLine(App.ActivePage, "AgainLine", "Again"));
+
+            Assert.Single(second.DataLinesVisible.Value, l => l.DataLineId.Value == "AgainLine");
+            Assert.Single(first.DataLinesVisible.Value, l => l.DataLineId.Value == "AgainLine");
+            Assert.Single(DataLineManager.Instance.getDataLines(), l => l.DataLineID == "AgainLine");
+        }
+
         private static readonly string[] Sheets = { "Process", "Buffer", "InternalFlow", "ExternalFlow", "Customer", "ShiftModels",
             "CustomerShiftModels", "Costs", "Global_Properties", "TransportationSystem", "Supplier" };
         private static readonly Type[] SheetTypes = { typeof(ProcessModel), typeof(BufferModel), typeof(InternalFlowModel), typeof(ExternalFlowModel),

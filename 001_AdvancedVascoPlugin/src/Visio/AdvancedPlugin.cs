@@ -172,6 +172,9 @@ namespace AdvancedVascoPlugin.Visio
                 CostLine costLine = new CostLine(Globals.Application.ActivePage, this.Namespace);
                 dataLineManager.RemoveDataLineFromManager(costLine);
 
+                EnergyLine energyLine = new EnergyLine(Globals.Application.ActivePage, this.Namespace);
+                dataLineManager.RemoveDataLineFromManager(energyLine);
+
             }
 
             LOG.Debug("Removing plugin menus...");
@@ -297,6 +300,9 @@ namespace AdvancedVascoPlugin.Visio
 
             var costlines = new CostLine(Globals.Application.ActivePage, Namespace);
             dataLines.AddDataLineToManager(costlines);
+
+            var energyDataline = new EnergyLine(Globals.Application.ActivePage, Namespace);
+            dataLines.AddDataLineToManager(energyDataline);
 
         }
 

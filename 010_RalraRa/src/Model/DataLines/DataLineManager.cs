@@ -49,13 +49,13 @@ namespace RalraRa.Model.DataLines
         {
             var newLine = line;
 
-            // Lines are keyed by DataLineID; adding a second line with a known ID is ignored and
-            // raises no event, but still triggers a redraw.
+            // Lines are keyed by DataLineID; a second line with a known ID is not kept, but the
+            // event is raised again, so the pages of a newly opened drawing learn of the line too.
             if (!_activeDataLines.Select(x => x.DataLineID).Contains(newLine.DataLineID))
             {
                 _activeDataLines.Add(newLine);
-                DataLineAdded?.Invoke(this, line);
             }   
+            DataLineAdded?.Invoke(this, line);
 
             UpdataDataLines();
         }
