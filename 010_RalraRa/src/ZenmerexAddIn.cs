@@ -826,6 +826,7 @@ namespace RalraRa
 
         private void Application_Quit(object sender, EventArgs e)
         {
+            FirePluginOnDocumentOpened();
         }
     }
 

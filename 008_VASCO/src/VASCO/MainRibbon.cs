@@ -141,8 +141,8 @@ namespace VASCO
         {
             (sender as RibbonToggleButton).Image =
                 (sender as RibbonToggleButton).Checked ?
-                this._longFlowImage :
-                this._shortFlowImage;
+                this._shortFlowImage :
+                this._longFlowImage;
         }
         private void Button_Click_About(object sender, RibbonControlEventArgs e)
         {
