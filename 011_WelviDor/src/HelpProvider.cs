@@ -14,7 +14,7 @@ namespace WelviDor
         {
             HelpTopicProperty =
                 DependencyProperty.RegisterAttached(
-                "HelpString",
+                "HelpTopic",
                 typeof(string),
                 typeof(HelpProvider));
 
@@ -38,8 +38,9 @@ namespace WelviDor
 
         public static void ShowHelpTableOfContents()
         {
-            // The path is relative, so it resolves against the current working directory.
-            System.Windows.Forms.Help.ShowHelp(null, "Help/ExiaProcess.chm", System.Windows.Forms.HelpNavigator.TableOfContents);
+            // The path is resolved against the folder holding this assembly, not the working
+            // directory.
+            System.Windows.Forms.Help.ShowHelp(null, System.IO.Path.Combine(System.IO.Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).LocalPath), "Help/ExiaProcess.chm"), System.Windows.Forms.HelpNavigator.TableOfContents);
         }
 
         public static void ShowHelpTopic(string helpTopic)
@@ -79,8 +80,8 @@ namespace WelviDor
         }
 
         /// <summary>
-        /// A property item that raised the command comes first, then the grid's selected item, then
-        /// the element's own topic. The casts expect CustomPropertyItem values that hold a
+        /// A property item that raised the command comes first, then the grid's selected item if
+        /// any, then the element's own topic. The casts expect CustomPropertyItem values that hold a
         /// PropertyViewModel.
         /// </summary>
         private static void ShowHelpExecuted(object sender, ExecutedRoutedEventArgs e)
@@ -90,7 +91,7 @@ namespace WelviDor
                 ShowHelpTopic((((CustomPropertyItem)(e.OriginalSource as PropertyItem))
                             .Value as ViewModels.PropertyViewModel).HelpTopic);
             }
-            else if (sender is PropertyGrid)
+            else if (sender is PropertyGrid && (sender as PropertyGrid).SelectedPropertyItem != null)
             {
                 ShowHelpTopic((((CustomPropertyItem)((sender as PropertyGrid)
                               .SelectedPropertyItem as PropertyItem))

@@ -20,6 +20,12 @@ namespace VASCO.Tests
                 Id = "Lead", Type = "double", Default = "3", Unit = "d", LocalC = "", GraphC = "", DefaultC = "", ValueRangeC = "", IsVisible = true,
                 Databox = new DataBoxFieldDefinition(), PropertyForm = new PropertyDialogFieldDefinition { Label = "Lead time", Category = "Times", Format = "0.0" }
             };
+            // An int field gets its own entry too, not a null one that aborts the binding.
+            config.Fields["Count"] = new VsmFieldDefinition(config)
+            {
+                Id = "Count", Type = "int", Default = "2", Unit = "", LocalC = "", GraphC = "", DefaultC = "", ValueRangeC = "", IsVisible = true,
+                Databox = new DataBoxFieldDefinition(), PropertyForm = new PropertyDialogFieldDefinition { Label = "Count", Category = "Times", Format = "0" }
+            };
             var costs = new CostsModel(new VascoModel());
             var viewModel = new ViewModelBase(costs);
             viewModel.RebindModel(ns);
@@ -33,6 +39,7 @@ namespace VASCO.Tests
             Assert.Equal("Times", lead.Category);
             Assert.Equal("d", lead.Unit);
             Assert.Equal(3.0, lead.Value);
+            Assert.Equal(2, members["Count"].Value);
 
             lead.Value = 4.5;
             Assert.Equal(4.5, ((dynamic)costs.GetPropertiesByNamespace(ns)).Lead.Value);

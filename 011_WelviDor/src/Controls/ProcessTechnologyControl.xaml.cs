@@ -96,11 +96,13 @@ namespace WelviDor.Controls
 
 
         /// <summary>
-        /// Any change of Focusable, including the one made by a double click, resets it to false.
+        /// Losing keyboard focus ends editing and resets Focusable to false until the next double
+        /// click.
         /// </summary>
         private void TextBox_FocusableChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            (sender as TextBox).Focusable = false;
+            if (!(bool)e.NewValue)
+                (sender as TextBox).Focusable = false;
         }
 
         private void editTextBox_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)

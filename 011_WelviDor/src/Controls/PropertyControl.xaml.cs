@@ -67,7 +67,7 @@ namespace WelviDor.Controls
             var modelVm = item.Value as PropertyViewModel;
             // The root node is the double-clicked value itself; the walker adds its children
             // before the dialog opens.
-            var depProp = new DependencyProperty { Label = modelVm.Label, VsmType = (modelVm.Model.FieldDefinition as VsmFieldDefinition).ModelConfigType.ToString().Split('.').Last(), Model = modelVm.Model };
+            var depProp = new DependencyProperty { Label = modelVm.Label, VsmType = (modelVm.Model.FieldDefinition as VsmFieldDefinition)?.ModelConfigType.ToString().Split('.').Last(), Model = modelVm.Model };
             DependencyWalker(depProp, modelVm.Model);
 
             var diag = new FormulaDependencyForm(depProp);

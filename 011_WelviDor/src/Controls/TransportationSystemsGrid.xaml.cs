@@ -107,11 +107,11 @@ namespace WelviDor.Controls
 
         private void Button_Click_AddTransportationSystem(object sender, RoutedEventArgs e)
         {
-            // The new row uses the parameterless constructor's defaults. The model is not notified
+            // The new row uses the parameterless constructor's defaults. The model is notified
             // afterward.
             TransportationSystemModels.Value.Add(new TransportationSystemModel());
             UpdateViewModel();
-            
+            TransportationSystemModels.FirePropertyChanged();
         }
 
         private void Button_Click_RemoveTransportationSystem(object sender, RoutedEventArgs e)
@@ -124,7 +124,7 @@ namespace WelviDor.Controls
             // Relies on row order matching list order, which UpdateViewModel keeps.
             TransportationSystemModels.Value.RemoveAt(selectedIndex);
             UpdateViewModel();
-           
+            TransportationSystemModels.FirePropertyChanged();
         }
     }
 }

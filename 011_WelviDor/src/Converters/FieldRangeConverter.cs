@@ -358,6 +358,11 @@ namespace WelviDor.Converters
                 // Uses an implicit conversion from double. NaN marks an empty entry.
                 d = double.NaN;
             }
+            else
+            {
+                // Null tells the binding that the text cannot be converted.
+                return null;
+            }
 
             results.Add(d.Seconds);
             results.Add(usedFieldDefinition);
@@ -420,6 +425,11 @@ namespace WelviDor.Converters
             else if (value.ToString() == "")
             {
                 d = double.NaN;
+            }
+            else
+            {
+                // UnsetValue tells the binding that the text cannot be converted.
+                return System.Windows.DependencyProperty.UnsetValue;
             }
 
             // Double targets get seconds. Other targets get the time span itself.

@@ -141,7 +141,6 @@ namespace WelviDor.ViewModels
                         // The format is wrapped in braces, e.g. "0.00" becomes "{0.00}".
                         var vmd = new PropertyViewModel<double>(_propModel.Value, "{" + dbDescription.PropertyForm.Format + "}", _propModel.IsVisible, _propModel, dbDescription.Databox.AvailableInDatabox, dbDescription.Unit);
                         vmd.IsValidValue = _propModel.CalcType != WelnoVex.Models.PropertyModel.PropCalcType.Controlled || (_propModel.CalcType == WelnoVex.Models.PropertyModel.PropCalcType.Controlled && _propModel.IsValidValue);
-                        vmd.IsValidValue = _propModel.IsValidValue;
                         // ShowInDatabox always syncs back to the model, even for calculated
                         // entries; Value syncs back only when the field is not calculated, so
                         // calculated values stay driven by the model.

@@ -35,6 +35,7 @@ namespace WelviDor.Views
             prc.StartInfo = new System.Diagnostics.ProcessStartInfo(PluginManager.Instance.PluginPath);
             prc.StartInfo.UseShellExecute = true;
             prc.Start();
+            prc.Dispose();
         }
     }
 }

@@ -44,6 +44,7 @@ namespace WelviDor.Views
             Loading += callback;
             this.Title = title;
             timer.Start();
+            Closed += (s, e) => timer.Stop();
         }
         ~ProgressForm()
         {

@@ -55,7 +55,11 @@ namespace WelviDor.Views
 
         public static void Hide()
         {
-            // Hide does not recreate the window, so it throws if Close has already cleared it.
+            if (PropertiesForm == null || PropertiesForm?.IsDisposed == true)
+            {
+                PropertiesForm = CreateVascoPropertiesForm();
+            }
+
             PropertiesForm.Hide();
         }
 
