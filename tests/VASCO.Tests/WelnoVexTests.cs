@@ -107,6 +107,15 @@ namespace VASCO.Tests
         }
 
         [Fact]
+        public void FirstOccuranceSearchEndsOnACycle()
+        {
+            var vm = Line();
+            vm.VSMGraph.ConnectNodes("P2", "I1");
+            Assert.Empty(vm.VSMGraph.FirstOccuranceDFS<SupplierModel>(Get(vm, "E1")));
+            Assert.Equal(new[] { Get(vm, "C") }, vm.VSMGraph.FirstOccuranceDFS<CustomerModel>(Get(vm, "E1")));
+        }
+
+        [Fact]
         public void FormulasComputeLocallyAndOverTheGraph()
         {
             const string ns = "Formula_Test";
@@ -115,11 +124,14 @@ namespace VASCO.Tests
                 "dynamic p = m.GetPropertiesByNamespace(nameSpace); p.B.SetLocalCalculation((System.Action)(() => p.B.CalcSetValue(p.A.Value * 3)), new PropertyModel[] { p.A });");
             TestConfig.Field(typeof(ProcessModel), ns, "C", "double", "", "",
                 "dynamic p = m.GetPropertiesByNamespace(nameSpace); p.C.SetGraphCalculation((System.Action)(() => p.C.CalcSetValue(p.A.Value + System.Linq.Enumerable.Count(GC.Processes))), new PropertyModel[] { p.A });");
+            TestConfig.Field(typeof(ProcessModel), ns, "N", "string");
+            ModelBase.GetConfig(typeof(ProcessModel), ns).Fields["N"].DefaultC = "return nameSpace + \"-\" + 1;";
             ModelBase.recompileNameSpace(ns);
 
             var vm = Line();
             var process = (ProcessModel)Get(vm, "P1");
             dynamic p = process.GetPropertiesByNamespace(ns);
+            Assert.Equal(ns + "-1", p.N.Value);
             process.SetupLocalCalculations();
             Assert.Equal(6.0, p.B.Value);
             p.A.Value = 5.0;
@@ -159,6 +171,30 @@ namespace VASCO.Tests
             Assert.Equal(7, c.I.Value);
             Assert.Equal("text", c.S.Value);
             Assert.Equal(1.5, c.T.Value.Minutes);
+
+            copy.Fields = "{\"" + ns + "\":{\"S\":{\"Value\":null}}}";
+            Assert.Equal("text", c.S.Value);
+        }
+
+        [Fact]
+        public void TimeSpanTextReadsBackUnderACommaCulture()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                ZenmerexTimeSpan time;
+                Assert.True(ZenmerexTimeSpan.ParseFromString(new ZenmerexTimeSpan(1.5).ToString(), out time));
+                Assert.Equal(1.5, time.Seconds);
+                Assert.True(ZenmerexTimeSpan.ParseFromString("1.5 min", out time));
+                Assert.Equal(90, time.Seconds);
+                Assert.True(ZenmerexTimeSpan.ParseFromString("1,5", out time, "min"));
+                Assert.Equal(90, time.Seconds);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -43,6 +43,7 @@ namespace VASCO.Plugins
             if (dc.LoadErrors.Count > 0)
             {
                 string message = String.Format("The following plug-ins could not be loaded: {0}", string.Join(", " + Environment.NewLine, dc.LoadErrors));
+                LOG.Error(message);
             }
 
             return this.Plugins;

@@ -34,7 +34,7 @@ namespace WelnoVex.Data
 
         public override bool Equals(object obj)
         {
-            return base.Equals(obj);
+            return base.Equals(obj) || (obj is ZenmerexTimeSpan && this == (ZenmerexTimeSpan)obj);
         }
 
         /// <summary>
@@ -117,8 +117,10 @@ namespace WelnoVex.Data
         public static bool ParseFromString(string parseString, out ZenmerexTimeSpan time, string unit = "s")
         {
             // A suffix in the text always overrides the unit argument, which applies only to a
-            // bare number. For example, "5 min" gives 300 s. On failure the result is false and
-            // time stays NaN. A null parseString throws at EndsWith.
+            // bare number. For example, "5 min" gives 300 s. The number is read as ToString writes
+            // it (invariant, "1.5") and else in the current culture ("1,5" on a German machine).
+            // On failure the result is false and time stays NaN. A null parseString throws at
+            // EndsWith.
             bool succeed = false;
             time = new ZenmerexTimeSpan();
 
@@ -133,7 +135,7 @@ namespace WelnoVex.Data
                 parseString = parseString.Replace("s", "");
                 parseString = parseString.Trim();
                 time = new ZenmerexTimeSpan();
-                if (double.TryParse(parseString, out result))
+                if (double.TryParse(parseString, NumberStyles.Float, CultureInfo.InvariantCulture, out result) || double.TryParse(parseString, out result))
                 {
                     time.Seconds = result;
                     succeed = true;
@@ -144,7 +146,7 @@ namespace WelnoVex.Data
                 parseString = parseString.Replace("min", "");
                 parseString = parseString.Trim();
                 time = new ZenmerexTimeSpan();
-                if (double.TryParse(parseString, out result))
+                if (double.TryParse(parseString, NumberStyles.Float, CultureInfo.InvariantCulture, out result) || double.TryParse(parseString, out result))
                 {
                     time.Minutes = result;
                     succeed = true;
@@ -155,14 +157,14 @@ namespace WelnoVex.Data
                 parseString = parseString.Replace("h", "");
                 parseString = parseString.Trim();
                 time = new ZenmerexTimeSpan();
-                if (double.TryParse(parseString, out result))
+                if (double.TryParse(parseString, NumberStyles.Float, CultureInfo.InvariantCulture, out result) || double.TryParse(parseString, out result))
                 {
                     time.Hours = result;
                     succeed = true;
                 }
             }
             else
-                if (double.TryParse(parseString, out result))
+                if (double.TryParse(parseString, NumberStyles.Float, CultureInfo.InvariantCulture, out result) || double.TryParse(parseString, out result))
             {
                 if (unit == "s")
                 {

@@ -72,8 +72,11 @@ namespace WelnoVex.Graph
 
         public bool CreateNode(string name, ModelBase node)
         {
-            // An existing name is overwritten in the index; the old node stays a vertex in the
-            // graph.
+            // An existing name is overwritten in the index; its old node leaves the graph with
+            // its edges.
+            ModelBase old;
+            if (_nodeStorage.TryGetValue(name, out old) && old != node)
+                RemoveVertex(old);
             _nodeStorage[name] = node;
             bool result = AddVertex(node);
 
@@ -141,12 +144,13 @@ namespace WelnoVex.Graph
         }
 
         /// <summary>
-        /// Depth-first search that stops descending at the first T on each branch. It has no
-        /// visited set, so a cycle without a T recurses until the stack overflows.
+        /// Depth-first search that stops descending at the first T on each branch. Each other
+        /// node is descended from once, so a cycle without a T ends.
         /// </summary>
         public List<T> FirstOccuranceDFS<T>(ModelBase from) where T : ModelBase
         {
             var result = new List<T>();
+            var visited = new HashSet<ModelBase>();
 
             Action<ModelBase> DFSVisitor = null;
             DFSVisitor = (ModelBase N) =>
@@ -155,7 +159,7 @@ namespace WelnoVex.Graph
                 {
                     result.Add(N as T);
                 }
-                else
+                else if (visited.Add(N))
                 {
                     foreach (VSMEdge e in OutEdges(N))
                     {

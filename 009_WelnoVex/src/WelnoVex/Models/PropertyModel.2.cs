@@ -298,7 +298,7 @@ namespace WelnoVex.Models
                 var stringProp = this as PropertyModel<string>;
 
                 //fix ""
-                if (jsonObj.Value.StartsWith("\"") && jsonObj.Value.EndsWith("\""))
+                if (jsonObj.Value != null && jsonObj.Value.StartsWith("\"") && jsonObj.Value.EndsWith("\""))
                 {
                     stringProp.Value = jsonObj.Value.Substring(1, jsonObj.Value.Length - 2);
                 }
