@@ -346,10 +346,11 @@ namespace RalraRa
             {
                 switch (nameSpace)
                 {
-                    // Supermarket shapes go only into the general cache, never a type list.
-                    // RemoveFromCache still removes them from the buffer list, where they are not
-                    // present.
+                    // Supermarket shapes go into the buffer list, as inventories do, where
+                    // RemoveFromCache removes them.
                     case "SupermarketModel":
+                        _bufferShapeCache.Add(vascoShape);
+                        if (!deferSorting) _bufferShapeCache.Sort(CompareShapesByPos);
                         break;
                     case "ProcessModel":
                         _processShapeCache.Add(vascoShape);
@@ -790,7 +791,8 @@ namespace RalraRa
                 // can sort inconsistently.
                 if (Math.Abs(y1 - y2) < delta)
                     return 0;
-                else if (y1 < y2)
+                // Visio's y grows upward, so the higher shape sorts first (top to bottom).
+                else if (y1 > y2)
                     return -1;
                 return 1;
             }

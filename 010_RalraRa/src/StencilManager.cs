@@ -29,7 +29,7 @@ namespace RalraRa {
           
       if (uniqueName != null) {
         // Reusing a name overwrites the earlier entry without closing that document.
-        _keyToFilename[uniqueName] = new StencilDoc { FullPath = fileName, VisOpenSaveArgs = openArgs };
+        _keyToFilename[uniqueName] = new StencilDoc { FullPath = Path.GetFullPath(fileName), VisOpenSaveArgs = openArgs };
       }
     }
 
@@ -67,7 +67,7 @@ namespace RalraRa {
         var openArgs = _keyToFilename[uniqueName].VisOpenSaveArgs;
         Visio.Document document = null;
         foreach (Visio.Document doc in Globals.Application.Documents) {
-          if (doc.FullName == fullName) {
+          if (string.Equals(doc.FullName, fullName, StringComparison.OrdinalIgnoreCase)) {
             document = doc;
             break;
           }

@@ -338,7 +338,7 @@ namespace RalraRa
             }
             // Returns null when the section or cell is missing, so null means absent rather than
             // empty.
-            if (shape.SectionExists[Section, 1] == 0)
+            if (shape.SectionExists[Section, (short)VisExistsFlags.visExistsAnywhere] == 0)
             {
                 return null;
             }

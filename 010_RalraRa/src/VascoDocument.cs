@@ -132,6 +132,7 @@ namespace RalraRa
                 // after.
                 VascoDocumentClosing?.Invoke(this, EventArgs.Empty);
                 this.Document = null;
+                this.PageController.Model.Detach();
                 this.PageController = null;
             }
         }
@@ -143,6 +144,9 @@ namespace RalraRa
         public void Attach(Document doc, ProgressForm progress)
         {
             Document = doc;
+            // The page of the document attached before is discarded.
+            if (PageController != null)
+                PageController.Model.Detach();
             PageController = new PageController(doc.Application.ActivePage, progress);
             doc.Application.BeforeDocumentClose -= Application_BeforeDocumentClose;
             doc.Application.BeforeDocumentClose += Application_BeforeDocumentClose;
@@ -153,6 +157,8 @@ namespace RalraRa
         public void Release()
         {
             this.Document = null;
+            if (this.PageController != null)
+                this.PageController.Model.Detach();
             this.PageController = null;
         }
     }

@@ -428,11 +428,13 @@ namespace RalraRa
                         }
 
                         // The marker string names the command type, so only concrete ICommand
-                        // classes are created; anything else ends the event here.
+                        // classes are created; anything else ends the event here, reported as
+                        // finished so that the queue waiting on it goes on.
                         Type commandType = Type.GetType(Utilities.DecodeFrom64(parameters["COMMAND"]), false);
                         if (commandType == null || !commandType.IsClass || commandType.IsAbstract || !typeof(ICommand).IsAssignableFrom(commandType))
                         {
                             LOG.Info("[Application] Marker event command type not accepted");
+                            Events.FireMarkerEventFinished(SequenceNum);
                             return;
                         }
 
@@ -447,6 +449,7 @@ namespace RalraRa
                             if (!IsCommandParameterType(parameterType, commandType))
                             {
                                 LOG.Info("[Application] Marker event parameter type not accepted");
+                                Events.FireMarkerEventFinished(SequenceNum);
                                 return;
                             }
 
@@ -795,8 +798,14 @@ namespace RalraRa
             ProgressForm progressForm = new ProgressForm(l + 20, t + 20, "Loading VSM...");
             progressForm.SetWPFOwner();
             progressForm.Show();
-            ActiveZenmerexDocument.Attach(Window.Document, progressForm);
-            progressForm.Close();
+            try
+            {
+                ActiveZenmerexDocument.Attach(Window.Document, progressForm);
+            }
+            finally
+            {
+                progressForm.Close();
+            }
             progressForm = null;
         }
 

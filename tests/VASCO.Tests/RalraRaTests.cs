@@ -172,6 +172,20 @@ namespace VASCO.Tests
             App.ActiveWindow.DeselectAll();
 
             Assert.Equal(new[] { true, false }, enabled);
+            Assert.False(new RalraRa.Commands.Test().CanExecute(null));
+        }
+
+        [Fact]
+        public void StackedProcessesAreOrderedTopToBottomAndSupermarketsAreBuffers()
+        {
+            var lower = Add(typeof(ProcessModel), 12, 4);
+            var upper = Add(typeof(ProcessModel), 12, 6);
+            var supermarket = Globals.ShapeFactory.Create(typeof(BufferModel), 12, 8);
+            supermarket.Shape.Name = Utilities.GenerateVascoId("SupermarketModel");
+            Page.AddShape(supermarket);
+
+            Assert.Equal(new[] { upper, lower }, Page.ProcessesEx.Single(c => c.Contains(lower)));
+            Assert.Contains(supermarket, Page.GetShapes<BufferModel>());
         }
 
         [Fact]
@@ -211,6 +225,19 @@ namespace VASCO.Tests
             Assert.Single(second.DataLinesVisible.Value, l => l.DataLineId.Value == "AgainLine");
             Assert.Single(first.DataLinesVisible.Value, l => l.DataLineId.Value == "AgainLine");
             Assert.Single(DataLineManager.Instance.getDataLines(), l => l.DataLineID == "AgainLine");
+        }
+
+        [Fact]
+        public void RemovingALineKeepsAnEntryWithoutOrder()
+        {
+            var page = new RalraRa.Models.PageModel();
+            page.DataLinesVisible.Value.Add(new DataLineModel(page) { DataLineId = new PropertyModel<string> { Name = "DataLineId", Value = "Unordered" } });
+            var line = new DataLine(App.ActivePage, "RemovedLine", "Removed");
+            DataLineManager.Instance.AddDataLineToManager(line);
+
+            DataLineManager.Instance.RemoveDataLineFromManager(line);
+
+            Assert.Equal("Unordered", page.DataLinesVisible.Value.Single().DataLineId.Value);
         }
 
         private static readonly string[] Sheets = { "Process", "Buffer", "InternalFlow", "ExternalFlow", "Customer", "ShiftModels",
@@ -281,6 +308,11 @@ namespace VASCO.Tests
             Assert.Equal("Vasco.ProcessModel.a;Vasco.BufferModel.b", command["SELECTION"]);
             Assert.Equal(typeof(RecordCommand).AssemblyQualifiedName, Utilities.DecodeFrom64(command["COMMAND"]));
             Assert.Equal("a /B=c", RecordCommand.Parameter.Text);
+
+            // A type that is no command is refused, and still reported finished.
+            Events.FireCommand(null, typeof(RecordedParameter).AssemblyQualifiedName, null, done);
+            App.Idle();
+            Assert.True(done.WaitOne(0));
         }
 
         [Fact]

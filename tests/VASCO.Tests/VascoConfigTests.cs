@@ -88,6 +88,23 @@ namespace VASCO.Tests
             Assert.Equal("CustomerShiftModel_1", F(models[4]).ListShiftModel.Value.SelectedItem.Value);
         }
 
+        [Fact]
+        public void WrittenWorkbookReadsBackWithItsFormulas() => Isolated(WrittenWorkbookReadsBackWithItsFormulasInDomain);
+
+        private static void WrittenWorkbookReadsBackWithItsFormulasInDomain()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "VascoConfigWritten.xlsx");
+            Configuration.Instance.Write(file);
+
+            Assert.True(Configuration.Instance.Read(file, TestConfig.Hash(file), "Written", true));
+            foreach (var type in ModelBase.GetConfigTypes())
+                foreach (var field in ModelBase.GetConfig(type, "Vasco").Fields.Values)
+                {
+                    var read = ModelBase.GetConfig(type, "Written").Fields[field.Id];
+                    Assert.Equal(new[] { field.LocalC, field.GraphC, field.DefaultC, field.ValueRangeC }, new[] { read.LocalC, read.GraphC, read.DefaultC, read.ValueRangeC });
+                }
+        }
+
         /// <summary>
         /// S -> E1 -> P1 -> I1 -> B1, then B1 -> I2 -> P2 -> E2 -> C and B1 -> I3 -> P3 -> E3 -> C, half the parts each way.
         /// </summary>

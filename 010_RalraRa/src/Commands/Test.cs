@@ -23,7 +23,8 @@ namespace RalraRa.Commands
 
         public bool CanExecute(object parameter)
         {
-            return true;
+            // Execute reads the first selected shape.
+            return Globals.Application.ActiveWindow != null && Globals.Application.ActiveWindow.Selection.Count > 0;
         }
         
         public void Execute(object parameter)

@@ -216,7 +216,7 @@ namespace RalraRa.Commands
             Microsoft.Office.Interop.Visio.Shape shape1 = Globals.Application.ActiveWindow.Selection[1];
             Microsoft.Office.Interop.Visio.Shape shape2 = Globals.Application.ActiveWindow.Selection[2];
             // Sort Shapes by PinX
-            if (shape1.Left("inch") > shape2.Left("inch"))
+            if (shape1.PinX("inch") > shape2.PinX("inch"))
             {
                 Microsoft.Office.Interop.Visio.Shape s = shape2;
                 shape2 = shape1;
@@ -275,14 +275,13 @@ namespace RalraRa.Commands
             ModelBase model = Globals.VascoAddIn.ActivePageController.GetVascoShape(selection[1].Name).Model;
             // Some Setup
             Globals.VascoAddIn.plugin_TriggerOnViewModelCreatingEvent(model);
-            // This view model is passed only to the plugin event; the form gets its own instance
-            // on the next lines.
+            // This view model, as the plugins left it, is the one the form gets on the next lines.
             ViewModelBase viewModelBase = new ViewModelBase(model);
             Globals.VascoAddIn.plugin_TriggerOnViewModelCreatedEvent(viewModelBase);
             // The tabs are reset before the view model is set and the customer tab is added, so
             // tabs from an earlier shape do not carry over.
             PropertiesFormHelper.ResetTabs(Globals.ActivePropertyTabs);
-            PropertiesFormHelper.ViewModel = new ViewModelBase(model);
+            PropertiesFormHelper.ViewModel = viewModelBase;
             if (model is CustomerModel)
             {
                 PropertiesFormHelper.AddCustomerShiftModelTab(model as CustomerModel);

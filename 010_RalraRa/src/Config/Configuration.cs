@@ -196,6 +196,7 @@ namespace RalraRa.Config
                 createWorkSheetFromDefinition(package, typeof(InternalFlowModel), "InternalFlow", nameSpace);
                 createWorkSheetFromDefinition(package, typeof(ExternalFlowModel), "ExternalFlow", nameSpace);
                 createWorkSheetFromDefinition(package, typeof(CustomerModel), "Customer", nameSpace);
+                createWorkSheetFromDefinition(package, typeof(PageShiftModel), "ShiftModels", nameSpace);
                 createWorkSheetFromDefinition(package, typeof(CustomerShiftModel), "CustomerShiftModels", nameSpace);
                 createWorkSheetFromDefinition(package, typeof(CostsModel), "Costs", nameSpace);
                 createWorkSheetFromDefinition(package, typeof(GlobalProperties), "Global_Properties", nameSpace);
@@ -222,11 +223,11 @@ namespace RalraRa.Config
             sheet.Cells[1, 11].Value = "Databox";
             sheet.Cells[1, 16].Value = "Property Dialog";
 
-            // Row 1 groups the columns: A–J for the model, K–P for the databox and Q–S for the
+            // Row 1 groups the columns: A–J for the model, K–O for the databox and P–R for the
             // property dialog.
             sheet.Cells[1, 1, 1, 10].Merge = true;
-            sheet.Cells[1, 11, 1, 16].Merge = true;
-            sheet.Cells[1, 17, 1, 19].Merge = true;
+            sheet.Cells[1, 11, 1, 15].Merge = true;
+            sheet.Cells[1, 16, 1, 18].Merge = true;
 
             sheet.Cells[2, 1].Value = "Id";
             sheet.Cells[2, 2].Value = "Type";
@@ -259,6 +260,10 @@ namespace RalraRa.Config
                 sheet.Cells["D" + row].Value = fc.Default;
                 sheet.Cells["E" + row].Value = fc.IsCalculated.ToString();
                 sheet.Cells["B" + row].Value = fc.Type;
+                sheet.Cells["F" + row].Value = fc.LocalC;
+                sheet.Cells["G" + row].Value = fc.GraphC;
+                sheet.Cells["H" + row].Value = fc.DefaultC;
+                sheet.Cells["I" + row].Value = fc.ValueRangeC;
                 sheet.Cells["M" + row].Value = fc.IsVisible.ToString();
                 sheet.Cells["J" + row].Value = fc.PrivateVar.ToString();
 

@@ -35,10 +35,18 @@ namespace RalraRa.Models
             // properties.
             collection.DataLinesVisible = DataLinesVisible;
 
-            // Static events hold every page alive and notify every page, not just the one the line
-            // belongs to.
-            DataLineManager.DataLineAdded += (os, oe) => DataLineAdded(os, oe);
-            DataLineManager.DataLineRemoved += (os, oe) => DatalineRemoved(os, oe);
+            // The static events hold the page and notify it until Detach, when it is discarded.
+            DataLineManager.DataLineAdded += DataLineAdded;
+            DataLineManager.DataLineRemoved += DatalineRemoved;
+        }
+
+        /// <summary>
+        /// Stops the data line events for a page that is discarded.
+        /// </summary>
+        public void Detach()
+        {
+            DataLineManager.DataLineAdded -= DataLineAdded;
+            DataLineManager.DataLineRemoved -= DatalineRemoved;
         }
 
         public override void SetupGraphCalculations(VsmCalculation GC)
@@ -101,7 +109,8 @@ namespace RalraRa.Models
                 if (dlm.DataLineId.Value == oe.DataLineID)
                 {
                     removedDataLineModel = dlm;
-                    order = dlm.Order.Value;
+                    // An entry without an order leaves the others' orders as they are.
+                    order = dlm.Order != null ? dlm.Order.Value : int.MaxValue;
                 }
             }
             // Unknown ids are ignored, so removing twice is harmless.
@@ -112,7 +121,7 @@ namespace RalraRa.Models
             this.DataLinesVisible.Value.Remove(removedDataLineModel);
             foreach (var dlm in this.DataLinesVisible.Value)
             {
-                if (dlm.Order.Value > order)
+                if (dlm.Order != null && dlm.Order.Value > order)
                 {
                     dlm.Order.Value = dlm.Order.Value - 1;
                 }

@@ -188,6 +188,9 @@ namespace RalraRa.Shapes
             AddFlowConnectionPoints(this.Shape, Model.GetType());
             // Finally move all connections to the new shape ...
             RalraRa.Utilities.MoveConnections(oldStencil, newStencil);
+            // The box's pin formulas followed the rename to "OldStencil", so the box is rebuilt
+            // on the new stencil before the old one is deleted.
+            UpdateDatabox();
 
             if (oldStencil != null)
             {

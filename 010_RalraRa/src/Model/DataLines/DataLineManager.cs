@@ -68,6 +68,7 @@ namespace RalraRa.Model.DataLines
             var existingDataLine = _activeDataLines.SingleOrDefault(x => x.DataLineID == line.DataLineID);
             if (existingDataLine != null)
             {
+                existingDataLine.UnregisterObservers();
                 existingDataLine.Undraw();
                 _activeDataLines.Remove(existingDataLine);
                 DataLineRemoved?.Invoke(this, line);
