@@ -206,16 +206,21 @@ namespace ApiPlugin
             }
             AutoResetEvent wait = new AutoResetEvent(false);
             Events.FireCommand(new string[] { }, typeof(Commands.NewVascoDocument).AssemblyQualifiedName, jsonString, wait);
-            // The result of the wait is not checked, so the caller gets the same empty success
-            // whether the command finished or hit the 10-second timeout.
-            wait.WaitOne(10000);
+            // A command that does not finish within 10 seconds is answered with 408.
+            if (!wait.WaitOne(10000))
+            {
+                WebOperationContext.Current.OutgoingResponse.StatusCode = HttpStatusCode.RequestTimeout;
+            }
         }
 
         public void AutoLayoutCustomer()
         {
             AutoResetEvent waitHandle = new AutoResetEvent(false);
             Events.FireCommand(new string[] { }, typeof(Commands.AutoLayoutCustomer).AssemblyQualifiedName, null, waitHandle);
-            waitHandle.WaitOne(10000);
+            if (!waitHandle.WaitOne(10000))
+            {
+                WebOperationContext.Current.OutgoingResponse.StatusCode = HttpStatusCode.RequestTimeout;
+            }
         }
 
         public string[] GetNamespaces(string shapeId)
@@ -244,14 +249,14 @@ namespace ApiPlugin
                 ExpandoObject dynamicRet = controller.GetVascoModel(shapeId).GetPropertiesByNamespace(nameSpace);
                 IDictionary<string, object> ret = new ExpandoObject();
                 // Every value is flattened to its ToString() text. The exception is
-                // MySelectedList, which is replaced by its JsonData string, so clients always
-                // receive strings.
+                // MySelectedList, which is replaced by its JsonData string, so clients receive
+                // strings, or null for a value that is not set.
                 foreach (var prop in (IEnumerable<KeyValuePair<string, object>>)dynamicRet)
                 {
-                    // A property entry that is not a PropertyModel, or has a null ObjValue, makes
-                    // this line throw.
+                    // A property entry that is not a PropertyModel makes this line throw; a null
+                    // ObjValue goes out as null.
                     object value = (prop.Value as PropertyModel).ObjValue;
-                    object retValue = value.ToString();
+                    object retValue = value?.ToString();
                     if (value is MySelectedList)
                     {
                         retValue = (value as MySelectedList).JsonData;
@@ -279,8 +284,8 @@ namespace ApiPlugin
             {
                 IDictionary<string, object> dynamicRet = controller.GetVascoModel(shapeId).GetPropertiesByNamespace(nameSpace);
                 // The dictionary indexer throws KeyNotFoundException for an unknown property name.
-                // The value is always returned as text.
-                return new V1.Property() { Name = property, Value = ((dynamicRet[property] as WelnoVex.Models.PropertyModel).ObjValue).ToString() };
+                // The value is returned as text, or null when it has none.
+                return new V1.Property() { Name = property, Value = ((dynamicRet[property] as WelnoVex.Models.PropertyModel).ObjValue)?.ToString() };
             }
         }
 
@@ -302,11 +307,14 @@ namespace ApiPlugin
                 Property = property,
                 Value = jsonString
             };
-            // Setting the property goes through a command rather than changing the model here. The
-            // wait result is not checked, so a timeout is not reported.
+            // Setting the property goes through a command rather than changing the model here. A
+            // timeout is answered with 408.
             AutoResetEvent waitHandle = new AutoResetEvent(false);
             Events.FireCommand(new string[] { }, typeof(Commands.SetProperty).AssemblyQualifiedName, parameter, waitHandle);
-            waitHandle.WaitOne(10000);
+            if (!waitHandle.WaitOne(10000))
+            {
+                WebOperationContext.Current.OutgoingResponse.StatusCode = HttpStatusCode.RequestTimeout;
+            }
         }
 
         public VascoItemInfo[] Buffers()

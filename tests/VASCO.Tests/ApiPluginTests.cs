@@ -189,6 +189,18 @@ namespace VASCO.Tests
         }
 
         [Fact]
+        public void APathPropertyWithoutValueIsReadAsNull()
+        {
+            var supplier = Add(typeof(SupplierModel), 1, 18);
+            string id = supplier.Shape.Name;
+            // A path field is created without a value.
+            supplier.Model.AddNewPropertyModelToModel("Vasco", new WelviDor.Config.VsmFieldDefinition(ModelBase.GetConfig(typeof(SupplierModel), "Vasco")) { Id = "Route", Type = "VSMPath" });
+
+            Assert.Equal(JTokenType.Null, Get($"v1/Shapes/{id}/Vasco")["GetPropertiesInNamespaceResult"]["Route"].Type);
+            Assert.Equal(JTokenType.Null, Get($"v1/Shapes/{id}/Vasco/Route")["Value"].Type);
+        }
+
+        [Fact]
         public void NewDocumentOpensTheFileNamedInTheBodysFirstLine()
         {
             // A stencil opens without a window, so the add-in's active drawing stays.

@@ -121,9 +121,7 @@ namespace AdvancedVascoPlugin.Visio
             importMaterial = vascoPluginVisioParameters.factory.GetRibbonFactory().CreateRibbonButton();
             importMaterial.Label = "Import Material List";
             importMaterial.Name = "importMaterialList";
-            // Wrapped in a lambda, so the -= with the method group in Uninitialize does not remove
-            // this handler.
-            importMaterial.Click += (os, oe) => ImportMaterialList(os, oe);
+            importMaterial.Click += ImportMaterialList;
 
             ribCtrl.Items.Add(importMaterial);
 
@@ -383,7 +381,7 @@ namespace AdvancedVascoPlugin.Visio
             catch (Exception ex)
             {
                 LOG.Info(ex.ToString());
-
+                return;
             }
             AddKPIToActivePage();
 

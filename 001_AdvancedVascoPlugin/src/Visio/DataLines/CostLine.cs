@@ -168,9 +168,10 @@ namespace AdvancedVascoPlugin.Visio.DataLines
             var globalProperties = controller.Model.GlobalProperties.GetPropertiesByNamespace(nameSpace);
             var costLineChanged = globalProperties.CostLineChanged as PropertyModel<string>;
             // The handler is removed before it is added, so running InitData again never attaches
-            // it twice.
+            // it twice; it is kept with the observers, so UnregisterObservers removes it too.
             costLineChanged.PropertyChanged -= CostLineChanged_PropertyChanged;
             costLineChanged.PropertyChanged += CostLineChanged_PropertyChanged;
+            _registeredHandlers[costLineChanged] = CostLineChanged_PropertyChanged;
         }
 
         private void CostLineChanged_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

@@ -122,6 +122,8 @@ namespace AdvancedVascoPlugin.Visio.DataLines
             if (lastWasInternal)
             {
                 connectionData.Add(length + " m\n" + time.ToString(timeunit) + " " + timeunit);
+                totalDistance += length;
+                totalDuration += time;
             }
             else
             {
