@@ -218,13 +218,13 @@ namespace KPIPlugin
 				dependsOnModelList.Add(efficiency);
 			}
 			List<PropertyModel<double>> allNetDemand = new List<PropertyModel<double>>();
-			// Customer demand is read for the result but is not added to the dependencies. A
-			// change of demand alone does not appear in the registered list.
+			// Customer demand is a dependency too, so a change of demand alone recalculates.
 			foreach (ModelBase customerModel in VascoAddIn.ActivePageController.VSM.Customers)
 			{
 				dynamic dynCustomerModel = customerModel.GetPropertiesByNamespace("Vasco");
 				var netDemand = dynCustomerModel.NetDemandPerDay as PropertyModel<double>;
 				allNetDemand.Add(netDemand);
+				dependsOnModelList.Add(netDemand);
 			}
 			
 			dependsOnModelList.Add(currentShiftModels);
@@ -275,13 +275,12 @@ namespace KPIPlugin
 
 		private void CalculateFlowRate(PropertyModel<double> flowRate)
 		{
-			// The critical path is read once, when the calculation is registered. The closure
-			// keeps walking this same VSMPath object.
+			// The closure reads the critical path each time it runs, so it walks the current
+			// VSMPath.
 			dynamic dynModelProperty = Globals.VascoAddIn.ActivePageController.Model.GlobalProperties.GetPropertiesByNamespace("Vasco");
 
 			var criticalPathProperty = dynModelProperty.CriticalPath as PropertyModel<VSMPath>;
 
-			VSMPath path = criticalPathProperty.Value;
 			List<PropertyModel> dependsOnModelList = new List<PropertyModel>();
 
 
@@ -306,6 +305,7 @@ namespace KPIPlugin
 				// per-part total counts, and then the collection restarts. With path P1, B(a,2),
 				// B(b,5), P2, B(a,3), P3 the divisor is 0 + 5 + 3 = 8. Buffers after the last
 				// process never reach a process, so they are not counted.
+				VSMPath path = criticalPathProperty.Value;
 				var dictioray = new Dictionary<string, double>();
 				double sumProcessTimeOfLongestWirpsOnAllWips = 0;
 				double sumTotalProcessTimeOfCriticalPath = 0;
@@ -635,10 +635,9 @@ namespace KPIPlugin
 
 			var criticalPathProperty = dynModelProperty.CriticalPath as PropertyModel<VSMPath>;
 
-			VSMPath path = criticalPathProperty.Value;
 			List<PropertyModel> dependsOnModelList = new List<PropertyModel>();
-			// Here the critical path property itself is a dependency, unlike the flow rate
-			// calculation, which depends on process times and buffer ranges.
+			// Here the critical path property itself is a dependency besides the buffer ranges,
+			// unlike the flow rate calculation, which depends on process times and buffer ranges.
 			dependsOnModelList.Add(criticalPathProperty);
 			List<PropertyModel<double>> bufferPropertyModels = new List<PropertyModel<double>>();
 
@@ -647,11 +646,14 @@ namespace KPIPlugin
 				dynamic dynBufferModel = bufferModel.GetPropertiesByNamespace("Vasco");
 				var rangeOfBuffer = dynBufferModel.RangeOfBuffer as PropertyModel<double>;
 				bufferPropertyModels.Add(rangeOfBuffer);
+				dependsOnModelList.Add(rangeOfBuffer);
 			}
 			PropertyChangedEventHandler leadTimeEventHandler = (o, e) => SetKPIEntryText(o as PropertyModel);
 			leadTime.PropertyChanged += leadTimeEventHandler;
 			leadTime.SetGraphCalculation(() =>
 			{
+				// The path is read on each run, so a new critical path is the one walked.
+				VSMPath path = criticalPathProperty.Value;
 				var dictioray = new Dictionary<string, double>();
 				double sumProcessTimeOfLongestWirpsOnAllWips = 0;
 
@@ -695,8 +697,6 @@ namespace KPIPlugin
 
 			var criticalPathProperty = dynModelProperty.CriticalPath as PropertyModel<VSMPath>;
 
-			VSMPath path = criticalPathProperty.Value;
-
 			foreach (ProcessModel processModel in VascoAddIn.ActivePageController.VSM.Processes)
 			{
 				dynamic dynProcessPropertyModel = processModel.GetPropertiesByNamespace("Vasco");
@@ -708,6 +708,7 @@ namespace KPIPlugin
 			totalProductionTime.PropertyChanged += totalProductionTimeEventHandler;
 			totalProductionTime.SetGraphCalculation(() =>
 			{
+				VSMPath path = criticalPathProperty.Value;
 				double sunOfTheProcessTimeOFTheCriticalPath = 0;
 				for (int i = 0; i < path.Count; i++)
 				{

@@ -33,8 +33,9 @@ namespace LeadTimeLine
 
         ~LeadTimeLine()
         {
-            // Detaches the handlers recorded in _registeredHandlers so the critical path property
-            // does not keep calling a collected line.
+            // The critical path property holds the handler recorded in _registeredHandlers, so a
+            // line is collected only after UnregisterObservers, which the data line manager calls
+            // when it takes the line off or removes it.
             UnregisterObservers();
         }
 

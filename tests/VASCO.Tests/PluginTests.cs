@@ -171,6 +171,15 @@ namespace VASCO.Tests
 
         private static VascoDocument Document => AddIn.ActiveZenmerexDocument;
 
+        /// <summary>Runs the action while the document has no page controller, as before a page is processed.</summary>
+        private static void WithoutPage(Action action)
+        {
+            var page = Page;
+            typeof(VascoDocument).GetProperty("PageController").SetValue(Document, null);
+            try { action(); }
+            finally { typeof(VascoDocument).GetProperty("PageController").SetValue(Document, page); }
+        }
+
         public void Kpi()
         {
             var kpi = new KPIPlugin.KPIPlugin();
@@ -188,15 +197,29 @@ namespace VASCO.Tests
             Assert.Equal("90", Label(box, "totalProductionTime"));
             Assert.Equal("[s]", Label(box, "totalProductionTimeUnit"));
 
+            // A demand, a buffer range and a new critical path each recalculate their figures.
+            Set(Page.VSM.Customers.First(), "NetDemandPerDay", 45);
+            Assert.Equal("10", Label(box, "employeeProductivity"));
+            Set(b1.Model, "RangeOfBuffer", 5);
+            Assert.Equal("5", Label(box, "leadTime"));
+            Set(Page.Model.GlobalProperties, "CriticalPath", new VSMPath { p1.Model, p2.Model });
+            Assert.Equal("0", Label(box, "leadTime"));
+
             Document.Mode = VascoDocument.ModeType.DesignMode;
             kpi.Uninitialize();
             Assert.Null(Page.GetInfoBox("KPIPlugin_Info"));
             Assert.Empty((IDictionary<string, object>)Page.Model.GetPropertiesByNamespace("Plugin_KPI"));
+            WithoutPage(() => { kpi.Initialize(Parameters()); kpi.Uninitialize(); });
         }
 
         public void Obc()
         {
             var obc = new OBCPlugin.OBC();
+            // Started before any page was processed, the plug-in has no chart for a mode change to rebuild.
+            WithoutPage(() => obc.Initialize(Parameters()));
+            Document.Mode = VascoDocument.ModeType.CalculationMode;
+            Document.Mode = VascoDocument.ModeType.DesignMode;
+            obc.Uninitialize();
             obc.Initialize(Parameters());
             Func<string, double[]> bars = row => Page.GetInfoBox("OBCPlugin_Info").Shapes.Cast<Shape>()
                 .Where(b => b.Name.StartsWith("OBC.Bar Chart")).Select(b => b.CellsU["Prop.YamazumiBarChart_" + row].ResultIU).ToArray();
@@ -206,6 +229,11 @@ namespace VASCO.Tests
             Assert.Equal(new[] { 10.0, 20.0 }, bars("ProcessID"));
             Set(p2.Model, "CycleTime", 30);
             Assert.Equal(new[] { 50.0, 50.0 }, bars("VA"));
+            // Freshly added processes have all times 0: their bars are 0.
+            foreach (var field in new[] { "ATT", "CTT", "CycleTime" })
+                foreach (var p in new[] { p1, p2 })
+                    Set(p.Model, field, 0);
+            Assert.Equal(new[] { 0.0, 0.0 }, bars("VA"));
 
             obc.Uninitialize();
             Assert.Null(Page.GetInfoBox("OBCPlugin_Info"));
@@ -221,6 +249,15 @@ namespace VASCO.Tests
             dynamic summary = line.GetSummaryData();
             Assert.Equal(90.0, (double)summary.TotalProcessTime);
             line.Undraw();
+
+            // Once the plug-in has removed its line, a new critical path does not draw it again.
+            var plugin = new LeadTimeLine.LeadTimePlugin();
+            plugin.Initialize(Parameters());
+            RalraRa.Model.DataLines.DataLineManager.Instance.AddDataLineToManager(line);
+            line.Draw(2, 2.4);
+            plugin.Uninitialize();
+            Set(Page.Model.GlobalProperties, "CriticalPath", new VSMPath { p1.Model });
+            Assert.DoesNotContain(Globals.Application.ActivePage.Shapes.Cast<Shape>(), x => x.Name == "VASCO.LeadtimeLine");
         }
 
         public void DrawStencil()
@@ -231,6 +268,9 @@ namespace VASCO.Tests
             plugin.Uninitialize();
             Assert.Null(Utilities.StencilDocuments["DrawStencil_Plugin"]);
             Assert.DoesNotContain(Globals.Application.Documents.Cast<Document>(), d => d.Name == "VASCO-DrawStencil.vss");
+            // A document opened after that does not load the stencil again.
+            AddIn.FirePluginOnDocumentOpened();
+            Assert.Null(Utilities.StencilDocuments["DrawStencil_Plugin"]);
         }
 
         public void Advanced()
@@ -250,6 +290,36 @@ namespace VASCO.Tests
             typeof(AdvancedPlugin).GetField("configLoaded", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(plugin, true);
             plugin.Initialize(Parameters());
             Assert.Contains("VASCO.EnergyLine", RalraRa.Model.DataLines.DataLineManager.Instance.getDataLines().Select(l => l.DataLineID));
+
+            // The transport line's totals take the flows after the last process too: 5 m before process 10, 7 m after it.
+            var lines = RalraRa.Model.DataLines.DataLineManager.Instance.getDataLines();
+            var initData = typeof(RalraRa.Model.DataLines.DataLine).GetMethod("InitData", BindingFlags.Instance | BindingFlags.NonPublic);
+            var flows = Page.Model.AllModels.OfType<InternalFlowModel>().ToList();
+            ((dynamic)flows[0].GetPropertiesByNamespace("Advanced_Plugin")).EquipmentTransportDistance.Value = 5.0;
+            ((dynamic)flows[1].GetPropertiesByNamespace("Advanced_Plugin")).EquipmentTransportDistance.Value = 7.0;
+            dynamic global = Page.Model.GlobalProperties.GetPropertiesByNamespace("Advanced_Plugin");
+            global.LongestPath.Value = new VSMPath { s.Model, flows[0], p1.Model, flows[1], end.Model };
+            var transport = lines.OfType<AdvancedVascoPlugin.Visio.DataLines.TransportationLine>().Single();
+            initData.Invoke(transport, null);
+            Assert.Equal(12.0, (double)((dynamic)transport.GetSummaryData()).TotalDistance);
+
+            // The cost line's handler on the page's CostLineChanged goes with its other observers.
+            var cost = lines.OfType<AdvancedVascoPlugin.Visio.DataLines.CostLine>().Single();
+            initData.Invoke(cost, null);
+            cost.UnregisterObservers();
+            var handlers = (Delegate)typeof(PropertyModel).GetField("PropertyChanged", BindingFlags.Instance | BindingFlags.NonPublic).GetValue((object)global.CostLineChanged);
+            Assert.True(handlers == null || handlers.GetInvocationList().All(h => h.Target != cost));
+
+            // The energy line built twice keeps its total: 2 kWh and 3 kWh make 5.
+            foreach (var p in new[] { p1, p2 })
+                p.Model.AddNewPropertyModelToModel("Vasco", new WelviDor.Config.VsmFieldDefinition(ModelBase.GetConfig(typeof(ProcessModel), "Vasco")) { Id = "ProcessName", Type = "string", Default = "" });
+            ((dynamic)p1.Model.GetPropertiesByNamespace("Advanced_Plugin")).ElectricalIntensity.Value = 2.0;
+            ((dynamic)p2.Model.GetPropertiesByNamespace("Advanced_Plugin")).ElectricalIntensity.Value = 3.0;
+            var energy = lines.OfType<AdvancedVascoPlugin.Visio.DataLines.EnergyLine>().Single();
+            initData.Invoke(energy, null);
+            initData.Invoke(energy, null);
+            Assert.Equal(5.0, (double)((dynamic)energy.GetSummaryData()).TotalEnergy);
+
             typeof(AdvancedPlugin).GetMethod("InjectMaterialList", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(plugin, new object[] { p1.Model });
             var list = (List<MaterialListItem>)((dynamic)p1.Model.GetPropertiesByNamespace("Advanced_Plugin")).MaterialList.Value;
             list.Add(new MaterialListItem());

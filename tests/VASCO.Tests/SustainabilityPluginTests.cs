@@ -185,6 +185,10 @@ namespace VASCO.Tests
 
             AddIn.ActiveZenmerexDocument.Mode = VascoDocument.ModeType.DesignMode;
             Assert.DoesNotContain(Globals.Application.ActivePage.Shapes.Cast<Shape>(), x => x.Name == "VASCO.DisposalLine");
+            // Taken off, the energy line no longer listens to the page's global change field.
+            var listeners = (Delegate)typeof(PropertyModel).GetField("PropertyChanged", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(G(Page.Model.GlobalProperties, "SustainEnergyLineChanged"));
+            Assert.DoesNotContain(listeners?.GetInvocationList() ?? new Delegate[0], d => d.Target is SustainabilityPlugin.Visio.DataLines.SustainEnergyLine);
         }
     }
 }

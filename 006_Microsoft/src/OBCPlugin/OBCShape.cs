@@ -105,9 +105,13 @@ namespace OBCPlugin
                 }
             }
 
-            // The common scale is the largest of all three maxima; if every time is 0 the bar
-            // values divide by zero.
+            // The common scale is the largest of all three maxima; if every time is 0 it is 1, so
+            // every bar is 0 rather than a division by zero.
             double denimator = Math.Max(maxAtt, Math.Max(maxCtt, maxCyleTime));
+            if (denimator == 0)
+            {
+                denimator = 1;
+            }
 
             // Handlers are detached before shapes change so edits made here cannot trigger a
             // nested rebuild.

@@ -47,8 +47,8 @@ namespace SustainabilityPlugin.Visio.DataLines
 
         ~SustainEnergyLine()
         {
-            // The finalizer runs on the garbage collector's thread. It removes observers so that a
-            // collected line is no longer referenced by the property models.
+            // The finalizer runs on the garbage collector's thread. A line is collected only once
+            // its observers are detached, which UnregisterObservers does when it is taken off.
             UnregisterObservers();
         }
 
@@ -240,9 +240,11 @@ namespace SustainabilityPlugin.Visio.DataLines
             // reAdd Callbacks
            var eventObserver = globalProperties.SustainEnergyLineChanged as PropertyModel<string>;
             // InitData runs on every change, so the handler is removed before it is added. This
-            // keeps exactly one subscription on the global change property.
+            // keeps exactly one subscription on the global change property; it is recorded so that
+            // UnregisterObservers detaches it when the line is taken off or removed.
             eventObserver.PropertyChanged -= SustainEnergyChanged_PropertyChanged;
             eventObserver.PropertyChanged += SustainEnergyChanged_PropertyChanged;
+            _registeredHandlers[eventObserver] = SustainEnergyChanged_PropertyChanged;
         }
 
         /// <summary>
