@@ -42,8 +42,8 @@ namespace DrawStencilPlugin
         {
             // The parameters must be a VascoPluginVisioParameters; with any other type the cast
             // yields null and the next line throws.
-            VascoPluginVisioParameters vascoPlugIn = VascoPluginParameters as VascoPluginVisioParameters;
-            vascoAddin = vascoPlugIn.vascoAddIn;
+            VascoPluginVisioParameters parameters = VascoPluginParameters as VascoPluginVisioParameters;
+            vascoAddin = parameters.vascoAddIn;
             vascoAddin.OnDocumentOpened += OnDocumentOpened;
             // Loads the stencil at start only when a page controller already exists; otherwise the
             // first document-opened event loads it.
