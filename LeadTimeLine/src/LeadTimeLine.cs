@@ -48,12 +48,12 @@ namespace LeadTimeLine
             // than at compile time.
             dynamic pathProperty = Globals.VascoAddIn.ActivePageController.Model
                 .GlobalProperties.GetPropertiesByNamespace("Vasco");
-            PropertyModel<VSMPath> tempPath = pathProperty.CriticalPath as PropertyModel<VSMPath>;
-            tempPath.PropertyChanged += CriticalPath_PropertyChanged;
+            PropertyModel<VSMPath> criticalPath = pathProperty.CriticalPath as PropertyModel<VSMPath>;
+            criticalPath.PropertyChanged += CriticalPath_PropertyChanged;
             // Recorded so the finalizer can detach this handler later.
-            _registeredHandlers.Add(tempPath, CriticalPath_PropertyChanged);
+            _registeredHandlers.Add(criticalPath, CriticalPath_PropertyChanged);
 
-            Path = tempPath.Value;
+            Path = criticalPath.Value;
         }
 
         /// <summary>
