@@ -33,10 +33,10 @@ namespace LeadTimeLine
 
         public override void Initialize(object VascoPluginParameters)
         {
-            // The parameters must be VascoPluginVisioParameters; any other type makes data null
+            // The parameters must be VascoPluginVisioParameters; any other type makes parameters null
             // and the next line throws.
-            VascoPluginVisioParameters data = VascoPluginParameters as VascoPluginVisioParameters;
-            vascoAddIn = data.vascoAddIn;
+            VascoPluginVisioParameters parameters = VascoPluginParameters as VascoPluginVisioParameters;
+            vascoAddIn = parameters.vascoAddIn;
 
             // The data line is only created when a document opens, not during initialization.
             vascoAddIn.OnDocumentOpened += OnDocumentOpened;
