@@ -82,7 +82,7 @@ namespace OBCPlugin
 
             double maxAtt = 0.0;
             double maxCtt = 0.0;
-            double maxCyleTime = 0.0;
+            double maxCycleTime = 0.0;
             List<ProcessModel> processModelList = new List<ProcessModel>();
 
             // Non-process items on the path are skipped; only processes get bars.
@@ -97,20 +97,20 @@ namespace OBCPlugin
                     var att = globalProperties.ATT as PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>;
                     var ctt = globalProperties.CTT as PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>;
                     var cycleTime = globalProperties.CycleTime as PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>;
-                    var utilisationProces = globalProperties.UtilisationProcess as PropertyModel<double>;
+                    var utilisationProcess = globalProperties.UtilisationProcess as PropertyModel<double>;
 
                     maxAtt = Math.Max(maxAtt, att.Value.Seconds);
                     maxCtt = Math.Max(maxCtt, ctt.Value.Seconds);
-                    maxCyleTime = Math.Max(maxCyleTime, cycleTime.Value.Seconds);
+                    maxCycleTime = Math.Max(maxCycleTime, cycleTime.Value.Seconds);
                 }
             }
 
             // The common scale is the largest of all three maxima; if every time is 0 it is 1, so
             // every bar is 0 rather than a division by zero.
-            double denimator = Math.Max(maxAtt, Math.Max(maxCtt, maxCyleTime));
-            if (denimator == 0)
+            double denominator = Math.Max(maxAtt, Math.Max(maxCtt, maxCycleTime));
+            if (denominator == 0)
             {
-                denimator = 1;
+                denominator = 1;
             }
 
             // Handlers are detached before shapes change so edits made here cannot trigger a
@@ -211,7 +211,7 @@ namespace OBCPlugin
                 var ctt = globalProperties.CTT as PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>;
                 var att = globalProperties.ATT as PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>;
                 var processNumber = globalProperties.ProcessNumber as PropertyModel<string>;
-                var utilisationProces = globalProperties.UtilisationProcess as PropertyModel<double>;
+                var utilisationProcess = globalProperties.UtilisationProcess as PropertyModel<double>;
 
                 double va = cycleTime.Value.Seconds;
                 double nva = 0;
@@ -228,18 +228,18 @@ namespace OBCPlugin
 
                 // Values are written as formulas ("=" prefix) so the shape evaluates them as
                 // numbers.
-                obcBars[i].CellsU["Prop.YamazumiBarChart_CTT"].SetValue(string.Format("={0}", (ctt.Value.Seconds*100*utilisationProces.Value) / denimator));
-                obcBars[i].CellsU["Prop.YamazumiBarChart_APTT"].SetValue(string.Format("={0}", (att.Value.Seconds *100*utilisationProces.Value) / denimator));
+                obcBars[i].CellsU["Prop.YamazumiBarChart_CTT"].SetValue(string.Format("={0}", (ctt.Value.Seconds*100*utilisationProcess.Value) / denominator));
+                obcBars[i].CellsU["Prop.YamazumiBarChart_APTT"].SetValue(string.Format("={0}", (att.Value.Seconds *100*utilisationProcess.Value) / denominator));
                 // This value is written quoted, so the shape stores it as text.
-                obcBars[i].CellsU["Prop.YamazumiBarChart_ProcessAPTT"].SetValue(string.Format("\"{0}\"", att.Value.Seconds * utilisationProces.Value));
-                obcBars[i].CellsU["Prop.YamazumiBarChart_VA"].SetValue(string.Format("={0}", (va * 100) / denimator));
-                obcBars[i].CellsU["Prop.YamazumiBarChart_NVA"].SetValue(string.Format("={0}", (nva * 100) / denimator));
+                obcBars[i].CellsU["Prop.YamazumiBarChart_ProcessAPTT"].SetValue(string.Format("\"{0}\"", att.Value.Seconds * utilisationProcess.Value));
+                obcBars[i].CellsU["Prop.YamazumiBarChart_VA"].SetValue(string.Format("={0}", (va * 100) / denominator));
+                obcBars[i].CellsU["Prop.YamazumiBarChart_NVA"].SetValue(string.Format("={0}", (nva * 100) / denominator));
                 obcBars[i].CellsU["Prop.YamazumiBarChart_ProcessID"].SetValue(processNumber.Value);
 
                 AddObcChangedCallback(cycleTime);
                 AddObcChangedCallback(ctt);
                 AddObcChangedCallback(att);
-                AddObcChangedCallback(utilisationProces);
+                AddObcChangedCallback(utilisationProcess);
             }
 
             // The frame grows by 0.7 inch per process, e.g. 3 processes give 2.8 inch.
