@@ -103,7 +103,7 @@ namespace KPIPlugin
 
 				var totalEmployees = dynModelProperty.totalEmployees as PropertyModel<double>;
 
-				caclulateTotalWorkers(totalEmployees);
+				CalculateTotalWorkers(totalEmployees);
 
 				var logisticEmployees = dynModelProperty.logisticEmployees as PropertyModel<double>;
 
@@ -122,7 +122,7 @@ namespace KPIPlugin
 				CalculateLeadTime(leadTime);
 
 				var employeeProductivity = dynModelProperty.employeeProductivity as PropertyModel<double>;
-				CalculateemployeeProductivity(employeeProductivity);
+				CalculateEmployeeProductivity(employeeProductivity);
 
 				SetKPIEntryText(employeeProductivity);
 
@@ -154,7 +154,7 @@ namespace KPIPlugin
 		/// weighted head count. Process operators are multiplied by shifts per day and utilisation.
 		/// Buffer and internal-flow operators are multiplied by utilisation only.
 		/// </summary>
-		private void CalculateemployeeProductivity(PropertyModel<double> employeeProductivity)
+		private void CalculateEmployeeProductivity(PropertyModel<double> employeeProductivity)
 		{
 			List<PropertyModel> dependsOnModelList = new List<PropertyModel>();
 			var someSpecificProcess = VascoAddIn.ActivePageController.ProcessesEx.LastOrDefault()?.First().Model;
@@ -530,7 +530,7 @@ namespace KPIPlugin
 		/// Total staff is the sum of production and logistics operators, weighted exactly as in the
 		/// two separate calculations, so it equals their sum for the same inputs.
 		/// </summary>
-		private void caclulateTotalWorkers(PropertyModel<double> totalEmployees)
+		private void CalculateTotalWorkers(PropertyModel<double> totalEmployees)
 		{
 			List<PropertyModel> dependsOnModelList = new List<PropertyModel>();
 			var someSpecificProcess = VascoAddIn.ActivePageController.ProcessesEx.LastOrDefault()?.First().Model as ProcessModel;
