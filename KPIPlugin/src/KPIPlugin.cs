@@ -307,7 +307,7 @@ namespace KPIPlugin
 				// process never reach a process, so they are not counted.
 				VSMPath path = criticalPathProperty.Value;
 				var dictioray = new Dictionary<string, double>();
-				double sumProcessTimeOfLongestWirpsOnAllWips = 0;
+				double sumOfLongestWips = 0;
 				double sumTotalProcessTimeOfCriticalPath = 0;
 				for (int i = 0; i < path.Count; i++)
 				{
@@ -320,7 +320,7 @@ namespace KPIPlugin
 						double maxiWip = 0;
 						foreach (var wip in dictioray.Values)
 							maxiWip = Math.Max(maxiWip, wip);
-						sumProcessTimeOfLongestWirpsOnAllWips += maxiWip;
+						sumOfLongestWips += maxiWip;
 						dictioray.Clear();
 					}
 					else if (obj is BufferModel)
@@ -342,7 +342,7 @@ namespace KPIPlugin
 				// ranges. If no buffer precedes any process, the divisor is 0 and the result is
 				// Infinity, or NaN when the numerator is also 0. SetKPIEntryText shows either as
 				// text.
-				var result = sumTotalProcessTimeOfCriticalPath / sumProcessTimeOfLongestWirpsOnAllWips;
+				var result = sumTotalProcessTimeOfCriticalPath / sumOfLongestWips;
 
 				// The ratio is scaled to a percentage and kept to three decimals. With process
 				// times 1, 1, 1 and a divisor of 8, 3 / 8 = 0.375 gives 37.5.
@@ -457,13 +457,13 @@ namespace KPIPlugin
 			foreach (ProcessModel processModel in VascoAddIn.ActivePageController.VSM.Processes)
 			{
 				dynamic dynProcessPropertyModel2 = processModel.GetPropertiesByNamespace("Vasco");
-				var productionWorkingForce = dynProcessPropertyModel2.LogisticsOperators as PropertyModel<double>;
+				var logisticWorkingForce = dynProcessPropertyModel2.LogisticsOperators as PropertyModel<double>;
 				var efficiency = dynProcessPropertyModel2.UtilisationProcess as PropertyModel<double>;
 				var shiftsOnThisProcess = dynProcessPropertyModel2.ListShiftModel as PropertyModel<MySelectedList>;
 				shiftsOnProcess.Add(shiftsOnThisProcess);
-				logisticProcess.Add(productionWorkingForce);
+				logisticProcess.Add(logisticWorkingForce);
 				ProcessEff.Add(efficiency);
-				dependsOnModelList.Add(productionWorkingForce);
+				dependsOnModelList.Add(logisticWorkingForce);
 				dependsOnModelList.Add(efficiency);
 				dependsOnModelList.Add(shiftsOnThisProcess);
 			}
@@ -472,11 +472,11 @@ namespace KPIPlugin
 			foreach (BufferModel bufferModel in VascoAddIn.ActivePageController.VSM.Buffers)
 			{
 				dynamic dynBufferModel = bufferModel.GetPropertiesByNamespace("Vasco");
-				var productionWorkingForce = dynBufferModel.LogisticsOperators as PropertyModel<double>;
+				var logisticWorkingForce = dynBufferModel.LogisticsOperators as PropertyModel<double>;
 				var efficiency = dynBufferModel.UtilisationBuffer as PropertyModel<double>;
-				logisticBuffer.Add(productionWorkingForce);
+				logisticBuffer.Add(logisticWorkingForce);
 				bufferEff.Add(efficiency);
-				dependsOnModelList.Add(productionWorkingForce);
+				dependsOnModelList.Add(logisticWorkingForce);
 				dependsOnModelList.Add(efficiency);
 			}
 			List<PropertyModel<double>> logisticFlow = new List<PropertyModel<double>>();
@@ -484,11 +484,11 @@ namespace KPIPlugin
 			foreach (InternalFlowModel internalFlowModel in VascoAddIn.ActivePageController.VSM.InternalFlows)
 			{
 				dynamic dynInternaleFlowModel = internalFlowModel.GetPropertiesByNamespace("Vasco");
-				var productionWorkingForce = dynInternaleFlowModel.LogisticsOperators as PropertyModel<double>;
+				var logisticWorkingForce = dynInternaleFlowModel.LogisticsOperators as PropertyModel<double>;
 				var efficiency = dynInternaleFlowModel.UtilisationInternalFlow as PropertyModel<double>;
-				logisticFlow.Add(productionWorkingForce);
+				logisticFlow.Add(logisticWorkingForce);
 				FlowEff.Add(efficiency);
-				dependsOnModelList.Add(productionWorkingForce);
+				dependsOnModelList.Add(logisticWorkingForce);
 				dependsOnModelList.Add(efficiency);
 			}
 			dependsOnModelList.Add(currentShiftModels);
@@ -655,7 +655,7 @@ namespace KPIPlugin
 				// The path is read on each run, so a new critical path is the one walked.
 				VSMPath path = criticalPathProperty.Value;
 				var dictioray = new Dictionary<string, double>();
-				double sumProcessTimeOfLongestWirpsOnAllWips = 0;
+				double sumOfLongestWips = 0;
 
 				for (int i = 0; i < path.Count; i++)
 				{
@@ -666,7 +666,7 @@ namespace KPIPlugin
 						double maxiWip = 0;
 						foreach (var wip in dictioray.Values)
 							maxiWip = Math.Max(maxiWip, wip);
-						sumProcessTimeOfLongestWirpsOnAllWips += maxiWip;
+						sumOfLongestWips += maxiWip;
 						dictioray.Clear();
 					}
 					else if (obj is BufferModel)
@@ -681,7 +681,7 @@ namespace KPIPlugin
 						// Add Wip to the Dictionary
 					}
 				}
-				leadTime.CalcSetValue(Math.Round(sumProcessTimeOfLongestWirpsOnAllWips, 2));
+				leadTime.CalcSetValue(Math.Round(sumOfLongestWips, 2));
 			}, dependsOnModelList);
 		}
 
