@@ -172,15 +172,15 @@ namespace KPIPlugin
 				dynamic dynProcessPropertyModel2 = processModel.GetPropertiesByNamespace("Vasco");
 				var productionEmployee = dynProcessPropertyModel2.ProductionOperators as PropertyModel<double>;
 				var logisticEmployee = dynProcessPropertyModel2.LogisticsOperators as PropertyModel<double>;
-				var efficinecy = dynProcessPropertyModel2.UtilisationProcess as PropertyModel<double>;
+				var efficiency = dynProcessPropertyModel2.UtilisationProcess as PropertyModel<double>;
 				var shiftsOnThisProcess = dynProcessPropertyModel2.ListShiftModel as PropertyModel<MySelectedList>;
 				productionProcess.Add(productionEmployee);
 				logisticProcess.Add(logisticEmployee);
-				processEff.Add(efficinecy);
+				processEff.Add(efficiency);
 				shiftsOnProcess.Add(shiftsOnThisProcess);
 				dependsOnModelList.Add(productionEmployee);
 				dependsOnModelList.Add(logisticEmployee);
-				dependsOnModelList.Add(efficinecy);
+				dependsOnModelList.Add(efficiency);
 				dependsOnModelList.Add(shiftsOnThisProcess);
 			}
 			List<PropertyModel<double>> productionBuffer = new List<PropertyModel<double>>();
@@ -241,7 +241,7 @@ namespace KPIPlugin
 				{
 					// A process whose selected shift model matches no page shift model counts as
 					// one shift per day.
-					double noOfShiftsOnshiftsOnProcess = 1;
+					double noOfShiftsOnThisProcess = 1;
 					foreach (ShiftModel sm in currentShiftModels.Value)
 					{
 						dynamic dynProcessPropertyModel2 = sm.GetPropertiesByNamespace("Vasco");
@@ -249,11 +249,11 @@ namespace KPIPlugin
 						// selected on the process. The first match wins.
 						if ((dynProcessPropertyModel2.ShiftModelID as PropertyModel<string>).Value == shiftsOnProcess[i].Value.SelectedItem.Value)
 						{
-							noOfShiftsOnshiftsOnProcess = (dynProcessPropertyModel2.ShiftsPerDay as PropertyModel<double>).Value;
+							noOfShiftsOnThisProcess = (dynProcessPropertyModel2.ShiftsPerDay as PropertyModel<double>).Value;
 							break;
 						}
 					}
-					TotalEmployeeOnThisProcess += (noOfShiftsOnshiftsOnProcess * productionProcess[i].Value * processEff[i].Value) + (noOfShiftsOnshiftsOnProcess * logisticProcess[i].Value * processEff[i].Value);
+					TotalEmployeeOnThisProcess += (noOfShiftsOnThisProcess * productionProcess[i].Value * processEff[i].Value) + (noOfShiftsOnThisProcess * logisticProcess[i].Value * processEff[i].Value);
 				}
 				for (int i = 0; i < productionBuffer.Count; i++)
 				{
@@ -306,7 +306,7 @@ namespace KPIPlugin
 				// B(b,5), P2, B(a,3), P3 the divisor is 0 + 5 + 3 = 8. Buffers after the last
 				// process never reach a process, so they are not counted.
 				VSMPath path = criticalPathProperty.Value;
-				var dictioray = new Dictionary<string, double>();
+				var wipsPerPart = new Dictionary<string, double>();
 				double sumOfLongestWips = 0;
 				double sumTotalProcessTimeOfCriticalPath = 0;
 				for (int i = 0; i < path.Count; i++)
@@ -318,10 +318,10 @@ namespace KPIPlugin
 						var processTimeFD = dynProcessModel.ProcessTimeFD as PropertyModel<double>;
 						sumTotalProcessTimeOfCriticalPath += processTimeFD.Value;
 						double maxiWip = 0;
-						foreach (var wip in dictioray.Values)
+						foreach (var wip in wipsPerPart.Values)
 							maxiWip = Math.Max(maxiWip, wip);
 						sumOfLongestWips += maxiWip;
-						dictioray.Clear();
+						wipsPerPart.Clear();
 					}
 					else if (obj is BufferModel)
 					{
@@ -331,9 +331,9 @@ namespace KPIPlugin
 						// Buffers without a part identifier are grouped under one shared key, so
 						// their ranges add up together.
 						string key = partIdentifier.Value ?? "";
-						if (!dictioray.ContainsKey(key))
-							dictioray.Add(key, 0);
-						dictioray[key] += rangeOfBuffer.Value;
+						if (!wipsPerPart.ContainsKey(key))
+							wipsPerPart.Add(key, 0);
+						wipsPerPart[key] += rangeOfBuffer.Value;
 						// Add Wip to the Dictionary
 					}
 				}
@@ -370,13 +370,13 @@ namespace KPIPlugin
 			{
 				dynamic dynProcessPropertyModel2 = processModel.GetPropertiesByNamespace("Vasco");
 				var productionWorkingForce = dynProcessPropertyModel2.ProductionOperators as PropertyModel<double>;
-				var efficinecy = dynProcessPropertyModel2.UtilisationProcess as PropertyModel<double>;
+				var efficiency = dynProcessPropertyModel2.UtilisationProcess as PropertyModel<double>;
 				var shiftsOnThisProcess = dynProcessPropertyModel2.ListShiftModel as PropertyModel<MySelectedList>;
 				shiftsOnProcess.Add(shiftsOnThisProcess);
 				productionProcess.Add(productionWorkingForce);
-				processEff.Add(efficinecy);
+				processEff.Add(efficiency);
 				dependsOnModelList.Add(productionWorkingForce);
-				dependsOnModelList.Add(efficinecy);
+				dependsOnModelList.Add(efficiency);
 				dependsOnModelList.Add(shiftsOnThisProcess);
 			}
 			List<PropertyModel<double>> productionBuffer = new List<PropertyModel<double>>();
@@ -414,17 +414,17 @@ namespace KPIPlugin
 				for (int i = 0; i < productionProcess.Count; i++)
 				{
 					// Processes without a matching shift model count as one shift per day.
-					double noOfShiftsOnshiftsOnProcess = 1;
+					double noOfShiftsOnThisProcess = 1;
 					foreach (ShiftModel sm in currentShiftModels.Value)
 					{
 						dynamic dynProcessPropertyModel2 = sm.GetPropertiesByNamespace("Vasco");
 						if ((dynProcessPropertyModel2.ShiftModelID as PropertyModel<string>).Value == shiftsOnProcess[i].Value.SelectedItem.Value)
 						{
-							noOfShiftsOnshiftsOnProcess = (dynProcessPropertyModel2.ShiftsPerDay as PropertyModel<double>).Value;
+							noOfShiftsOnThisProcess = (dynProcessPropertyModel2.ShiftsPerDay as PropertyModel<double>).Value;
 							break;
 						}
 					}
-					TotalEmployeeOnThisProcess += noOfShiftsOnshiftsOnProcess * productionProcess[i].Value * processEff[i].Value;
+					TotalEmployeeOnThisProcess += noOfShiftsOnThisProcess * productionProcess[i].Value * processEff[i].Value;
 				}
 
 				for (int i = 0; i < productionBuffer.Count; i++)
@@ -600,17 +600,17 @@ namespace KPIPlugin
 
 				for (int i = 0; i < productionProcess.Count; i++)
 				{
-					double noOfShiftsOnshiftsOnProcess = 1;
+					double noOfShiftsOnThisProcess = 1;
 					foreach (ShiftModel sm in currentShiftModels.Value)
 					{
 						dynamic dynProcessPropertyModel2 = sm.GetPropertiesByNamespace("Vasco");
 						if ((dynProcessPropertyModel2.ShiftModelID as PropertyModel<string>).Value == shiftsOnProcess[i].Value.SelectedItem.Value)
 						{
-							noOfShiftsOnshiftsOnProcess = (dynProcessPropertyModel2.ShiftsPerDay as PropertyModel<double>).Value;
+							noOfShiftsOnThisProcess = (dynProcessPropertyModel2.ShiftsPerDay as PropertyModel<double>).Value;
 							break;
 						}
 					}
-					TotalEmployeeOnThisProcess += (noOfShiftsOnshiftsOnProcess * productionProcess[i].Value * processEff[i].Value) + (noOfShiftsOnshiftsOnProcess * logisticProcess[i].Value * processEff[i].Value);
+					TotalEmployeeOnThisProcess += (noOfShiftsOnThisProcess * productionProcess[i].Value * processEff[i].Value) + (noOfShiftsOnThisProcess * logisticProcess[i].Value * processEff[i].Value);
 				}
 				for (int i = 0; i < productionBuffer.Count; i++)
 				{
@@ -654,7 +654,7 @@ namespace KPIPlugin
 			{
 				// The path is read on each run, so a new critical path is the one walked.
 				VSMPath path = criticalPathProperty.Value;
-				var dictioray = new Dictionary<string, double>();
+				var wipsPerPart = new Dictionary<string, double>();
 				double sumOfLongestWips = 0;
 
 				for (int i = 0; i < path.Count; i++)
@@ -664,10 +664,10 @@ namespace KPIPlugin
 					{
 						dynamic dynProcessModel = (obj as ProcessModel).GetPropertiesByNamespace("Vasco");
 						double maxiWip = 0;
-						foreach (var wip in dictioray.Values)
+						foreach (var wip in wipsPerPart.Values)
 							maxiWip = Math.Max(maxiWip, wip);
 						sumOfLongestWips += maxiWip;
-						dictioray.Clear();
+						wipsPerPart.Clear();
 					}
 					else if (obj is BufferModel)
 					{
@@ -675,9 +675,9 @@ namespace KPIPlugin
 						var rangeOfBuffer = dynBufferModel.RangeOfBuffer as PropertyModel<double>;
 						var partIdentifier = dynBufferModel.PartIdentifier as PropertyModel<string>;
 						string key = partIdentifier.Value ?? "";
-						if (!dictioray.ContainsKey(key))
-							dictioray.Add(key, 0);
-						dictioray[key] += rangeOfBuffer.Value;
+						if (!wipsPerPart.ContainsKey(key))
+							wipsPerPart.Add(key, 0);
+						wipsPerPart[key] += rangeOfBuffer.Value;
 						// Add Wip to the Dictionary
 					}
 				}
@@ -709,7 +709,7 @@ namespace KPIPlugin
 			totalProductionTime.SetGraphCalculation(() =>
 			{
 				VSMPath path = criticalPathProperty.Value;
-				double sunOfTheProcessTimeOFTheCriticalPath = 0;
+				double sumOfTheProcessTimeOfTheCriticalPath = 0;
 				for (int i = 0; i < path.Count; i++)
 				{
 					if (path[i] is ProcessModel)
@@ -718,10 +718,10 @@ namespace KPIPlugin
 						var processTime = dynProcessModel.ProcessTime as PropertyModel<ZenmerexTimeSpan>;
 						// Only the Seconds member is summed, so the total is in the same unit that
 						// GetData reports with " s".
-						sunOfTheProcessTimeOFTheCriticalPath += processTime.Value.Seconds;
+						sumOfTheProcessTimeOfTheCriticalPath += processTime.Value.Seconds;
 					}
 				}
-				totalProductionTime.CalcSetValue((ZenmerexTimeSpan)sunOfTheProcessTimeOFTheCriticalPath);
+				totalProductionTime.CalcSetValue((ZenmerexTimeSpan)sumOfTheProcessTimeOfTheCriticalPath);
 			}, dependsOnModelList);
 		}
 
