@@ -826,11 +826,11 @@ namespace KPIPlugin
 				else
 				{
 					text = propertyModel.GetType().GetProperty("Value").GetValue(propertyModel).ToString();
-					if (text.ToString() == "NaN")
+					if (text == "NaN")
 						text = "NaN";
 				}
 
-				Utilities.SetValueOnShapeLabel(shape, key.ToString(), text.ToString());
+				Utilities.SetValueOnShapeLabel(shape, key, text);
 			}
 		}
 
