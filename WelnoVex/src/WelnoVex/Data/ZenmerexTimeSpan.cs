@@ -202,7 +202,7 @@ namespace WelnoVex.Data
         /// </summary>
         public static double operator /(ZenmerexTimeSpan first, ZenmerexTimeSpan second)
         {
-            return (double)(first.Seconds / second.Seconds);
+            return first.Seconds / second.Seconds;
         }
 
         /// <summary>
@@ -210,7 +210,7 @@ namespace WelnoVex.Data
         /// </summary>
         public static double operator *(ZenmerexTimeSpan first, ZenmerexTimeSpan second)
         {
-            return (double)(first.Seconds * second.Seconds);
+            return first.Seconds * second.Seconds;
         }
 
         public static ZenmerexTimeSpan  operator *(ZenmerexTimeSpan first, double value)

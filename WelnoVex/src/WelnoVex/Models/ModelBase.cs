@@ -596,7 +596,7 @@ namespace WelnoVex.Models
 
                 double defVal;
                 if (double.TryParse(configField.Default, out defVal))
-                    typedPm.Value = (ZenmerexTimeSpan)defVal;
+                    typedPm.Value = defVal;
           
                 pm = typedPm;
             }

@@ -274,7 +274,7 @@ namespace WelnoVex.Models
                     var doubleProp = this as PropertyModel<double>;
                     // A JSON null becomes NaN for doubles.
                     if (jsonObj.Value != null)//handle null values
-                        doubleProp.Value = (double)double.Parse(jsonObj.Value.ToString());
+                        doubleProp.Value = double.Parse(jsonObj.Value.ToString());
                     else
                         doubleProp.Value = Double.NaN;
                 }
@@ -284,12 +284,12 @@ namespace WelnoVex.Models
 
                     // A JSON null leaves an int unchanged and only logs a warning.
                     if (jsonObj.Value != null)//handle null values
-                        intProp.Value = (int)int.Parse(jsonObj.Value.ToString());
+                        intProp.Value = int.Parse(jsonObj.Value.ToString());
                     else
                         LOG.Warn("Cannot parse null to int!");
                 }
                 else if (typeof(T) == typeof(bool))
-                    (this as PropertyModel<bool>).Value = (bool)bool.Parse(jsonObj.Value.ToString());
+                    (this as PropertyModel<bool>).Value = bool.Parse(jsonObj.Value.ToString());
                 else
                     throw new Exception("Input Type " + typeof(T).Name + " not handled!.");
             }
