@@ -27,8 +27,7 @@ namespace WelnoVex.Data
         {
             unchecked
             {
-                int hash = 17 * 23 + this.Seconds.GetHashCode();
-                return hash;
+                return 17 * 23 + this.Seconds.GetHashCode();
             }
         }
 
@@ -79,8 +78,7 @@ namespace WelnoVex.Data
 
         public string ToString(string unit, string format)
         {
-            double convert = Convert(unit);
-            return String.Format(format, convert);
+            return String.Format(format, Convert(unit));
         }
 
         /// <summary>
