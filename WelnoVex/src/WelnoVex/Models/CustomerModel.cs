@@ -25,9 +25,9 @@ namespace WelnoVex.Models
 			}
 			// Members are bound at runtime, so a missing CustomerShiftModels or ListShiftModel
 			// throws only when this runs.
-			dynamic rootmodel = GetPropertiesByNamespace("Vasco");
-			rootmodel.CustomerShiftModels = CustomerShiftModels;
-			(rootmodel.ListShiftModel as PropertyModel<MySelectedList>).Value.SelectedItem.CopyFrom(model.SelectedCustomerShiftModelKey);
+			dynamic vascoProperties = GetPropertiesByNamespace("Vasco");
+			vascoProperties.CustomerShiftModels = CustomerShiftModels;
+			(vascoProperties.ListShiftModel as PropertyModel<MySelectedList>).Value.SelectedItem.CopyFrom(model.SelectedCustomerShiftModelKey);
 		}
 	}
 }

@@ -461,10 +461,10 @@ namespace WelnoVex.Models
                     p.ClearCalculation();
                 }
                 
-                PropertyModel<MySelectedList> p2 = p as PropertyModel<MySelectedList>;
-                if(p2 != null)
+                PropertyModel<MySelectedList> selectedListProperty = p as PropertyModel<MySelectedList>;
+                if(selectedListProperty != null)
                 {
-                    p2.Value.ControlledList.ClearCalculation();
+                    selectedListProperty.Value.ControlledList.ClearCalculation();
                 }
             }
         }
@@ -696,13 +696,13 @@ namespace WelnoVex.Models
 
             foreach (string nt in other.GetPropertiesNamespaces())
             {
-                IDictionary<string, object> thisProperties = other.GetPropertiesByNamespace(nt);
-                foreach (var kvP in thisProperties)
+                IDictionary<string, object> otherProperties = other.GetPropertiesByNamespace(nt);
+                foreach (var kvP in otherProperties)
                 {
                     // Every field of other must also exist here under the same namespace,
                     // otherwise KeyNotFoundException.
                     IDictionary<string, object> myProp = GetPropertiesByNamespace(nt);
-                    (myProp[kvP.Key] as PropertyModel).CopyFrom(thisProperties[kvP.Key] as PropertyModel);
+                    (myProp[kvP.Key] as PropertyModel).CopyFrom(otherProperties[kvP.Key] as PropertyModel);
                 }
             }
 

@@ -80,9 +80,9 @@ namespace WelnoVex.Models
             TechnologyModels.Value.Add(new TechnologyModel { Name = "InjectionMolding", ReferenceValues = scrap1Threshold });
 
 
-            List<TechnologyModel.ReferenceValue> scrap2Threshold = new List<TechnologyModel.ReferenceValue>();
-            scrap2Threshold.Add(new TechnologyModel.ReferenceValue() { PropertyModelName = "RunRatio", CompareOperator = TechnologyModel.OperatorType.LE, Threshold = 0.5, HighlightColor = "0,255,0" });
-            TechnologyModels.Value.Add(new TechnologyModel { Name = "Assemby", ReferenceValues = scrap2Threshold });
+            List<TechnologyModel.ReferenceValue> runRatioThreshold = new List<TechnologyModel.ReferenceValue>();
+            runRatioThreshold.Add(new TechnologyModel.ReferenceValue() { PropertyModelName = "RunRatio", CompareOperator = TechnologyModel.OperatorType.LE, Threshold = 0.5, HighlightColor = "0,255,0" });
+            TechnologyModels.Value.Add(new TechnologyModel { Name = "Assemby", ReferenceValues = runRatioThreshold });
 
 
             // Global reference values are kept apart from the per-technology lists. This one uses
