@@ -56,28 +56,28 @@ namespace WelnoVex.Config
             set
             {
                 _valueRangeC = value;
-                _scriptValueRangeCCalculation = null;
+                _scriptValueRangeCalculation = null;
             }
         }
 
-        private CSScriptLibrary.MethodDelegate _scriptValueRangeCCalculation;
+        private CSScriptLibrary.MethodDelegate _scriptValueRangeCalculation;
 
         public MethodDelegate ScriptValueRangeCalculation
         {
             get
             {
-                if (this._scriptValueRangeCCalculation == null)
+                if (this._scriptValueRangeCalculation == null)
                 {
                     using (var asm = new AsmHelper(ModelBase.getAssemblyForNameSpace(this._currentConfig.NameSpace)))
                     {
                         // For example, type Machine with Id "Cycle" resolves
                         // "*.Machine_Cycle_Range(ModelBase, string)"; "*." matches the method in
                         // any class.
-                        this._scriptValueRangeCCalculation = asm.GetStaticMethodWithArgs("*." + this._currentConfig.Type.Name + "_" + this.Id + "_" + VsmFieldDefinition.CalculationType.Range, typeof(ModelBase), typeof(string));
+                        this._scriptValueRangeCalculation = asm.GetStaticMethodWithArgs("*." + this._currentConfig.Type.Name + "_" + this.Id + "_" + VsmFieldDefinition.CalculationType.Range, typeof(ModelBase), typeof(string));
                     }
                 }
 
-                return this._scriptValueRangeCCalculation;
+                return this._scriptValueRangeCalculation;
             }
         }
 
