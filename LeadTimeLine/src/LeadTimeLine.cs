@@ -100,7 +100,7 @@ namespace LeadTimeLine
             Selection selection = Globals.Application.ActiveWindow.Selection;
             // Undraw before Draw so the old shapes are not duplicated at the same position.
             Undraw();
-            Draw(_xPox, _yPos);
+            Draw(_xPos, _yPos);
             try
             {
                 Globals.Application.ActiveWindow.Selection = selection;

@@ -21,7 +21,7 @@ namespace RalraRa
             Globals.Application.QueueMarkerEvent(Marker("Select", $"/SHAPEID={shape.ID}"));
         }
 
-        public static void FireUpdateAlighmentBoxEvent(Shape shape)
+        public static void FireUpdateAlignmentBoxEvent(Shape shape)
         {
             Globals.Application.QueueMarkerEvent(Marker("UpdateAlighmentBox", $"/SHAPEID={shape.ID}"));
         }

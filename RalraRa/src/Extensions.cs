@@ -31,7 +31,7 @@ namespace RalraRa
         /// <summary>
         /// Adds (or rewrites) the connection point row "Connections.&lt;rowName&gt;".
         /// </summary>
-        public static void AddNamesConnectionPoint(Shape stencil, string xFormula, string yFormula, string rowName)
+        public static void AddNamedConnectionPoint(Shape stencil, string xFormula, string yFormula, string rowName)
         {
             if (stencil.CellExistsU["Connections." + rowName + ".X", (short)VisExistsFlags.visExistsAnywhere] == 0)
             {

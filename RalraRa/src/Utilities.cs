@@ -134,12 +134,12 @@ namespace RalraRa
             return null;
         }
 
-        public static Shape DropShapeToPage(string shaperMasterName, double pinX, double pinY, string uniqueName = "VASCO", Page page = null)
+        public static Shape DropShapeToPage(string shapeMasterName, double pinX, double pinY, string uniqueName = "VASCO", Page page = null)
         {
             if (page == null) page = Globals.Application.ActivePage;
             // The stencil lookup throws when the master is missing, so the null branch below is
             // reached only if the lookup itself returns null.
-            Microsoft.Office.Interop.Visio.Master stencilItem = GetMasterShapeFromStencil(shaperMasterName, uniqueName);
+            Microsoft.Office.Interop.Visio.Master stencilItem = GetMasterShapeFromStencil(shapeMasterName, uniqueName);
 
             if (stencilItem != null)
             {
@@ -153,7 +153,7 @@ namespace RalraRa
                 return newShape;
             }
 
-            LOG.Error($"[WelnoVex.Visio.Utilities.DropShapeToPage] Master shape '{shaperMasterName}' not found!");
+            LOG.Error($"[WelnoVex.Visio.Utilities.DropShapeToPage] Master shape '{shapeMasterName}' not found!");
 
             return null;
         }

@@ -82,7 +82,7 @@ namespace RalraRa
         /// <summary>
         /// Clears only the opened event; the closing and mode-changed handlers stay subscribed.
         /// </summary>
-        public static void ResetSubscribtions()
+        public static void ResetSubscriptions()
         {
             VascoDocumentOpened = null;
         }

@@ -53,7 +53,7 @@ namespace RalraRa
 
         private XmlDocument _licence;
         private string _version;
-        private VascoDocument _activeVacoDocument;
+        private VascoDocument _activeVascoDocument;
 
         public enum Mode
         {
@@ -101,18 +101,18 @@ namespace RalraRa
 
         public VascoDocument ActiveZenmerexDocument
         {
-            get => _activeVacoDocument;
+            get => _activeVascoDocument;
             // Visio events are subscribed when the first document is set and unsubscribed when it
             // is cleared, so handlers run only while a document is active. Replacing one document
             // with another does not subscribe again.
             private set
             {
-                if (_activeVacoDocument == null && value != null)
+                if (_activeVascoDocument == null && value != null)
                 {
                     SubscribeToVisioEvents();
                 }
-                _activeVacoDocument = value;
-                if (_activeVacoDocument == null)
+                _activeVascoDocument = value;
+                if (_activeVascoDocument == null)
                 {
                     UnsubscribeToVisioEvents();
                 }
@@ -687,7 +687,7 @@ namespace RalraRa
                         PropertiesFormHelper.AddCustomerShiftModelTab(model as CustomerModel);
                     plugin_TriggerOnPropertiesFormOpenEvent(model);
 
-                    Events.FireUpdateAlighmentBoxEvent(shape);
+                    Events.FireUpdateAlignmentBoxEvent(shape);
                 }
             }
             else

@@ -34,7 +34,7 @@ namespace RalraRa.Commands
             // Always serialized after the dialog closes, whatever the user chose, so the pruning
             // above is persisted too.
             VisioShapeSerialization.Serialize(Globals.VascoAddIn.ActivePageController.Model, Globals.Application.ActivePage.PageSheet);
-            DataLineManager.Instance.UpdataDataLines();
+            DataLineManager.Instance.UpdateDataLines();
         }
     }
 }

@@ -405,7 +405,7 @@ namespace RalraRa.Commands
             // Update AlighmentBox
             if (shapemodel != null)
             {
-                Events.FireUpdateAlighmentBoxEvent(shapemodel.Shape);
+                Events.FireUpdateAlignmentBoxEvent(shapemodel.Shape);
             }
             // Add ZenmerexShape
             Events.FireShapeAddedEvent(newShape.Shape);

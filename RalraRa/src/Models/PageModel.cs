@@ -37,7 +37,7 @@ namespace RalraRa.Models
 
             // The static events hold the page and notify it until Detach, when it is discarded.
             DataLineManager.DataLineAdded += DataLineAdded;
-            DataLineManager.DataLineRemoved += DatalineRemoved;
+            DataLineManager.DataLineRemoved += DataLineRemoved;
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace RalraRa.Models
         public void Detach()
         {
             DataLineManager.DataLineAdded -= DataLineAdded;
-            DataLineManager.DataLineRemoved -= DatalineRemoved;
+            DataLineManager.DataLineRemoved -= DataLineRemoved;
         }
 
         public override void SetupGraphCalculations(VsmCalculation GC)
@@ -100,7 +100,7 @@ namespace RalraRa.Models
         /// <summary>
         /// Removes the line and closes the gap: removing order 2 from 1, 2, 3, 4 leaves 1, 2, 3.
         /// </summary>
-        private void DatalineRemoved(object os, DataLine oe)
+        private void DataLineRemoved(object os, DataLine oe)
         {
             int order = -1;
             DataLineModel removedDataLineModel = null;

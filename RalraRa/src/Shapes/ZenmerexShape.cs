@@ -42,7 +42,7 @@ namespace RalraRa.Shapes
         /// </summary>
         private Dictionary<PropertyModel, PropertyChangedEventHandler> registeredPropertyChangedEvents = new Dictionary<PropertyModel, PropertyChangedEventHandler>();
         /// <summary>
-        /// The cached edges are valid only for the unit they were read in. OnZenmerexShapedMoved
+        /// The cached edges are valid only for the unit they were read in. OnZenmerexShapeMoved
         /// clears them.
         /// </summary>
         private double? _left = null;
@@ -140,7 +140,7 @@ namespace RalraRa.Shapes
         /// <summary>
         /// Clears both cached edges, so the next Left or Right call reads the moved shape again.
         /// </summary>
-        public void OnZenmerexShapedMoved()
+        public void OnZenmerexShapeMoved()
         {
             _right = null;
             _left = null;
@@ -510,13 +510,13 @@ namespace RalraRa.Shapes
             {
                 if (modelType == typeof(SupplierModel) || modelType == typeof(CustomerModel))
                 {
-                    RalraRa.Extensions.AddNamesConnectionPoint(shape.Shapes["Stencil"], $"=Width*0.5", "=GUARD(Height-" + shape.NameID + $"!Height)", $"ConnectionIn");
-                    RalraRa.Extensions.AddNamesConnectionPoint(shape.Shapes["Stencil"], $"=Width*0.5", "=GUARD(Height-" + shape.NameID + $"!Height)", $"ConnectionOut");
+                    RalraRa.Extensions.AddNamedConnectionPoint(shape.Shapes["Stencil"], $"=Width*0.5", "=GUARD(Height-" + shape.NameID + $"!Height)", $"ConnectionIn");
+                    RalraRa.Extensions.AddNamedConnectionPoint(shape.Shapes["Stencil"], $"=Width*0.5", "=GUARD(Height-" + shape.NameID + $"!Height)", $"ConnectionOut");
                 }
                 else
                 {
-                    RalraRa.Extensions.AddNamesConnectionPoint(shape.Shapes["Stencil"], "=Width*0", "=GUARD(Height-4MM)", $"ConnectionIn");
-                    RalraRa.Extensions.AddNamesConnectionPoint(shape.Shapes["Stencil"], "=Width*1", "=GUARD(Height-4MM)", $"ConnectionOut");
+                    RalraRa.Extensions.AddNamedConnectionPoint(shape.Shapes["Stencil"], "=Width*0", "=GUARD(Height-4MM)", $"ConnectionIn");
+                    RalraRa.Extensions.AddNamedConnectionPoint(shape.Shapes["Stencil"], "=Width*1", "=GUARD(Height-4MM)", $"ConnectionOut");
                 }
 
             }

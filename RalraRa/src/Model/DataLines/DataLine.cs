@@ -56,7 +56,7 @@ namespace RalraRa.Model.DataLines
         /// Origin of the last Draw call, reused when a connection property change forces a full
         /// redraw.
         /// </summary>
-        protected double _xPox, _yPos;
+        protected double _xPos, _yPos;
         protected Dictionary<PropertyModel, System.ComponentModel.PropertyChangedEventHandler> _registeredHandlers = new Dictionary<PropertyModel, System.ComponentModel.PropertyChangedEventHandler>();
         private Dictionary<ProcessModel, Shape> processShapes { get; set; } = new Dictionary<ProcessModel, Shape>();
         private Dictionary<ProcessModel, Shape> stairShapes { get; set; } = new Dictionary<ProcessModel, Shape>();
@@ -155,7 +155,7 @@ namespace RalraRa.Model.DataLines
             summaryShape = null;
             this.Undraw();
             this._yPos = startY;
-            this._xPox = startX;
+            this._xPos = startX;
             // We will group all drawings
              var _curSelection = _visioPage.CreateSelection(VisSelectionTypes.visSelTypeEmpty);
 
@@ -467,7 +467,7 @@ namespace RalraRa.Model.DataLines
         private void DataLine_ConnectionPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e, ModelBase model)
         {
             Undraw();
-            Draw(_xPox, _yPos);
+            Draw(_xPos, _yPos);
         }
 
         public void UnregisterObservers()

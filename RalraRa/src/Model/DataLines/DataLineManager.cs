@@ -30,8 +30,8 @@ namespace RalraRa.Model.DataLines
         {
             // A mode change redraws from the active page's visible data line list, so leaving
             // calculation mode clears every drawn line.
-            VascoDocument.VascoModeChanged += (es, ea) => { UpdataDataLines(); };
-            PageModel.DataLineVisibilityChanged += (es, ea) => { UpdataDataLines(ea.dataLines); };
+            VascoDocument.VascoModeChanged += (es, ea) => { UpdateDataLines(); };
+            PageModel.DataLineVisibilityChanged += (es, ea) => { UpdateDataLines(ea.dataLines); };
         }
 
         public static DataLineManager Instance => _instance;
@@ -57,7 +57,7 @@ namespace RalraRa.Model.DataLines
             }   
             DataLineAdded?.Invoke(this, line);
 
-            UpdataDataLines();
+            UpdateDataLines();
         }
 
         public void RemoveDataLineFromManager(DataLine line)
@@ -74,14 +74,14 @@ namespace RalraRa.Model.DataLines
                 DataLineRemoved?.Invoke(this, line);
             }
 
-            UpdataDataLines();
+            UpdateDataLines();
         }
 
         /// <summary>
         /// With no list given, falls back to the active page's visible lines; every line is first
         /// unregistered and undrawn, and redrawn only in calculation mode.
         /// </summary>
-        public void UpdataDataLines(List<DataLineModel> lines = null)
+        public void UpdateDataLines(List<DataLineModel> lines = null)
         {
             if (lines == null)
                 lines = Globals.VascoAddIn?.ActivePageController?.Model.DataLinesVisible.Value;
