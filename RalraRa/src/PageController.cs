@@ -340,11 +340,11 @@ namespace RalraRa
             // Throws on a duplicate name, because every cache entry is keyed by shape name.
             _shapeCache.Add(id, vascoShape);
 
-            string nameSpace = null;
-            Utilities.IsVascoShape(vascoShape.Shape, out nameSpace);
-            if (nameSpace != null)
+            string modelName = null;
+            Utilities.IsVascoShape(vascoShape.Shape, out modelName);
+            if (modelName != null)
             {
-                switch (nameSpace)
+                switch (modelName)
                 {
                     // Supermarket shapes go into the buffer list, as inventories do, where
                     // RemoveFromCache removes them.
@@ -384,11 +384,11 @@ namespace RalraRa
                         if (!deferSorting) _supplierShapeCache.Sort(CompareShapesByPos);
                         break;
                     default:
-                        throw new NotSupportedException("Cannot add ZenmerexShape for type " + nameSpace);
+                        throw new NotSupportedException("Cannot add ZenmerexShape for type " + modelName);
                 }
             }
             else
-                throw new NotSupportedException("Cannot add ZenmerexShape for type " + nameSpace);
+                throw new NotSupportedException("Cannot add ZenmerexShape for type " + modelName);
         }
 
         /// <summary>
@@ -403,11 +403,11 @@ namespace RalraRa
 
             ZenmerexShape vascoShape = _shapeCache[id];
 
-            string nameSpace = null;
-            Utilities.IsVascoShape(vascoShape.Shape, out nameSpace);
-            if (nameSpace != null)
+            string modelName = null;
+            Utilities.IsVascoShape(vascoShape.Shape, out modelName);
+            if (modelName != null)
             {
-                switch (nameSpace)
+                switch (modelName)
                 {
                     case "ProcessModel":
                         _processShapeCache.Remove(vascoShape);
@@ -435,11 +435,11 @@ namespace RalraRa
                         _supplierShapeCache.Remove(vascoShape);
                         break;
                     default:
-                        throw new NotSupportedException("Cannot remove ZenmerexShape for type " + nameSpace);
+                        throw new NotSupportedException("Cannot remove ZenmerexShape for type " + modelName);
                 }
             }
             else
-                throw new NotSupportedException("Cannot remove ZenmerexShape for type " + nameSpace);
+                throw new NotSupportedException("Cannot remove ZenmerexShape for type " + modelName);
 
             _shapeCache.Remove(id);
         }

@@ -149,9 +149,9 @@ namespace RalraRa
         {
             PageModel pageModel = ActivePageController.Model;
             Microsoft.Office.Interop.Visio.Page page = ActivePageController.Page;
-            int t, l, r, b;
-            Globals.Application.Window.GetWindowRect(out t, out l, out r, out b);
-            ProgressForm progressForm = new ProgressForm(l+20, t+20, "Saving...");
+            int left, top, width, height;
+            Globals.Application.Window.GetWindowRect(out left, out top, out width, out height);
+            ProgressForm progressForm = new ProgressForm(top+20, left+20, "Saving...");
             progressForm.SetWPFOwner();
             progressForm.Show();
             // The progress total is the page shape count, which can differ from the number of
@@ -601,13 +601,13 @@ namespace RalraRa
             if (Utilities.IsVascoCopiedShape(shape))
             {
                 string old_ID = shape.Name.Split('.')[0] + "." + shape.Name.Split('.')[1] + "." + shape.Name.Split('.')[2];
-                ModelBase old_shape = Globals.VascoAddIn.ActivePageController.GetVascoModel(old_ID);
+                ModelBase old_model = Globals.VascoAddIn.ActivePageController.GetVascoModel(old_ID);
                 shape.Name = Utilities.GenerateVascoId(shape.Name.Split('.')[1]);
                 ModelBase model = Utilities.createVSMDataModel(shape, Globals.VascoAddIn.ActivePageController.Model);
                 model.SetupLocalCalculations();
 
                 RalraRa.Shapes.ZenmerexShape zenmerexShape = Utilities.createVSMShape(shape);
-                model.CopyFrom(old_shape, true);
+                model.CopyFrom(old_model, true);
                 zenmerexShape.Model = model;
                 model.Serialize(zenmerexShape.Shape);
                 ActivePageController.AddShape(zenmerexShape);
@@ -616,9 +616,9 @@ namespace RalraRa
             {
                 // Only one supplier is allowed per page; a second dropped supplier is deleted
                 // right away.
-                foreach(object connect in Globals.Application.ActivePage.Shapes)
+                foreach(object pageShape in Globals.Application.ActivePage.Shapes)
                 {
-                    if(((Microsoft.Office.Interop.Visio.Shape)connect).Name.StartsWith("Vasco.SupplierModel."))
+                    if(((Microsoft.Office.Interop.Visio.Shape)pageShape).Name.StartsWith("Vasco.SupplierModel."))
                     {
                         System.Windows.MessageBox.Show("VSM diagram already contains a supplier!");
                         shape.DeleteEx((short) Microsoft.Office.Interop.Visio.VisDeleteFlags.visDeleteNormal);
@@ -793,9 +793,9 @@ namespace RalraRa
                 }
                 Window = DelayedAttachZenmerexDocument;
             }
-            int t, l, r, b;
-            Globals.Application.Window.GetWindowRect(out t, out l, out r, out b);
-            ProgressForm progressForm = new ProgressForm(l + 20, t + 20, "Loading VSM...");
+            int left, top, width, height;
+            Globals.Application.Window.GetWindowRect(out left, out top, out width, out height);
+            ProgressForm progressForm = new ProgressForm(top + 20, left + 20, "Loading VSM...");
             progressForm.SetWPFOwner();
             progressForm.Show();
             try

@@ -102,7 +102,7 @@ namespace RalraRa.Shapes
                 tmpShapes.Add(rect);
             }
 
-            Microsoft.Office.Interop.Visio.Shape xx = null;
+            Microsoft.Office.Interop.Visio.Shape databox = null;
             // With no lines, nothing is grouped and null is returned. Callers check for null
             // before using the box.
             if (tmpShapes.Count > 0)
@@ -115,23 +115,23 @@ namespace RalraRa.Shapes
 
                 // Grouping the rectangles lets the box move and be deleted as one shape, which is
                 // later found by the name "Databox".
-                xx = newSelection.Group();
-                xx.NameU = "Databox";
+                databox = newSelection.Group();
+                databox.NameU = "Databox";
 
                 // set Pins so that the Alignment/Movement depends on the parent shape!
-                xx.Cells["Width"].FormulaU = "GUARD(" + xx.Cells["Width"].FormulaU + ")";
+                databox.Cells["Width"].FormulaU = "GUARD(" + databox.Cells["Width"].FormulaU + ")";
                 // GUARD keeps the group's size from being changed by resizing or by the parent
                 // group.
-                xx.Cells["Height"].FormulaU = "GUARD(" + xx.Cells["Height"].FormulaU + ")";
+                databox.Cells["Height"].FormulaU = "GUARD(" + databox.Cells["Height"].FormulaU + ")";
                 // The local pin sits at the top edge, so setting PinY places the box's top and the
                 // box hangs below that point.
-                xx.Cells["LocPinY"].FormulaU = "=GUARD(Height*1)";
-                xx.Cells["Angle"].Formula = "=GUARD(0DEG)";
+                databox.Cells["LocPinY"].FormulaU = "=GUARD(Height*1)";
+                databox.Cells["Angle"].Formula = "=GUARD(0DEG)";
 
-                RalraRa.Utilities.Shadow(xx);
+                RalraRa.Utilities.Shadow(databox);
             }
 
-            return xx;
+            return databox;
         }
 
         /// <summary>

@@ -83,7 +83,7 @@ namespace RalraRa.Shapes
                 {
                     // The cast assumes every namespace property is a PropertyModel. Any other type
                     // gives null, and the += then throws.
-                    PropertyModel xx = property.Value as PropertyModel;
+                    PropertyModel propertyModel = property.Value as PropertyModel;
                     PropertyChangedEventHandler propChangedEvent = new PropertyChangedEventHandler((object o, PropertyChangedEventArgs e) =>
                     {
 
@@ -94,8 +94,8 @@ namespace RalraRa.Shapes
 
                     });
 
-                    xx.PropertyChanged += propChangedEvent;
-                    registeredPropertyChangedEvents.Add(xx, propChangedEvent);
+                    propertyModel.PropertyChanged += propChangedEvent;
+                    registeredPropertyChangedEvents.Add(propertyModel, propChangedEvent);
                 }
             }
 
