@@ -164,15 +164,13 @@ namespace RalraRa
             using (new OperationScope(OperationScope.ScopeType.DisableEvents))
             {
 
-                Shape connectShape = connector as Shape;
-
                 // Both shapes must have a sub-shape named "Stencil" with
                 // ConnectionOut/ConnectionIn rows, or the indexer throws.
                 Cell firstShapeConOut = firstShape.Shapes["Stencil"].Cells["Connections.ConnectionOut.X"];
                 Cell secondShapeConIn = secondShape.Shapes["Stencil"].Cells["Connections.ConnectionIn.X"];
 
-                connectShape.Cells["BeginX"].GlueTo(firstShapeConOut);
-                connectShape.Cells["EndX"].GlueTo(secondShapeConIn);
+                connector.Cells["BeginX"].GlueTo(firstShapeConOut);
+                connector.Cells["EndX"].GlueTo(secondShapeConIn);
             }
             // Runs after the scope is disposed, so this reorder happens with events back on.
             connector.SendToBack();
@@ -318,8 +316,8 @@ namespace RalraRa
             {
                 // The row name is given without the prefix; the section decides whether it becomes
                 // user.name or prop.name.
-                iRow = shape.AddNamedRow((short)Section, name, (short)VisRowTags.visTagDefault);
-                shape.CellsSRC[(short)Section, iRow, 0].SetValue(value);
+                iRow = shape.AddNamedRow(Section, name, (short)VisRowTags.visTagDefault);
+                shape.CellsSRC[Section, iRow, 0].SetValue(value);
             }
             else
             {
@@ -585,8 +583,7 @@ namespace RalraRa
         public static string EncodeTo64(string toEncode)
         {
             byte[] toEncodeAsBytes = System.Text.Encoding.UTF8.GetBytes(toEncode);
-            string returnValue = System.Convert.ToBase64String(toEncodeAsBytes);
-            return returnValue;
+            return System.Convert.ToBase64String(toEncodeAsBytes);
         }
         public static string DecodeFrom64(string encodedData)
         {
@@ -595,9 +592,7 @@ namespace RalraRa
             {
                 byte[] encodedDataAsBytes
                     = System.Convert.FromBase64String(encodedData);
-                string returnValue =
-                   System.Text.Encoding.UTF8.GetString(encodedDataAsBytes);
-                return returnValue;
+                return System.Text.Encoding.UTF8.GetString(encodedDataAsBytes);
             }
             return null;
         }

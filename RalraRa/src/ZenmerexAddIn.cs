@@ -45,7 +45,6 @@ namespace RalraRa
         public void About()
         {
             System.Windows.MessageBox.Show("This is Zenmerex!!");
-            var app = Globals.Application;
         }
 
         public Microsoft.Office.Interop.Visio.Application Application => Globals.Application;

@@ -427,7 +427,7 @@ namespace RalraRa.Commands
         {
             // The command is enabled only while the document is already in calculation mode, yet
             // Execute is what switches the document into that mode.
-            return (Globals.VascoAddIn?.ActiveZenmerexDocument?.Mode == VascoDocument.ModeType.CalculationMode) ? true : false;
+            return Globals.VascoAddIn?.ActiveZenmerexDocument?.Mode == VascoDocument.ModeType.CalculationMode;
         }
 
         public override void Execute(object parameter)
@@ -483,11 +483,11 @@ namespace RalraRa.Commands
                         {
                             ModelBase model = page.GetVascoModel(result.Node);
                             shape.Select(true);
-                            System.Windows.MessageBoxResult x1 = System.Windows.MessageBox.Show(result.Msg + " " + model.Print() + " \n(" + shape.Name + ")", "VSM Graph Validation Failed", MessageBoxButton.OK, MessageBoxImage.Error);
+                            System.Windows.MessageBox.Show(result.Msg + " " + model.Print() + " \n(" + shape.Name + ")", "VSM Graph Validation Failed", MessageBoxButton.OK, MessageBoxImage.Error);
                         }
                         else
                         {
-                            System.Windows.MessageBoxResult x1 = System.Windows.MessageBox.Show(result.Msg ?? "", "VSM Graph Validation Failed", MessageBoxButton.OK, MessageBoxImage.Error);
+                            System.Windows.MessageBox.Show(result.Msg ?? "", "VSM Graph Validation Failed", MessageBoxButton.OK, MessageBoxImage.Error);
                         }
                         // When validation fails, the document is put back into design mode and
                         // listeners are told to re-check the command.

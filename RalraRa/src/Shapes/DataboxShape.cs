@@ -81,7 +81,7 @@ namespace RalraRa.Shapes
                 }
                 else
                 {
-                    characters.CharProps[(short)VisCellIndices.visCharacterSize] = (short)4;
+                    characters.CharProps[(short)VisCellIndices.visCharacterSize] = 4;
 
                 }
 

@@ -230,7 +230,6 @@ namespace RalraRa.Shapes
                 if (databox != null)
                 {
                     Microsoft.Office.Interop.Visio.Selection newSelection = Globals.Application.ActivePage.CreateSelection(VisSelectionTypes.visSelTypeEmpty, VisSelectMode.visSelModeSkipSuper);
-                    var id = Shape.ID;
                     newSelection.Select(Shape, (short)VisSelectArgs.visSelect);
                     newSelection.Select(databox, (short)VisSelectArgs.visSelect);
                     newSelection.AddToGroup();
@@ -251,10 +250,9 @@ namespace RalraRa.Shapes
 
                     databox.Cells["LocPinY"].FormulaU = $"=GUARD(Height*1)";
                     // Reset alignment box
-                    var xx = (newSelection as Microsoft.Office.Interop.Visio.Selection);
                     // The group's alignment box is recalculated after the box is added, so it
                     // encloses the new extent.
-                    xx.UpdateAlignmentBox();
+                    newSelection.UpdateAlignmentBox();
                 }
             }
         }

@@ -47,13 +47,11 @@ namespace RalraRa.Model.DataLines
 
         public void AddDataLineToManager(DataLine line)
         {
-            var newLine = line;
-
             // Lines are keyed by DataLineID; a second line with a known ID is not kept, but the
             // event is raised again, so the pages of a newly opened drawing learn of the line too.
-            if (!_activeDataLines.Select(x => x.DataLineID).Contains(newLine.DataLineID))
+            if (!_activeDataLines.Select(x => x.DataLineID).Contains(line.DataLineID))
             {
-                _activeDataLines.Add(newLine);
+                _activeDataLines.Add(line);
             }   
             DataLineAdded?.Invoke(this, line);
 

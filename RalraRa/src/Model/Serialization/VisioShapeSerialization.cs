@@ -65,8 +65,7 @@ namespace RalraRa.Model.Serialization
 
         public static string Serialize(string nameSpace, PropertyModel model)
         {
-            string serializedModel = model.SerializeValueToString();
-            return serializedModel;
+            return model.SerializeValueToString();
         }
 
         public static void Deserialize(string nameSpace, Shape shape, PropertyModel propModel, ModelBase parent)
