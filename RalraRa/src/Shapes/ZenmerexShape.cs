@@ -195,7 +195,7 @@ namespace RalraRa.Shapes
             if (oldStencil != null)
             {
                 // shape exists, delete...
-                oldStencil.DeleteEx((int)FixFlags.None);
+                oldStencil.DeleteEx((int)VisDeleteFlags.visDeleteNormal);
             }
         }
 
@@ -216,7 +216,7 @@ namespace RalraRa.Shapes
                     // below.
                     x = Shape.PinX("inch") + DataboxVisioShape.PinX("inch");
                     y = Shape.PinY("inch") + DataboxVisioShape.PinY("inch");
-                    DataboxVisioShape.DeleteEx((int)FixFlags.None);
+                    DataboxVisioShape.DeleteEx((int)VisDeleteFlags.visDeleteNormal);
                 }
 
                 // One DataboxShape is reused, so its CreateShape detaches the handlers that
