@@ -512,9 +512,9 @@ namespace RalraRa
 
         public static T createVSMShapeT<T>(Shape baseShape) where T : ZenmerexShape, new()
         {
-            T model = new T();
-            model.BindToVisioShape(baseShape);
-            return model;
+            T shape = new T();
+            shape.BindToVisioShape(baseShape);
+            return shape;
         }
         public static ZenmerexShape createVSMShape(Shape baseShape)
         {

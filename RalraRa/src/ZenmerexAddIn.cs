@@ -468,8 +468,8 @@ namespace RalraRa
                         Events.FireMarkerEventFinished(SequenceNum);
                         return;
                     case "MarkerEventFinished":
-                        int num = int.Parse(parameters["NUM"]);
-                        ZenmerexMarkerEventQueue.Instance.FireMarkerEventProcessed(num);
+                        int finishedSequenceNum = int.Parse(parameters["NUM"]);
+                        ZenmerexMarkerEventQueue.Instance.FireMarkerEventProcessed(finishedSequenceNum);
                         return;
                     default:
                         break;
@@ -673,9 +673,9 @@ namespace RalraRa
             // it.
             if (Window.Selection.Count == 1)
             {
-                string ModelID;
+                string modelName;
                 Microsoft.Office.Interop.Visio.Shape shape = Window.Selection[1];
-                if (Utilities.IsVascoShape(Window.Selection[1], out ModelID))
+                if (Utilities.IsVascoShape(Window.Selection[1], out modelName))
                 {
                     ModelBase model = ActivePageController.GetVascoModel(Window.Selection[1].Name);
                     PropertiesFormHelper.ResetTabs(Globals.ActivePropertyTabs);

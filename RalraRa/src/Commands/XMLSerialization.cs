@@ -96,12 +96,12 @@ namespace RalraRa.Commands
                             textReader.Close();
                         }
                     }
-                    catch (Exception T)
+                    catch (Exception ex)
                     {
                         // Any failure while reading, parsing or applying the file is shown in a
                         // message box and the import stops there; fields already applied before
                         // the failure stay applied.
-                        System.Windows.Forms.MessageBox.Show(T.Message, "Error importing from XML");
+                        System.Windows.Forms.MessageBox.Show(ex.Message, "Error importing from XML");
                     }
                 }
             }
@@ -141,9 +141,9 @@ namespace RalraRa.Commands
                         textWriter.Write(text);
                     }
                 }
-                catch (Exception T)
+                catch (Exception ex)
                 {
-                    System.Windows.Forms.MessageBox.Show(T.Message, "Error writing XML export");
+                    System.Windows.Forms.MessageBox.Show(ex.Message, "Error writing XML export");
                 }
             }
         }

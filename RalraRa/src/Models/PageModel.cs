@@ -63,10 +63,10 @@ namespace RalraRa.Models
         /// Appends a new line at the end of the order, hidden by default. An existing entry with
         /// both order and name set is kept as is; an incomplete one is replaced.
         /// </summary>
-        private void DataLineAdded(object os, DataLine oe)
+        private void DataLineAdded(object sender, DataLine line)
         {
             // Throws if two entries share the same data line id.
-            DataLineModel dlm = this.DataLinesVisible.Value.Where(x => x.DataLineId.Value == oe.DataLineID).SingleOrDefault();
+            DataLineModel dlm = this.DataLinesVisible.Value.Where(x => x.DataLineId.Value == line.DataLineID).SingleOrDefault();
             if (dlm != null)
             {
                 if (dlm.Order != null && dlm.Name != null)
@@ -88,9 +88,9 @@ namespace RalraRa.Models
             DataLineModel dataLine = new DataLineModel(this)
             {
                 Visible = new PropertyModel<bool>() { Name = "Visible", Value = false },
-                DataLineId = new PropertyModel<string>() { Name = "DataLineId", Value = oe.DataLineID },
+                DataLineId = new PropertyModel<string>() { Name = "DataLineId", Value = line.DataLineID },
                 Order = new PropertyModel<int>() { Name = "Order", Value = max + 1 },
-                Name = new PropertyModel<string>() { Name = "Name", Value = oe.DataLineName }
+                Name = new PropertyModel<string>() { Name = "Name", Value = line.DataLineName }
 
             };
 
@@ -100,13 +100,13 @@ namespace RalraRa.Models
         /// <summary>
         /// Removes the line and closes the gap: removing order 2 from 1, 2, 3, 4 leaves 1, 2, 3.
         /// </summary>
-        private void DataLineRemoved(object os, DataLine oe)
+        private void DataLineRemoved(object sender, DataLine line)
         {
             int order = -1;
             DataLineModel removedDataLineModel = null;
             foreach (var dlm in this.DataLinesVisible.Value)
             {
-                if (dlm.DataLineId.Value == oe.DataLineID)
+                if (dlm.DataLineId.Value == line.DataLineID)
                 {
                     removedDataLineModel = dlm;
                     // An entry without an order leaves the others' orders as they are.

@@ -70,9 +70,9 @@ namespace RalraRa.Shapes
         protected virtual void BindToModel()
         {
 
-            foreach (var iAspect in registeredPropertyChangedEvents)
+            foreach (var registration in registeredPropertyChangedEvents)
             {     // de-register ...
-                iAspect.Key.PropertyChanged -= iAspect.Value;
+                registration.Key.PropertyChanged -= registration.Value;
             }
             
             registeredPropertyChangedEvents.Clear();
