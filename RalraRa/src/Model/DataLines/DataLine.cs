@@ -199,7 +199,7 @@ namespace RalraRa.Model.DataLines
             if (lastOne > lastProcess)
             {
                 summaryLine = _visioPage.DrawLine(lastEnd, _yPos, lastOne, _yPos);
-                _curSelection.Select(summaryLine, 2);
+                _curSelection.Select(summaryLine, (short)VisSelectArgs.visSelect);
             }
 
             // Last Process
@@ -207,17 +207,17 @@ namespace RalraRa.Model.DataLines
                 // Short vertical tick 0.1 inches past the end, spanning 0.2 inches around the
                 // line; normed lines get a second tick 0.02 inches to its left.
                 var summaryTopLine = _visioPage.DrawLine(lastX + 0.1, _yPos - 0.1, lastX + 0.1, _yPos + 0.1);
-                _curSelection.Select(summaryTopLine,2);
+                _curSelection.Select(summaryTopLine, (short)VisSelectArgs.visSelect);
                 if (normedDataLine)
                 {
                     var drivingLine = _visioPage.DrawLine(lastX + 0.08, _yPos - 0.1, lastX + 0.08, _yPos + 0.1);
-                    _curSelection.Select(drivingLine,2);
+                    _curSelection.Select(drivingLine, (short)VisSelectArgs.visSelect);
                 }
 
                 // The closing summary segment is 2 inches long and is the shape LabelSummary and
                 // ReLabel write to.
                 summaryLine = _visioPage.DrawLine(lastX, _yPos, lastX + 2, _yPos);
-                _curSelection.Select(summaryLine,2);
+                _curSelection.Select(summaryLine, (short)VisSelectArgs.visSelect);
 
             LabelSummary(summaryLine);
             summaryShape = summaryLine;
@@ -315,7 +315,7 @@ namespace RalraRa.Model.DataLines
                 toAdd.CellsU["LinePattern"].FormulaU = pattern;
                     LabelProcessSink(toAdd, process, Sinktype.Normal);
                 processShapes.Add(process, toAdd);
-                _curSelection.Select(toAdd, 2);
+                _curSelection.Select(toAdd, (short)VisSelectArgs.visSelect);
                 return shapeRight;
             }
             else
@@ -330,7 +330,7 @@ namespace RalraRa.Model.DataLines
                 var smallMarginShapeCenter = (shapeRight - shapeLeft) / 2;
                 elem = _visioPage.DrawLine(shapeLeft, _yPos, shapeLeft, _yPos - _yOffset);
                 elem.CellsU["LinePattern"].FormulaU = linePattern;
-                _curSelection.Select(elem, 2);
+                _curSelection.Select(elem, (short)VisSelectArgs.visSelect);
                 // Stair: the first half sits at one offset down, the second half at two offsets
                 // down, then climbs back to the base line. The first half is labeled as the normal
                 // sink, the second as the stair.
@@ -338,34 +338,34 @@ namespace RalraRa.Model.DataLines
                 {
                     elem = _visioPage.DrawLine(shapeLeft, _yPos - _yOffset, shapeRight - smallMarginShapeCenter, _yPos - _yOffset);
                     elem.CellsU["LinePattern"].FormulaU = linePattern;
-                    _curSelection.Select(elem, 2);
+                    _curSelection.Select(elem, (short)VisSelectArgs.visSelect);
                     LabelProcessSink(elem, process, Sinktype.Normal);
                     processShapes.Add(process, elem);
 
                     elem = _visioPage.DrawLine(shapeRight - smallMarginShapeCenter, _yPos - _yOffset, shapeRight - smallMarginShapeCenter, _yPos - 2 * _yOffset);
                     elem.CellsU["LinePattern"].FormulaU = linePattern;
-                    _curSelection.Select(elem, 2);
+                    _curSelection.Select(elem, (short)VisSelectArgs.visSelect);
                     elem = _visioPage.DrawLine(shapeRight - smallMarginShapeCenter, _yPos - 2 * _yOffset, shapeRight, _yPos - 2 * _yOffset);
                     elem.CellsU["LinePattern"].FormulaU = linePattern;
-                    _curSelection.Select(elem, 2);
+                    _curSelection.Select(elem, (short)VisSelectArgs.visSelect);
                     LabelProcessSink(elem, process, Sinktype.Stair);
                     stairShapes.Add(process, elem);
 
                     elem = _visioPage.DrawLine(shapeRight, _yPos - 2 * _yOffset, shapeRight, _yPos);
                     elem.CellsU["LinePattern"].FormulaU = linePattern;
-                    _curSelection.Select(elem, 2);
+                    _curSelection.Select(elem, (short)VisSelectArgs.visSelect);
                 }
                 else
                 {
                     elem = _visioPage.DrawLine(shapeLeft, _yPos - _yOffset, shapeRight, _yPos - _yOffset);
                     elem.CellsU["LinePattern"].FormulaU = linePattern;
-                    _curSelection.Select(elem, 2);
+                    _curSelection.Select(elem, (short)VisSelectArgs.visSelect);
                     LabelProcessSink(elem, process, Sinktype.Normal);
                     processShapes.Add(process, elem);
 
                     elem = _visioPage.DrawLine(shapeRight, _yPos - _yOffset, shapeRight, _yPos);
                     elem.CellsU["LinePattern"].FormulaU = linePattern;
-                    _curSelection.Select(elem, 2);
+                    _curSelection.Select(elem, (short)VisSelectArgs.visSelect);
                 }
 
                 if (cycleDataLine)
@@ -375,7 +375,7 @@ namespace RalraRa.Model.DataLines
                     elem = _visioPage.DrawLine(shapeRight - smallMarginShapeCenter, _yPos, shapeRight, _yPos);
                     elem.CellsU["BeginArrow"].FormulaU = "4";
                     elem.CellsU["LinePattern"].FormulaU = "9";
-                    _curSelection.Select(elem, 2);
+                    _curSelection.Select(elem, (short)VisSelectArgs.visSelect);
                     cycleShapes.Add(process, elem);
                     LabelProcessSink(elem, process, Sinktype.Cycle);
                 }
@@ -385,12 +385,12 @@ namespace RalraRa.Model.DataLines
                     // dashed vertical riser at the right edge.
                     elem = _visioPage.DrawLine(shapeRight, _yPos, shapeRight, _yPos + _yOffset);
                     elem.CellsU["LinePattern"].FormulaU = "9";
-                    _curSelection.Select(elem, 2);
+                    _curSelection.Select(elem, (short)VisSelectArgs.visSelect);
                     
                     elem = _visioPage.DrawLine(shapeRight - smallMarginShapeCenter, _yPos + _yOffset, shapeRight, _yPos + _yOffset);
                     elem.CellsU["BeginArrow"].FormulaU = "4";
                     elem.CellsU["LinePattern"].FormulaU = "9";
-                    _curSelection.Select(elem, 2);
+                    _curSelection.Select(elem, (short)VisSelectArgs.visSelect);
                     cycleShapes.Add(process, elem);
                     LabelProcessSink(elem, process, Sinktype.Cycle);
                 }
@@ -401,7 +401,7 @@ namespace RalraRa.Model.DataLines
                     // InvisibleTop label across the process width.
                     elem = _visioPage.DrawLine(shapeLeft, _yPos, shapeRight, _yPos);
                     elem.CellsU["LinePattern"].FormulaU = "0";
-                    _curSelection.Select(elem, 2);
+                    _curSelection.Select(elem, (short)VisSelectArgs.visSelect);
                     invisibleStraightShape.Add(process, elem);
                     LabelProcessSink(elem, process, Sinktype.InvisibleTop);
                 }
@@ -421,7 +421,7 @@ namespace RalraRa.Model.DataLines
             elem.CellsU["LinePattern"].FormulaU = pattern;
             LabelConnection(elem, index);
             connectionShapes.Add(index, elem);
-            _curSelection.Select(elem, 2);
+            _curSelection.Select(elem, (short)VisSelectArgs.visSelect);
         }
 
         public void AddProcessChangedCallback(PropertyModel property, ModelBase model)
