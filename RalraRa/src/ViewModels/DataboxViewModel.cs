@@ -38,9 +38,9 @@ namespace RalraRa.ViewModels
                 {
 
                     // Also throws if one technology lists the same property name twice.
-                    var refValue = technologyModel.ReferenceValues.Where(techName =>
+                    var refValue = technologyModel.ReferenceValues.Where(referenceValue =>
                     {
-                        return techName.PropertyModelName == property.Name;
+                        return referenceValue.PropertyModelName == property.Name;
                     }).SingleOrDefault();
                     if (refValue != null)
                     {
@@ -59,9 +59,9 @@ namespace RalraRa.ViewModels
                     }
                 }
 
-                var globalRefValue = zenmerexModel.GlobalReferenceValues.Value.Where(techName =>
+                var globalRefValue = zenmerexModel.GlobalReferenceValues.Value.Where(referenceValue =>
                 {
-                    return techName.PropertyModelName == property.Name;
+                    return referenceValue.PropertyModelName == property.Name;
                 }).SingleOrDefault();
                 if (globalRefValue != null)
                 {

@@ -286,29 +286,29 @@ namespace RalraRa.Model.DataLines
 
         public virtual double DrawProcessSink(ProcessModel process, Selection _curSelection, LineStyle lineStyle = LineStyle.Solid)
         {
-            double[] firstFivePoints = new double[8];
+            double[] polylinePoints = new double[8];
             Shape toAdd = null;
 
             // Plain dip: one four-point polyline down the left edge, along the bottom and up the
             // right edge, depth _yOffset.
             if (!stairDataLine && !cycleDataLine && !cycleTopLine)
             {
-                firstFivePoints = new double[8];
+                polylinePoints = new double[8];
                 toAdd = null;
                 var pattern = ((int)lineStyle).ToString();
                 var processShape = Globals.VascoAddIn.ActivePageController.GetVascoShape(process.ID);
                 var shapeLeft = (processShape.Left("inch"));
                 var shapeRight = (processShape.Right("inch"));
 
-                firstFivePoints[0] = shapeLeft;
-                firstFivePoints[1] = _yPos;
-                firstFivePoints[2] = shapeLeft;
-                firstFivePoints[3] = _yPos - _yOffset;
-                firstFivePoints[4] = shapeRight;
-                firstFivePoints[5] = _yPos - _yOffset;
-                firstFivePoints[6] = shapeRight;
-                firstFivePoints[7] = _yPos;
-                Array array = firstFivePoints;
+                polylinePoints[0] = shapeLeft;
+                polylinePoints[1] = _yPos;
+                polylinePoints[2] = shapeLeft;
+                polylinePoints[3] = _yPos - _yOffset;
+                polylinePoints[4] = shapeRight;
+                polylinePoints[5] = _yPos - _yOffset;
+                polylinePoints[6] = shapeRight;
+                polylinePoints[7] = _yPos;
+                Array array = polylinePoints;
                 // DrawPolyline takes the flat x,y array; 8 is passed as the flags argument.
                 toAdd = _visioPage.DrawPolyline(ref array, 8);
                 toAdd.CellsU["TopMargin"].FormulaU = "20pt";
