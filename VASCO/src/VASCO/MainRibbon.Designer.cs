@@ -25,8 +25,6 @@ namespace VASCO
 
         public void InitCommands()
         {
-            var executingAssembly = System.Reflection.Assembly.GetExecutingAssembly();
-
             this._calculationOnImage = Properties.Resources.calculationOn;
             this._calculationOffImage = Properties.Resources.calculationOff;
             this._longFlowImage = Properties.Resources.giraffe_long;
@@ -137,14 +135,13 @@ namespace VASCO
             this.cmdChangeCalculationMode.CanExecuteChanged += delegate
             {
                 var canExecute = this.cmdChangeCalculationMode.CanExecute(null);
-                var activateCalculationState = this.ActivateCalculatonButton;
-                activateCalculationState.Checked = canExecute;
+                this.ActivateCalculatonButton.Checked = canExecute;
                 this.ActivateCalculatonButton.Image =
-                    activateCalculationState.Checked ?
+                    this.ActivateCalculatonButton.Checked ?
                     this._calculationOnImage :
                     this._calculationOffImage;
                 this.ActivateCalculatonButton.Label =
-                    activateCalculationState.Checked ?
+                    this.ActivateCalculatonButton.Checked ?
                     "Calculation on" :
                     "Calculation off";
             };
@@ -226,8 +223,7 @@ namespace VASCO
         private void ActivateCalculatonButton_Click(object os, RibbonControlEventArgs oe)
         {
             this.cmdChangeCalculationMode.Execute(this.ActivateCalculatonButton.Checked);
-            var activateCalculationState = this.ActivateCalculatonButton;
-            activateCalculationState.Checked =
+            this.ActivateCalculatonButton.Checked =
                 Globals.ThisAddIn.VascoAddIn.ActiveZenmerexDocument?.Mode == RalraRa.VascoDocument.ModeType.CalculationMode;
         }
 
