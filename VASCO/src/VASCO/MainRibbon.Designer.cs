@@ -206,7 +206,7 @@ namespace VASCO
             this.xmlSerialization = new RalraRa.Commands.XMLSerialization();
             this.xmlSerialization.CanExecuteChanged += delegate
             {
-                this.xmlExport.Enabled = this.xmlSerialization.CanExecute(null); ;
+                this.xmlExport.Enabled = this.xmlSerialization.CanExecute(null);
             };
             this.xmlExport.Click += delegate
             {
