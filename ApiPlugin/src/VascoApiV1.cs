@@ -165,9 +165,9 @@ namespace ApiPlugin
             else
             {
                 List<VascoItemInfo> ret = new List<VascoItemInfo>();
-                foreach (var customer in controller.GetShapes<SupplierModel>())
+                foreach (var supplier in controller.GetShapes<SupplierModel>())
                 {
-                    ret.Add(new VascoItemInfo() { Name = customer.Shape.Name, Id = customer.Shape.Name.ToString() });
+                    ret.Add(new VascoItemInfo() { Name = supplier.Shape.Name, Id = supplier.Shape.Name.ToString() });
                 }
                 return ret.ToArray();
             }
