@@ -44,7 +44,6 @@ namespace ApiPlugin
             // yield null and the member access throws.
             VascoAddIn = (VascoPluginParameters as RalraRa.Plugins.VascoPluginVisioParameters).vascoAddIn;
             Instance = this;
-            int port = VascoApiService.ServiceHostPort;
             int newPort;
             // Only a value that parses as an integer replaces the port. A missing key or a
             // non-numeric value keeps the default port from VascoApiService.

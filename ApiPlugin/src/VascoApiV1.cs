@@ -32,7 +32,7 @@ namespace ApiPlugin
         public VersionInfo Version()
         {
             V1.VersionInfo ret = new VersionInfo();
-            ret.Version = ((VascoPlugin)ThisPlugin.Instance).Version;
+            ret.Version = ThisPlugin.Instance.Version;
             ret.Product = ThisPlugin.VascoAddIn.Application.ProductName + " " + ThisPlugin.VascoAddIn.Application.Version;
             // Visio reports its booleans as -1 for true, so -1 here means a 32-bit Visio.
             ret.Plattform = ThisPlugin.VascoAddIn.Application.IsVisio32 == -1 ? "x86" : "x64";
@@ -64,8 +64,7 @@ namespace ApiPlugin
                 newShape.Model.GetPropertiesByNamespace("Vasco");
                 // Name and Id are both the Visio shape name, so a client can pass either back as a
                 // shape id.
-                var information = new VascoItemInfo() { Name = newShape.Shape.Name.ToString(), Id = newShape.Shape.Name.ToString() };
-                return information;
+                return new VascoItemInfo() { Name = newShape.Shape.Name.ToString(), Id = newShape.Shape.Name.ToString() };
             }
             else
             {
@@ -119,7 +118,7 @@ namespace ApiPlugin
             {
                 Visio.Shape shape = Globals.Application.ActiveWindow.Selection[1];
                 ZenmerexShape vascoShape = Globals.VascoAddIn.ActivePageController.GetVascoShape(shape.Name);
-                var pp = vascoShape.Model.GetPropertiesByNamespace("Vasco");
+                vascoShape.Model.GetPropertiesByNamespace("Vasco");
                 return new VascoItemInfo() { Name = shape.Name, Id = shape.Name.ToString() };
             }
             else
@@ -232,7 +231,6 @@ namespace ApiPlugin
             }
             else
             {
-                List<string> ret = new List<string>();
                 return controller.GetVascoModel(shapeId).GetPropertiesNamespaces().ToArray();
             }
         }
