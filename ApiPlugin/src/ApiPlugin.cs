@@ -38,7 +38,7 @@ namespace ApiPlugin
         public static void Start()
         {
             LOG.Info("VascoApiService starting...");
-            LOG.Info($"VasoApiService Port={ServiceHostPort}");
+            LOG.Info($"VascoApiService Port={ServiceHostPort}");
             StartServiceHost(ServiceHostPort);
             LOG.Info("VascoApiService started!");
         }
