@@ -338,7 +338,7 @@ namespace ApiPlugin.Commands
             var pageController = Globals.VascoAddIn.ActivePageController;
 
             // first process (leftmost value stream)
-            var vs = pageController.ProcessesEx.Last().First();
+            var firstProcess = pageController.ProcessesEx.Last().First();
 
             // get all customers
             List<ZenmerexShape> customers = pageController.GetShapes<CustomerModel>();
@@ -347,7 +347,7 @@ namespace ApiPlugin.Commands
             double space = 0.1;
 
             // get the rightmost position of the first process
-            double pos = vs.Shape.Right("inch");
+            double pos = firstProcess.Shape.Right("inch");
 
             // goes thru all customers
             foreach (var customer in customers)

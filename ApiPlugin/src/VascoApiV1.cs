@@ -103,7 +103,7 @@ namespace ApiPlugin
                     throw new WebFaultException<string>($"Unknown VSM type {shapeType}!", System.Net.HttpStatusCode.PreconditionFailed);
             }
 
-            RalraRa.Commands.AddVsmShape.AddVsmShapeCommandParameter newShape = new RalraRa.Commands.AddVsmShape.AddVsmShapeCommandParameter()
+            RalraRa.Commands.AddVsmShape.AddVsmShapeCommandParameter parameter = new RalraRa.Commands.AddVsmShape.AddVsmShapeCommandParameter()
             {
                 LongFlowConnection = false,
                 ModelType = modelType.AssemblyQualifiedName,
@@ -113,7 +113,7 @@ namespace ApiPlugin
             // The new shape is placed after shapeId. It is read back from the selection, as in
             // AddConnection.
             AutoResetEvent wait = new AutoResetEvent(false);
-            Events.FireCommand(new string[] { shapeId }, typeof(RalraRa.Commands.AddVsmShape).FullName, newShape, wait);
+            Events.FireCommand(new string[] { shapeId }, typeof(RalraRa.Commands.AddVsmShape).FullName, parameter, wait);
             if (wait.WaitOne(10000))
             {
                 Visio.Shape shape = Globals.Application.ActiveWindow.Selection[1];
