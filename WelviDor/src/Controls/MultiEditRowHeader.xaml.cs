@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using WelviDor.ViewModels;
-using DependencyProperty = System.Windows.DependencyProperty;
 
 namespace WelviDor.Controls
 {

@@ -11,7 +11,6 @@ using WelviDor.Views;
 using WelviDor.ViewModels;
 using System.Windows.Input;
 using WelviDor.Config;
-using DependencyProperty = WelviDor.ViewModels.DependencyProperty;
 
 namespace WelviDor.Controls
 {
@@ -34,7 +33,7 @@ namespace WelviDor.Controls
         /// Builds the dependency tree depth-first: each child is added before its own dependencies
         /// are walked. A null Dependencies list ends that branch.
         /// </summary>
-        private void DependencyWalker(DependencyProperty prop, PropertyModel model)
+        private void DependencyWalker(DependencyNode prop, PropertyModel model)
         {
             if (model.Dependencies == null)
                 return;
@@ -52,7 +51,7 @@ namespace WelviDor.Controls
                 {
                     // Keeps the last dot-separated segment, so "A.B.Length" becomes "Length".
                     vsmType = (dep.FieldDefinition as VsmFieldDefinition).ModelConfigType.ToString().Split('.').Last();
-                    var depProp = new DependencyProperty { Label = label, VsmType = vsmType, Model = dep };
+                    var depProp = new DependencyNode { Label = label, VsmType = vsmType, Model = dep };
                     prop.AddDependency(depProp);
                     DependencyWalker(depProp, dep);
                 }
@@ -67,7 +66,7 @@ namespace WelviDor.Controls
             var modelVm = item.Value as PropertyViewModel;
             // The root node is the double-clicked value itself; the walker adds its children
             // before the dialog opens.
-            var depProp = new DependencyProperty { Label = modelVm.Label, VsmType = (modelVm.Model.FieldDefinition as VsmFieldDefinition)?.ModelConfigType.ToString().Split('.').Last(), Model = modelVm.Model };
+            var depProp = new DependencyNode { Label = modelVm.Label, VsmType = (modelVm.Model.FieldDefinition as VsmFieldDefinition)?.ModelConfigType.ToString().Split('.').Last(), Model = modelVm.Model };
             DependencyWalker(depProp, modelVm.Model);
 
             var diag = new FormulaDependencyForm(depProp);

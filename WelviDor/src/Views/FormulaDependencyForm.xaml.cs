@@ -9,7 +9,7 @@ namespace WelviDor.Views
     /// </summary>
     public partial class FormulaDependencyForm : Window
     {
-        public FormulaDependencyForm(ViewModels.DependencyProperty root)
+        public FormulaDependencyForm(DependencyNode root)
         {
             InitializeComponent();
 

@@ -6,22 +6,22 @@ namespace WelviDor.ViewModels
     using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 
     /// <summary>
-    /// Not the WPF DependencyProperty. It pairs a property model with the entries it depends on.
+    /// Pairs a property model with the entries it depends on.
     /// Dependencies returns the live list, so changes to it are kept.
     /// </summary>
-    public class DependencyProperty
+    public class DependencyNode
     {
         public string Label { get; set; }
         public PropertyModel Model { get; set; }
         public string VsmType { get; set; }
-        List<DependencyProperty> dependencies = new List<DependencyProperty>();
+        List<DependencyNode> dependencies = new List<DependencyNode>();
 
-        public void AddDependency(DependencyProperty depProp)
+        public void AddDependency(DependencyNode depProp)
         {
             dependencies.Add(depProp);
         }
 
-        public List<DependencyProperty> Dependencies
+        public List<DependencyNode> Dependencies
         {
             get
             {
