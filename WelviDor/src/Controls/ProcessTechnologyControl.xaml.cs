@@ -99,7 +99,7 @@ namespace WelviDor.Controls
         /// Losing keyboard focus ends editing and resets Focusable to false until the next double
         /// click.
         /// </summary>
-        private void TextBox_FocusableChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void TextBox_IsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (!(bool)e.NewValue)
                 (sender as TextBox).Focusable = false;

@@ -58,7 +58,7 @@ namespace WelviDor.Controls
             }
         }
 
-        private void UnitTextBox_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        private void VascoPropertyControl_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             var propControl = sender as VascoPropertyControl;
 

@@ -34,14 +34,13 @@ namespace WelviDor.Controls
         public PropertyGridControl(ViewModelBase viewModel =null,
             string nameSpace = "Vasco",
             bool showSearchBox = true,
-            bool showSearchOptions = true)
+            bool showSortOptions = true)
 
         {
             InitializeComponent();
             Namespace = nameSpace;
             ShowSearchBox = showSearchBox;
-            // The showSearchOptions argument drives the sort options, not a search setting.
-            ShowSortOptions = showSearchOptions;
+            ShowSortOptions = showSortOptions;
             // ViewModel is assigned last because its setter reads Namespace, which must already
             // hold the constructor value.
             ViewModel = viewModel;

@@ -53,7 +53,7 @@ namespace WelviDor.Controls
             set { _shiftModelPropertyModel = value; ViewModel.Clear(); foreach (var s in _shiftModelPropertyModel.Value) ViewModel.Add(s.GetPropertiesByNamespace("Vasco")); }
         }
 
-        private Type type
+        private Type ShiftModelType
         {
             get { return _type; }
             set { _type = value; }
@@ -65,7 +65,7 @@ namespace WelviDor.Controls
             // Config must be set first so the columns exist before rows are added below.
             Config = config;
             VascoModel = vascoModel;
-            type = shiftModelType;
+            ShiftModelType = shiftModelType;
             ShiftModelPropertyModel = shiftModelPropertyModel;
             if (selectedShiftModelKey != null) SelectedShiftModelKey = selectedShiftModelKey;
         }
@@ -131,7 +131,7 @@ namespace WelviDor.Controls
                 ShiftModelPropertyModel.FirePropertyChanged();
         }
 
-        private void Button_Click_RemoveReferenceValue(object sender, RoutedEventArgs e)
+        private void Button_Click_RemoveShiftModel(object sender, RoutedEventArgs e)
         {
             dynamic selectedItem = DataGrid.SelectedItem;
             if(selectedItem != null)
@@ -168,11 +168,11 @@ namespace WelviDor.Controls
             
         }
 
-        private void Button_Click_AddNewReferenceValue(object sender, RoutedEventArgs e)
+        private void Button_Click_AddNewShiftModel(object sender, RoutedEventArgs e)
         {
             // Create a new instance of the configured shift model type.
 
-            ShiftModel shiftModel = Activator.CreateInstance(type, new object[] { VascoModel, Guid.NewGuid().ToString(), ShiftModelPropertyModel }) as ShiftModel;
+            ShiftModel shiftModel = Activator.CreateInstance(ShiftModelType, new object[] { VascoModel, Guid.NewGuid().ToString(), ShiftModelPropertyModel }) as ShiftModel;
 
             ShiftModelPropertyModel.Value.Add(shiftModel);
             var tmpModel = ShiftModelPropertyModel;

@@ -280,11 +280,11 @@ namespace WelviDor.Converters
     }
 
     /// <summary>
-    /// Despite the name, Convert turns "R,G,B" text into a Color, and ConvertBack does the reverse.
+    /// Convert turns "R,G,B" text into a Color, and ConvertBack does the reverse.
     /// "255,128,0" gives Color(255,128,0). Each part must be 0 to 255, extra parts are ignored, and
     /// fewer than three throw.
     /// </summary>
-    public class ColorToStringConverter : IValueConverter
+    public class StringToColorConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {

@@ -12,16 +12,16 @@ namespace WelviDor.ViewModels
     }
 
     /// <summary>
-    /// Items starts empty; the caller must fill it before SelectedId is read.
+    /// Items starts empty; the caller must fill it before SelectedName is read.
     /// </summary>
     public class StringPropertyComboViewModel<T> : PropertyViewModel
     {
         public List<ComboItem> Items { get; private set; }
 
         /// <summary>
-        /// Despite the name, this reads and writes the item Name, not its Id.
+        /// Reads and writes the Name of the selected item.
         /// </summary>
-        public string SelectedId
+        public string SelectedName
         {
             get
             {
