@@ -80,14 +80,14 @@ namespace WelviDor.Controls
         }
 
 
-        public delegate void CLoseWindow(object sender);
+        public delegate void CloseWindow(object sender);
 
-        public event CLoseWindow WindowClosedPressed;
+        public event CloseWindow WindowClosedPressed;
 
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            (WindowClosedPressed as CLoseWindow)?.Invoke(this);
+            (WindowClosedPressed as CloseWindow)?.Invoke(this);
         }
     }
 }

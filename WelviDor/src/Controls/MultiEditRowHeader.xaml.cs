@@ -58,14 +58,14 @@ namespace WelviDor.Controls
             switch (e.PropertyName)
             {
                 case nameof(ShowAll):
-                    ToggleVisiblity(sender);
+                    ToggleVisibility(sender);
                     break;
                 default:
                     break;
             }
         }
 
-        private void ToggleVisiblity(object sender)
+        private void ToggleVisibility(object sender)
         {
             // Expects this header to sit in a ContentPresenter whose Parent is a DataGridCell, and
             // each grid item to be an IDictionary<string, object>.

@@ -33,7 +33,7 @@ namespace WelviDor.ViewModels
             // Model stays null because this view spans several models at once.
             Model = null;
 
-            // Get all namespaces from all Types and colllect their field inside a Dictionary
+            // Get all namespaces from all Types and collect their fields inside a Dictionary
             var nsDict = new Dictionary<string, Dictionary<string, VsmFieldDefinition>>();
             foreach (var type in modelTypes)
             {
