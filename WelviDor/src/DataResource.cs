@@ -24,7 +24,7 @@ namespace WelviDor
 
         public object BindingTarget
         {
-            get { return (object)GetValue(BindingTargetProperty); }
+            get { return GetValue(BindingTargetProperty); }
             set { SetValue(BindingTargetProperty, value); }
         }
 

@@ -87,7 +87,7 @@ namespace WelviDor.Controls
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            (WindowClosedPressed as CloseWindow)?.Invoke(this);
+            WindowClosedPressed?.Invoke(this);
         }
     }
 }

@@ -32,7 +32,6 @@ namespace WelviDor.Controls
         {
             var model = this.DataContext as TechnologyViewModel;
 
-            var _model = model.Model;
             // The new value is a placeholder: "-" as property name, greater than 0, blue as an
             // "R,G,B" string; the user edits it in the grid afterwards.
             model.SelectedTechnology.ReferenceValues.Add(new TechnologyModel.ReferenceValue()
@@ -50,8 +49,6 @@ namespace WelviDor.Controls
         private void Button_Click_RemoveReferenceValue(object sender, RoutedEventArgs e)
         {
             var model = this.DataContext as TechnologyViewModel;
-
-            var _model = model.Model;
 
             // With no selected row, the cast yields null and nothing is removed, but the view
             // model is still refreshed.
@@ -130,10 +127,9 @@ namespace WelviDor.Controls
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
             var viewModel = this.DataContext as TechnologyViewModel;
-            var model = viewModel.Model;
             // Raises change notification for the whole technology list on unload, so listeners see
             // edits made in place while the control was shown.
-            model.TechnologyModels.FirePropertyChanged();
+            viewModel.Model.TechnologyModels.FirePropertyChanged();
         }
     }
 

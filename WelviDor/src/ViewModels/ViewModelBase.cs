@@ -284,12 +284,9 @@ namespace WelviDor.ViewModels
 
                         foreach (var item in _propModel.Value.ControlledList.Value)
                         {
-                            var id = item.Id;
-                            var name = item.Name;
-
                             // Exactly the items whose Id equals the stored selection start out
                             // marked as selected.
-                            vmd.Items.Add(new ComboItem() { Id = id, Name = name, Selected = (item.Id == _propModel.Value.SelectedItem.Value) });
+                            vmd.Items.Add(new ComboItem() { Id = item.Id, Name = item.Name, Selected = (item.Id == _propModel.Value.SelectedItem.Value) });
 
                         }
 

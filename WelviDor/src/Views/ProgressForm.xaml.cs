@@ -37,8 +37,7 @@ namespace WelviDor.Views
             // thread.
             callback = delegate (object sender, ProgressEventArgs e)
             {
-                var args = e as ProgressEventArgs;
-                Update(args.Count, args.Current, args.Header, args.Detail);
+                Update(e.Count, e.Current, e.Header, e.Detail);
             };
 
             Loading += callback;
