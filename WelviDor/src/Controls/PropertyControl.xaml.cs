@@ -33,7 +33,7 @@ namespace WelviDor.Controls
         /// Builds the dependency tree depth-first: each child is added before its own dependencies
         /// are walked. A null Dependencies list ends that branch.
         /// </summary>
-        private void DependencyWalker(DependencyNode prop, PropertyModel model)
+        private void DependencyWalker(DependencyNode node, PropertyModel model)
         {
             if (model.Dependencies == null)
                 return;
@@ -51,9 +51,9 @@ namespace WelviDor.Controls
                 {
                     // Keeps the last dot-separated segment, so "A.B.Length" becomes "Length".
                     vsmType = (dep.FieldDefinition as VsmFieldDefinition).ModelConfigType.ToString().Split('.').Last();
-                    var depProp = new DependencyNode { Label = label, VsmType = vsmType, Model = dep };
-                    prop.AddDependency(depProp);
-                    DependencyWalker(depProp, dep);
+                    var depNode = new DependencyNode { Label = label, VsmType = vsmType, Model = dep };
+                    node.AddDependency(depNode);
+                    DependencyWalker(depNode, dep);
                 }
             }
         }
@@ -66,11 +66,11 @@ namespace WelviDor.Controls
             var modelVm = item.Value as PropertyViewModel;
             // The root node is the double-clicked value itself; the walker adds its children
             // before the dialog opens.
-            var depProp = new DependencyNode { Label = modelVm.Label, VsmType = (modelVm.Model.FieldDefinition as VsmFieldDefinition)?.ModelConfigType.ToString().Split('.').Last(), Model = modelVm.Model };
-            DependencyWalker(depProp, modelVm.Model);
+            var depNode = new DependencyNode { Label = modelVm.Label, VsmType = (modelVm.Model.FieldDefinition as VsmFieldDefinition)?.ModelConfigType.ToString().Split('.').Last(), Model = modelVm.Model };
+            DependencyWalker(depNode, modelVm.Model);
 
-            var diag = new FormulaDependencyForm(depProp);
-            diag.ShowDialog();
+            var dialog = new FormulaDependencyForm(depNode);
+            dialog.ShowDialog();
         }
     }
 }

@@ -146,12 +146,12 @@ namespace WelviDor.Controls
                 // So here I search in the ViewModel, for the instance of the ShiftModel I want to remove.
                 foreach (var model in ShiftModelPropertyModel.Value)
                 {
-                    dynamic modelTmp = model.GetPropertiesByNamespace("Vasco");
-                    var shiftModelTmp = modelTmp.ShiftModelID as PropertyModel<string>;
+                    dynamic modelProperties = model.GetPropertiesByNamespace("Vasco");
+                    var shiftModelId = modelProperties.ShiftModelID as PropertyModel<string>;
 
                     // If several models share the ID, the last match is removed. With no match,
                     // Remove(null) leaves the list unchanged.
-                    if (shiftModelTmp.Value == propertyModel.Value)
+                    if (shiftModelId.Value == propertyModel.Value)
                     {
                         shiftModelToRemove = model;
                     }

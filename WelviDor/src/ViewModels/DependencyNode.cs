@@ -16,9 +16,9 @@ namespace WelviDor.ViewModels
         public string VsmType { get; set; }
         List<DependencyNode> dependencies = new List<DependencyNode>();
 
-        public void AddDependency(DependencyNode depProp)
+        public void AddDependency(DependencyNode depNode)
         {
-            dependencies.Add(depProp);
+            dependencies.Add(depNode);
         }
 
         public List<DependencyNode> Dependencies

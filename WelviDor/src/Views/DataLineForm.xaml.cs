@@ -12,12 +12,12 @@ namespace WelviDor.Views
     /// </summary>
     public partial class DataLineForm : Window
     {
-        private PropertyModel<List<DataLineModel>> _dataLinemodel;
+        private PropertyModel<List<DataLineModel>> _dataLineModel;
 
-        public DataLineForm(PropertyModel<List<DataLineModel>> dataLinemodel)
+        public DataLineForm(PropertyModel<List<DataLineModel>> dataLineModel)
         {
             InitializeComponent();
-            _dataLinemodel = dataLinemodel;
+            _dataLineModel = dataLineModel;
 
             updateModel();
 
@@ -30,7 +30,7 @@ namespace WelviDor.Views
             {
                 // SingleOrDefault throws if two lines share the order value one below, so order
                 // values must be unique.
-                var next = _dataLinemodel.Value.SingleOrDefault(x => x.Order.Value == (selected.Order.Value - 1));
+                var next = _dataLineModel.Value.SingleOrDefault(x => x.Order.Value == (selected.Order.Value - 1));
                 if (next != null)
                 {
                     // Swapping the two values keeps the set of order numbers unchanged; at the
@@ -50,7 +50,7 @@ namespace WelviDor.Views
             {
                 // Same rule as moving up: a duplicate order value one above throws, and the
                 // highest line stays put.
-                var next = _dataLinemodel.Value.SingleOrDefault(x => x.Order.Value == (selected.Order.Value + 1));
+                var next = _dataLineModel.Value.SingleOrDefault(x => x.Order.Value == (selected.Order.Value + 1));
                 if (next != null)
                 {
                     var store = selected.Order.Value;
@@ -66,8 +66,8 @@ namespace WelviDor.Views
         /// </summary>
         private void updateModel()
         {
-            _dataLinemodel.Value = _dataLinemodel.Value.OrderBy(x => x.Order.Value).ToList();
-            DataLineListBox.ItemsSource = _dataLinemodel.Value;
+            _dataLineModel.Value = _dataLineModel.Value.OrderBy(x => x.Order.Value).ToList();
+            DataLineListBox.ItemsSource = _dataLineModel.Value;
         }
 
 

@@ -16,10 +16,10 @@ namespace WelviDor.Views
         /// Shows the given plugins in the list; the sequence is bound as is, so later changes to it
         /// reach the list only if it raises collection change notifications.
         /// </summary>
-        public PluginForm(IEnumerable<VascoPlugin> Plugins)
+        public PluginForm(IEnumerable<VascoPlugin> plugins)
         {
             InitializeComponent();
-            this.PluginControlCurrentPlugins.ItemsSource = Plugins;
+            this.PluginControlCurrentPlugins.ItemsSource = plugins;
         }
 
         private void Button_Click_Close(object sender, RoutedEventArgs e)
