@@ -161,8 +161,8 @@ namespace AdvancedVascoPlugin.Visio
             // relies on the manager matching them by page and namespace.
             if (Globals.Application.ActivePage != null)
             {
-                TransportationLine tranportationLine = new TransportationLine(Globals.Application.ActivePage, this.Namespace);
-                dataLineManager.RemoveDataLineFromManager(tranportationLine);
+                TransportationLine transportationLine = new TransportationLine(Globals.Application.ActivePage, this.Namespace);
+                dataLineManager.RemoveDataLineFromManager(transportationLine);
 
                 SpaceLine spaceLine = new SpaceLine(Globals.Application.ActivePage, this.Namespace);
                 dataLineManager.RemoveDataLineFromManager(spaceLine);
@@ -261,7 +261,7 @@ namespace AdvancedVascoPlugin.Visio
             // The cost and global property models are extended first, then every element on the
             // page, and only then are the data lines registered for the active page.
             ModelConfig config = ModelBase.GetConfig(typeof(CostsModel), Namespace);
-            var targetPtoperties = activePageController.Model.GetPropertiesByNamespace(Namespace);
+            var targetProperties = activePageController.Model.GetPropertiesByNamespace(Namespace);
             foreach (var fieldDefinition in config.Fields)
             {
                 activePageController.Model.CostsModel.Value.AddNewPropertyModelToModel(Namespace, fieldDefinition.Value);
@@ -546,14 +546,14 @@ namespace AdvancedVascoPlugin.Visio
                         }
                         else
                         {
-                            var newMateiralListItem = new MaterialListItem();
-                            newMateiralListItem.MaterialId.Value = materialListItem.MaterialId;
-                            newMateiralListItem.MaterialLabel.Value = materialListItem.MaterialLabel;
-                            newMateiralListItem.TakeRate.Value = materialListItem.TakeRate;
-                            newMateiralListItem.Count.Value = materialListItem.Count;
-                            newMateiralListItem.Prize.Value = materialListItem.Prize;
+                            var newMaterialListItem = new MaterialListItem();
+                            newMaterialListItem.MaterialId.Value = materialListItem.MaterialId;
+                            newMaterialListItem.MaterialLabel.Value = materialListItem.MaterialLabel;
+                            newMaterialListItem.TakeRate.Value = materialListItem.TakeRate;
+                            newMaterialListItem.Count.Value = materialListItem.Count;
+                            newMaterialListItem.Prize.Value = materialListItem.Prize;
 
-                            targetVascoProcessMaterialList.Value.Add(newMateiralListItem);
+                            targetVascoProcessMaterialList.Value.Add(newMaterialListItem);
                         }
                     }
                 }
@@ -759,7 +759,7 @@ namespace AdvancedVascoPlugin.Visio
                 CalculateCosts(costs);
 
                 var bufferCosts = targetProperties.bufferCosts as PropertyModel<double>;
-                CaclulateBufferCosts(bufferCosts);
+                CalculateBufferCosts(bufferCosts);
 
                 var transportDistance = targetProperties.transportDistance as PropertyModel<double>;
                 CalculateTransportDistance(transportDistance);
@@ -982,7 +982,7 @@ namespace AdvancedVascoPlugin.Visio
         /// Calculates value for PropertyModel&lt;double&gt; "Buffer Costs"
         /// </summary>
         /// <param name="bufferCosts"></param>
-        private void CaclulateBufferCosts(PropertyModel<double> bufferCosts)
+        private void CalculateBufferCosts(PropertyModel<double> bufferCosts)
         {
             List<PropertyModel<double>> totalCost = new List<PropertyModel<double>>();
             List<PropertyModel<double>> costInStock = new List<PropertyModel<double>>();
