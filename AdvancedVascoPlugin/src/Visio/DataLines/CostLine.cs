@@ -75,8 +75,8 @@ namespace AdvancedVascoPlugin.Visio.DataLines
             var processedBuffers = new List<ZenmerexShape>();
             foreach (var layer1process in controller.ProcessesEx)
             {
-                var bufferCosts = 0.0;
-                var transportCosts = 0.0;
+                var cumulatedCostsSum = 0.0;
+                var processCostsSum = 0.0;
                 var transportCostsPerPart = 0.0;
                 var first = layer1process.First();
                 double firstLocalBufferCosts = 0;
@@ -121,21 +121,21 @@ namespace AdvancedVascoPlugin.Visio.DataLines
                         }
                     }
 
-                    var process1 = process.Model.GetPropertiesByNamespace(nameSpace);
-                    var process1Costs = process1.CumulatedProductionProcessCosts as PropertyModel<double>;
-                    var costLocalProcess = process1.ProductionProcessCosts as PropertyModel<double>;
+                    var processProperties = process.Model.GetPropertiesByNamespace(nameSpace);
+                    var processCumulatedCosts = processProperties.CumulatedProductionProcessCosts as PropertyModel<double>;
+                    var costLocalProcess = processProperties.ProductionProcessCosts as PropertyModel<double>;
 
-                    bufferCosts += process1Costs.Value;
-                    transportCosts += costLocalProcess.Value;
+                    cumulatedCostsSum += processCumulatedCosts.Value;
+                    processCostsSum += costLocalProcess.Value;
                     // This is overwritten rather than summed. The summary therefore shows the
                     // cumulated cost of the last process handled.
-                    cumulatedProcessCosts = process1Costs.Value;
+                    cumulatedProcessCosts = processCumulatedCosts.Value;
                 }
 
                 // The key is the model of the group's first shape. The label's first line is the
                 // summed cumulated process costs and its second line is the summed local process
                 // costs, both per part.
-                processData[first.Model as ProcessModel] = $"{bufferCosts:0.00} €/p.\n{transportCosts:0.00} €/p.";
+                processData[first.Model as ProcessModel] = $"{cumulatedCostsSum:0.00} €/p.\n{processCostsSum:0.00} €/p.";
 
                 cumulatedConnectionCosts += firstLocalBufferCosts;
 

@@ -96,11 +96,11 @@ namespace AdvancedVascoPlugin.Visio.DataLines
                             var bm = blockBufferIt.Current.Model as BufferModel;
                             dynamic prop = bm.GetPropertiesByNamespace(nameSpace);
 
-                            PropertyModel<double> pmPropModel =
+                            PropertyModel<double> bufferFloorSpace =
                                 prop.TotalFloorSpaceOfBuffer as PropertyModel<double>;
 
-                            AddConnectionChangedCallback(pmPropModel, bm);
-                            externalSpaceUsage += pmPropModel.Value;
+                            AddConnectionChangedCallback(bufferFloorSpace, bm);
+                            externalSpaceUsage += bufferFloorSpace.Value;
                             blockBufferIt.MoveNext();
                         }
 
@@ -120,12 +120,12 @@ namespace AdvancedVascoPlugin.Visio.DataLines
 
                     dynamic pmProp = pm.GetPropertiesByNamespace(nameSpace);
 
-                    PropertyModel<double> pmPropModel1 =
+                    PropertyModel<double> processSpaceUsage =
                         pmProp.SpaceUsage as PropertyModel<double>;
 
-                    AddProcessChangedCallback(pmPropModel1, pm);
+                    AddProcessChangedCallback(processSpaceUsage, pm);
 
-                    internalSpaceUsage += pmPropModel1.Value;
+                    internalSpaceUsage += processSpaceUsage.Value;
                 }
 
                 totalSpaceLogistic += externalSpaceUsage;
