@@ -518,11 +518,11 @@ namespace AdvancedVascoPlugin.Visio
 
             // This loop also runs when the dialog is cancelled or the import failed. The list is
             // then empty or partial, so nothing or only the rows read so far get applied.
-            foreach (dynamic ps in VascoAddIn.ActivePageController.ProcessesEx)
+            foreach (dynamic processGroup in VascoAddIn.ActivePageController.ProcessesEx)
             {
-                foreach (ZenmerexShape v in ps)
+                foreach (ZenmerexShape shape in processGroup)
                 {
-                    var props = v.Model.GetPropertiesByNamespace("Vasco");
+                    var props = shape.Model.GetPropertiesByNamespace("Vasco");
                     var ProcessNumber = props.ProcessNumber as PropertyModel<string>;
                     // Rows are matched to a shape by the process number in the "Vasco" namespace.
                     // Rows whose number matches no process are ignored.
@@ -530,7 +530,7 @@ namespace AdvancedVascoPlugin.Visio
 
                     foreach (MaterialListImportItem materialListItem in processMaterialListItems)
                     {
-                        dynamic targetProps = v.Model.GetPropertiesByNamespace(Namespace);
+                        dynamic targetProps = shape.Model.GetPropertiesByNamespace(Namespace);
                         PropertyModel<List<MaterialListItem>> targetVascoProcessMaterialList = targetProps.MaterialList as PropertyModel<List<MaterialListItem>>;
 
                         // Rows with a material id already in the process list overwrite that
@@ -538,11 +538,11 @@ namespace AdvancedVascoPlugin.Visio
                         // already holds the same id twice.
                         if (targetVascoProcessMaterialList.Value.SingleOrDefault(x => x.MaterialId.Value == materialListItem.MaterialId) != null)
                         {
-                            MaterialListItem existing_materialListItem = targetVascoProcessMaterialList.Value.SingleOrDefault(x => x.MaterialId.Value == materialListItem.MaterialId);
-                            existing_materialListItem.MaterialLabel.Value = materialListItem.MaterialLabel;
-                            existing_materialListItem.TakeRate.Value = materialListItem.TakeRate;
-                            existing_materialListItem.Count.Value = materialListItem.Count;
-                            existing_materialListItem.Prize.Value = materialListItem.Prize;
+                            MaterialListItem existingMaterialListItem = targetVascoProcessMaterialList.Value.SingleOrDefault(x => x.MaterialId.Value == materialListItem.MaterialId);
+                            existingMaterialListItem.MaterialLabel.Value = materialListItem.MaterialLabel;
+                            existingMaterialListItem.TakeRate.Value = materialListItem.TakeRate;
+                            existingMaterialListItem.Count.Value = materialListItem.Count;
+                            existingMaterialListItem.Prize.Value = materialListItem.Prize;
                         }
                         else
                         {
@@ -815,8 +815,8 @@ namespace AdvancedVascoPlugin.Visio
             foreach (var prc in VascoAddIn.ActivePageController.VSM.Buffers)
             {
                 var vascoProperties = prc.GetPropertiesByNamespace(Namespace);
-                PropertyModel<double> spaceUsageProcess = vascoProperties.TotalFloorSpaceOfBuffer as PropertyModel<double>;
-                totalSpaceBuffer.Add(spaceUsageProcess);
+                PropertyModel<double> spaceUsageBuffer = vascoProperties.TotalFloorSpaceOfBuffer as PropertyModel<double>;
+                totalSpaceBuffer.Add(spaceUsageBuffer);
             }
 
             // Every recalculation writes the new value into the info box label. A handler is added
@@ -876,8 +876,8 @@ namespace AdvancedVascoPlugin.Visio
             foreach (var prc in VascoAddIn.ActivePageController.VSM.Buffers)
             {
                 var vascoProperties = prc.GetPropertiesByNamespace(Namespace);
-                PropertyModel<double> spaceUsageProcess = vascoProperties.TotalFloorSpaceOfBuffer as PropertyModel<double>;
-                totalSpaceBuffer.Add(spaceUsageProcess);
+                PropertyModel<double> spaceUsageBuffer = vascoProperties.TotalFloorSpaceOfBuffer as PropertyModel<double>;
+                totalSpaceBuffer.Add(spaceUsageBuffer);
             }
 
             spaceRatio.PropertyChanged += (o, e) => { this.SetKPIEntryText(o as PropertyModel); };
@@ -1056,7 +1056,7 @@ namespace AdvancedVascoPlugin.Visio
 
         public override object GetData()
         {
-            dynamic quickSwitchData = new ExpandoObject();
+            dynamic data = new ExpandoObject();
             // Without the KPI info box the KPI properties may never have been added, so no data is
             // returned.
             if (VascoAddIn.ActivePageController.GetInfoBox(visioShapeKey) == null)
@@ -1072,17 +1072,17 @@ namespace AdvancedVascoPlugin.Visio
             var spaceProduction = targetProperties.spaceProduction as PropertyModel<double>;
             var spaceLogistics = targetProperties.spaceLogistics as PropertyModel<double>;
 
-            quickSwitchData.Costs = costs.Value;
-            quickSwitchData.BufferCosts = bufferCosts.Value;
-            quickSwitchData.TransportDistance = transportDistance.Value;
+            data.Costs = costs.Value;
+            data.BufferCosts = bufferCosts.Value;
+            data.TransportDistance = transportDistance.Value;
             // Transport time is exported as seconds with an " s" suffix, and the other values as
             // raw numbers.
-            quickSwitchData.TransportTime = transportTime.Value.Seconds +  " s";
-            quickSwitchData.SpaceRatio = spaceRatio.Value;
-            quickSwitchData.spaceProduction = spaceProduction.Value;
-            quickSwitchData.SpaceLogistics = spaceLogistics.Value;
+            data.TransportTime = transportTime.Value.Seconds +  " s";
+            data.SpaceRatio = spaceRatio.Value;
+            data.spaceProduction = spaceProduction.Value;
+            data.SpaceLogistics = spaceLogistics.Value;
 
-            return quickSwitchData;
+            return data;
         }
 
         public void Dispose()
