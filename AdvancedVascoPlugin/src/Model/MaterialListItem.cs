@@ -50,7 +50,6 @@ namespace AdvancedVascoPlugin.Model
             properties.MaterialLabel = MaterialLabel;
             properties.Count = Count;
             properties.Prize = Prize;
-            properties.TakeRate = TakeRate;
 
         } 
 

@@ -22,7 +22,6 @@ namespace AdvancedVascoPlugin.Visio.DataLines
         {
             processData = new Dictionary<ProcessModel, string>();
             connectionData = new List<string>();
-            this.nameSpace = "";
             this.nameSpace = nameSpace;
             
             var controller = Globals.VascoAddIn.ActivePageController;

@@ -22,7 +22,6 @@ namespace AdvancedVascoPlugin.Visio.DataLines
         {
             connectionData = new List<string>();
             processData = new Dictionary<ProcessModel, string>();
-            this.nameSpace = "";
             this.nameSpace = nameSpace;
         }
 

@@ -21,7 +21,6 @@ namespace AdvancedVascoPlugin.Visio.DataLines
         {
             connectionData = new List<String>();
             totalDuration = 0;
-            this.nameSpace = "";
             this.timeunit = "s";
             _yOffset = 0;
             this.nameSpace = nameSpace;
