@@ -17,7 +17,7 @@ namespace AdvancedVascoPlugin.Views
 
         #endregion
 
-        #region Construtor
+        #region Constructor
         /// <summary>
         /// Neue Instanz der Klasse initialisieren
         /// </summary>

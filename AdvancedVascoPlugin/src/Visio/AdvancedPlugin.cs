@@ -523,10 +523,10 @@ namespace AdvancedVascoPlugin.Visio
                 foreach (ZenmerexShape shape in processGroup)
                 {
                     var props = shape.Model.GetPropertiesByNamespace("Vasco");
-                    var ProcessNumber = props.ProcessNumber as PropertyModel<string>;
+                    var processNumber = props.ProcessNumber as PropertyModel<string>;
                     // Rows are matched to a shape by the process number in the "Vasco" namespace.
                     // Rows whose number matches no process are ignored.
-                    IEnumerable<MaterialListImportItem> processMaterialListItems = materialList.Where(x => x.ProcessNumber == ProcessNumber.Value);
+                    IEnumerable<MaterialListImportItem> processMaterialListItems = materialList.Where(x => x.ProcessNumber == processNumber.Value);
 
                     foreach (MaterialListImportItem materialListItem in processMaterialListItems)
                     {
