@@ -45,19 +45,19 @@ namespace SustainabilityPlugin.Wpf.Controls
             }
         }
 
-        private PropertyModel<List<ResourceManagement>> _resoureManagement;
+        private PropertyModel<List<ResourceManagement>> _resourceManagement;
 
         public PropertyModel<List<ResourceManagement>> ResourceManagementPropertyModel
         {
-            get { return _resoureManagement; }
+            get { return _resourceManagement; }
             // Assigning replaces all rows: each entry becomes one row object holding its
             // properties for the current namespace. A null model or a null Value throws here.
             set
             {
-                _resoureManagement = value;
+                _resourceManagement = value;
                 ViewModel.Clear();
 
-                foreach (var element in _resoureManagement.Value)
+                foreach (var element in _resourceManagement.Value)
                 {
                     ViewModel.Add(element.GetPropertiesByNamespace(nameSpace));
                 }
