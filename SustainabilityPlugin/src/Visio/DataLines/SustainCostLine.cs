@@ -104,9 +104,9 @@ namespace SustainabilityPlugin.Visio.DataLines
 
             // Summary values come from the map's global KPI properties, not from the per-process
             // sums.
-            var prop1 = ((VascoModel) Globals.VascoAddIn.ActivePageController.Model).GlobalProperties
+            var globalProperties = Globals.VascoAddIn.ActivePageController.Model.GlobalProperties
                 .GetPropertiesByNamespace(nameSpace);
-            var kpi = (prop1.KPIReutilizationCosts as PropertyModel<KPIReutilizationCosts>).Value.GetPropertiesByNamespace(nameSpace);
+            var kpi = (globalProperties.KPIReutilizationCosts as PropertyModel<KPIReutilizationCosts>).Value.GetPropertiesByNamespace(nameSpace);
             var costOkprop = kpi.ReutilizationCostOk as PropertyModel<double>;
             var ratioprop = kpi.ReutilizationCostRatio as PropertyModel<double>;
             costOk = costOkprop.Value;

@@ -167,21 +167,21 @@ namespace SustainabilityPlugin.Visio.DataLines
                     var processProperties = process.Model.GetPropertiesByNamespace("Advanced_Plugin");
                     var processKPIProperties = process.Model.GetPropertiesByNamespace(nameSpace);
 
-                    var hasKWH = processProperties.ElectricityDirect as PropertyModel<double>;
-                    var hasCDE = processProperties.CompressedAirDirect as PropertyModel<double>;
-                    var hasKWH1 = processProperties.GasDirect as PropertyModel<double>;
+                    var electricityDirect = processProperties.ElectricityDirect as PropertyModel<double>;
+                    var compressedAirDirect = processProperties.CompressedAirDirect as PropertyModel<double>;
+                    var gasDirect = processProperties.GasDirect as PropertyModel<double>;
                     // This normed value holds direct energy only: electricity, compressed air and
                     // gas.
-                    sumCDEProcess += hasKWH.Value + hasCDE.Value + hasKWH1.Value;
+                    sumCDEProcess += electricityDirect.Value + compressedAirDirect.Value + gasDirect.Value;
 
                     var secondaryResource = (processKPIProperties.SecondaryResourcesIndirect as PropertyModel<SecondaryResourcesIndirect>).Value.GetPropertiesByNamespace(nameSpace);
-                    var EvKWH = secondaryResource.Current as PropertyModel<double>;
-                    var EvCE = secondaryResource.CompressedAir as PropertyModel<double>;
-                    var EvCE1 = secondaryResource.Gas as PropertyModel<double>;
+                    var indirectElectricity = secondaryResource.Current as PropertyModel<double>;
+                    var indirectCompressedAir = secondaryResource.CompressedAir as PropertyModel<double>;
+                    var indirectGas = secondaryResource.Gas as PropertyModel<double>;
                     // The stair value is direct plus indirect secondary-resource energy. For
                     // example, a direct total of 1+2+3 gives 6.00 on the normed line. With
                     // indirect values of 0.5+0.5+1, the stair line shows 8.00.
-                    sumKWHProcess += (hasKWH.Value + hasCDE.Value + hasKWH1.Value) + EvKWH.Value + EvCE.Value + EvCE1.Value;
+                    sumKWHProcess += (electricityDirect.Value + compressedAirDirect.Value + gasDirect.Value) + indirectElectricity.Value + indirectCompressedAir.Value + indirectGas.Value;
 
                     var reutilizationEnergyProperties = (processKPIProperties.ReutilizationEnergy as PropertyModel<ReutilizationEnergy>).Value.GetPropertiesByNamespace(nameSpace);
                     var sumEnergyOk = reutilizationEnergyProperties.SumEnergyOk as PropertyModel<double>;
