@@ -187,48 +187,48 @@ namespace SustainabilityPlugin.Visio
             // This needs an active page, and that page must already have been through AddKPI. Each
             // "as" cast below yields null when a KPI property is missing or has another type, and
             // the following .Value access then throws.
-            var temp = vascoAddIn.ActivePageController.Model.GlobalProperties.GetPropertiesByNamespace(Namespace);
-            var kpiControl = new SustainabilityKPI(temp, Namespace);
+            var kpiProperties = vascoAddIn.ActivePageController.Model.GlobalProperties.GetPropertiesByNamespace(Namespace);
+            var kpiControl = new SustainabilityKPI(kpiProperties, Namespace);
 
             // Only the costs grid is created with both flags true. Every other KPI grid uses
             // false, false.
-            var viewModelCosts = new ViewModelBase((temp.KPIReutilizationCosts as PropertyModel<KPIReutilizationCosts>).Value);
+            var viewModelCosts = new ViewModelBase((kpiProperties.KPIReutilizationCosts as PropertyModel<KPIReutilizationCosts>).Value);
             viewModelCosts.RebindModel(Namespace);
             kpiControl.reutilizationCost.Content = new PropertyGridControl(viewModelCosts, Namespace, true, true);
 
-            var viewModelRevenues = new ViewModelBase((temp.KPIReutilizationRevenues as PropertyModel<KPIReutilizationRevenues>).Value);
+            var viewModelRevenues = new ViewModelBase((kpiProperties.KPIReutilizationRevenues as PropertyModel<KPIReutilizationRevenues>).Value);
             viewModelRevenues.RebindModel(Namespace);
             kpiControl.reutilizationRevenue.Content = new PropertyGridControl(viewModelRevenues, Namespace, false, false);
 
-            var viewModelProcessDirect = new ViewModelBase((temp.KPIProcessDirect as PropertyModel<KPIProcessDirect>).Value);
+            var viewModelProcessDirect = new ViewModelBase((kpiProperties.KPIProcessDirect as PropertyModel<KPIProcessDirect>).Value);
             viewModelProcessDirect.RebindModel(Namespace);
             kpiControl.processDirect.Content = new PropertyGridControl(viewModelProcessDirect, Namespace, false, false);
 
-            var viewModelProcessIndirect = new ViewModelBase((temp.KPIProcessIndirect as PropertyModel<KPIProcessIndirect>).Value);
+            var viewModelProcessIndirect = new ViewModelBase((kpiProperties.KPIProcessIndirect as PropertyModel<KPIProcessIndirect>).Value);
             viewModelProcessIndirect.RebindModel(Namespace);
             kpiControl.processIndirect.Content = new PropertyGridControl(viewModelProcessIndirect, Namespace, false, false);
 
-            var viewModelProcessCycle = new ViewModelBase((temp.KPIProcessCycles as PropertyModel<KPIProcessCycles>).Value);
+            var viewModelProcessCycle = new ViewModelBase((kpiProperties.KPIProcessCycles as PropertyModel<KPIProcessCycles>).Value);
             viewModelProcessCycle.RebindModel(Namespace);
             kpiControl.processCycle.Content = new PropertyGridControl(viewModelProcessCycle, Namespace, false, false);
 
-            var viewModelTransport = new ViewModelBase((temp.KPITransport as PropertyModel<KPITransport>).Value);
+            var viewModelTransport = new ViewModelBase((kpiProperties.KPITransport as PropertyModel<KPITransport>).Value);
             viewModelTransport.RebindModel(Namespace);
             kpiControl.transport.Content = new PropertyGridControl(viewModelTransport, Namespace, false, false);
 
-            var viewModelBuffer = new ViewModelBase((temp.KPIBuffer as PropertyModel<KPIBuffer>).Value);
+            var viewModelBuffer = new ViewModelBase((kpiProperties.KPIBuffer as PropertyModel<KPIBuffer>).Value);
             viewModelBuffer.RebindModel(Namespace);
             kpiControl.buffer.Content = new PropertyGridControl(viewModelBuffer, Namespace, false, false);
 
-            var viewModelPrimary = new ViewModelBase((temp.KPIDisposalPrimary as PropertyModel<KPIDisposalPrimary>).Value);
+            var viewModelPrimary = new ViewModelBase((kpiProperties.KPIDisposalPrimary as PropertyModel<KPIDisposalPrimary>).Value);
             viewModelPrimary.RebindModel(Namespace);
             kpiControl.primaryResources.Content = new PropertyGridControl(viewModelPrimary, Namespace, false, false);
 
-            var viewModelSecondary = new ViewModelBase((temp.KPIDisposalSecondary as PropertyModel<KPIDisposalSecondary>).Value);
+            var viewModelSecondary = new ViewModelBase((kpiProperties.KPIDisposalSecondary as PropertyModel<KPIDisposalSecondary>).Value);
             viewModelSecondary.RebindModel(Namespace);
             kpiControl.secondaryResources.Content = new PropertyGridControl(viewModelSecondary, Namespace, false, false);
 
-            var viewModelPackaging = new ViewModelBase((temp.KPIDisposalPackaging as PropertyModel<KPIDisposalPackaging>).Value);
+            var viewModelPackaging = new ViewModelBase((kpiProperties.KPIDisposalPackaging as PropertyModel<KPIDisposalPackaging>).Value);
             viewModelPackaging.RebindModel(Namespace);
             kpiControl.packagingResources.Content = new PropertyGridControl(viewModelPackaging, Namespace, false, false);
 
@@ -739,57 +739,57 @@ namespace SustainabilityPlugin.Visio
                 {
                     // This assumes InjectProcessModelFields has already run for this process.
                     // Otherwise the casts below yield null and the following .Value access throws.
-                    var globalProperties = viewModel.Model.GetPropertiesByNamespace(Namespace);
-                    var primaryValue = globalProperties.PrimaryResources as PropertyModel<List<ResourceManagement>>;
+                    var processProperties = viewModel.Model.GetPropertiesByNamespace(Namespace);
+                    var primaryValue = processProperties.PrimaryResources as PropertyModel<List<ResourceManagement>>;
                     var secondaryWasteValue =
-                        globalProperties.SecondaryResourcesWaste as
+                        processProperties.SecondaryResourcesWaste as
                             PropertyModel<List<ResourceManagement>>;
                     var secondaryIndirectValue =
-                        globalProperties.SecondaryResourcesIndirect as
+                        processProperties.SecondaryResourcesIndirect as
                             PropertyModel<SecondaryResourcesIndirect>;
-                    var packagingValue = globalProperties.PackagingWaste as PropertyModel<List<ResourceManagement>>;
+                    var packagingValue = processProperties.PackagingWaste as PropertyModel<List<ResourceManagement>>;
                     var resourceGrid = new ResourceModelsControl();
                     resourceGrid.ResourceModelGrid.InitViewModel(ModelBase.GetConfig(typeof(PrimaryResourceManagement), Namespace), primaryValue,
                         Namespace);
                     resourceGrid.SecondaryModelWasteControl.InitViewModel(ModelBase.GetConfig(typeof(SecondaryResourcesWaste), Namespace), secondaryWasteValue,
                         Namespace);
-                    var viewModelSustainSecondaryWaste = new ViewModelBase(secondaryIndirectValue.Value);
-                    viewModelSustainSecondaryWaste.RebindModel(Namespace);
-                    resourceGrid.SecondaryResourcesIndirect.Children.Add(new PropertyGridControl(viewModelSustainSecondaryWaste, Namespace, false, false));
+                    var viewModelSecondaryIndirect = new ViewModelBase(secondaryIndirectValue.Value);
+                    viewModelSecondaryIndirect.RebindModel(Namespace);
+                    resourceGrid.SecondaryResourcesIndirect.Children.Add(new PropertyGridControl(viewModelSecondaryIndirect, Namespace, false, false));
                     resourceGrid.PackagingWasteControl.InitViewModel(ModelBase.GetConfig(typeof(PackagingWaste), Namespace), packagingValue,
                         Namespace);
                     // The resource tab is added before the re-utilization tab, which fixes the
                     // order in which the tabs appear.
                     PropertiesFormHelper.AddTabItem("Sustainability", resourceGrid);
 
-                    var reusePropertiesValue = globalProperties.ReutilizationReuse as PropertyModel<List<ResourceManagement>>;
-                    var recyclePropertiesValue = globalProperties.ReutilizationRecycle as PropertyModel<List<ResourceManagement>>;
-                    var recoveryPropertiesValue = globalProperties.ReutilizationRecovery as PropertyModel<List<ResourceManagement>>;
-                    var disposalPropertiesValue = globalProperties.ReutilizationDisposal as PropertyModel<List<ResourceManagement>>;
+                    var reusePropertiesValue = processProperties.ReutilizationReuse as PropertyModel<List<ResourceManagement>>;
+                    var recyclePropertiesValue = processProperties.ReutilizationRecycle as PropertyModel<List<ResourceManagement>>;
+                    var recoveryPropertiesValue = processProperties.ReutilizationRecovery as PropertyModel<List<ResourceManagement>>;
+                    var disposalPropertiesValue = processProperties.ReutilizationDisposal as PropertyModel<List<ResourceManagement>>;
 
                     var costPropertiesValue =
-                        globalProperties.ReutilizationCosts as PropertyModel<ReutilizationCosts>;
+                        processProperties.ReutilizationCosts as PropertyModel<ReutilizationCosts>;
                     var revenuesPropertiesValue =
-                        globalProperties.ReutilizationRevenues as
+                        processProperties.ReutilizationRevenues as
                             PropertyModel<ReutilizationRevenues>;
 
                     var energyPropertiesValue =
-                        globalProperties.ReutilizationEnergy as PropertyModel<ReutilizationEnergy>;
+                        processProperties.ReutilizationEnergy as PropertyModel<ReutilizationEnergy>;
 
                     // The control receives the process model itself; the cost, revenue and energy
                     // grids are added to it below.
-                    var disposalControl = new ReutilizationControl(viewModel.Model as ProcessModel, Namespace);
+                    var reutilizationControl = new ReutilizationControl(viewModel.Model as ProcessModel, Namespace);
                     var viewModelReCosts = new ViewModelBase(costPropertiesValue.Value);
                     viewModelReCosts.RebindModel(Namespace);
-                    disposalControl.CostsGrid.Children.Add(new PropertyGridControl(viewModelReCosts, Namespace, false, false));
+                    reutilizationControl.CostsGrid.Children.Add(new PropertyGridControl(viewModelReCosts, Namespace, false, false));
 
                     var viewModelReRevenues = new ViewModelBase(revenuesPropertiesValue.Value);
                     viewModelReRevenues.RebindModel(Namespace);
-                    disposalControl.RevenuesGrid.Children.Add(new PropertyGridControl(viewModelReRevenues, Namespace, false, false));
+                    reutilizationControl.RevenuesGrid.Children.Add(new PropertyGridControl(viewModelReRevenues, Namespace, false, false));
 
                     var viewModelReEnergy = new ViewModelBase(energyPropertiesValue.Value);
                     viewModelReEnergy.RebindModel(Namespace);
-                    disposalControl.Energy.Children.Add(new PropertyGridControl(viewModelReEnergy, Namespace, false, false));
+                    reutilizationControl.Energy.Children.Add(new PropertyGridControl(viewModelReEnergy, Namespace, false, false));
                     var reuse = new List<ModelBase>();
 
                     // The entries are copied into a List<ModelBase> because a
@@ -799,7 +799,7 @@ namespace SustainabilityPlugin.Visio
                     reusePropertiesValue.Value.ForEach(x => { reuse.Add(x); });
                     // The type list names the three step kinds used when the cycles were built, so
                     // the multi-edit grid can handle processes, flows and buffers.
-                    disposalControl.ReuseGrid.Children.Add(new MultiEditControl(new MultiPropertiesViewModel(reuse,
+                    reutilizationControl.ReuseGrid.Children.Add(new MultiEditControl(new MultiPropertiesViewModel(reuse,
                         new List<Type>
                         {
                             typeof(SustainProcess),
@@ -808,7 +808,7 @@ namespace SustainabilityPlugin.Visio
                         })));
                     var recycle = new List<ModelBase>();
                     recyclePropertiesValue.Value.ForEach(x => { recycle.Add(x); });
-                    disposalControl.RecycleGrid.Children.Add(new MultiEditControl(new MultiPropertiesViewModel(recycle,
+                    reutilizationControl.RecycleGrid.Children.Add(new MultiEditControl(new MultiPropertiesViewModel(recycle,
                         new List<Type>
                         {
                             typeof(SustainProcess),
@@ -818,7 +818,7 @@ namespace SustainabilityPlugin.Visio
 
                     var recovery = new List<ModelBase>();
                     recoveryPropertiesValue.Value.ForEach(x => { recovery.Add(x); });
-                    disposalControl.RecoveryGrid.Children.Add(new MultiEditControl(new MultiPropertiesViewModel(recovery,
+                    reutilizationControl.RecoveryGrid.Children.Add(new MultiEditControl(new MultiPropertiesViewModel(recovery,
                         new List<Type>
                         {
                             typeof(SustainProcess),
@@ -828,7 +828,7 @@ namespace SustainabilityPlugin.Visio
 
                     var disposal = new List<ModelBase>();
                     disposalPropertiesValue.Value.ForEach(x => { disposal.Add(x); });
-                    disposalControl.DisposalGrid.Children.Add(new MultiEditControl(new MultiPropertiesViewModel(disposal,
+                    reutilizationControl.DisposalGrid.Children.Add(new MultiEditControl(new MultiPropertiesViewModel(disposal,
                         new List<Type>
                         {
                             typeof(SustainProcess),
@@ -836,7 +836,7 @@ namespace SustainabilityPlugin.Visio
                             typeof(SustainBuffer),
                         })));
 
-                    PropertiesFormHelper.AddTabItem("Re-utilization cycles", disposalControl);
+                    PropertiesFormHelper.AddTabItem("Re-utilization cycles", reutilizationControl);
                 }
             }
         }
@@ -857,13 +857,13 @@ namespace SustainabilityPlugin.Visio
             headerPanel.Orientation = Orientation.Horizontal;
             headerPanel.Margin = new Thickness(5);
             var co2 = new Image();
-            var bi3 = new BitmapImage();
-            bi3.BeginInit();
+            var bitmap = new BitmapImage();
+            bitmap.BeginInit();
             // A pack URI loads the icon as a resource compiled into the plugin assembly. The image
             // must keep this path and be built as a resource.
-            bi3.UriSource = new Uri("pack://application:,,,/SustainabilityPlugin;component/Images/co2.png");
-            bi3.EndInit();
-            co2.Source = bi3;
+            bitmap.UriSource = new Uri("pack://application:,,,/SustainabilityPlugin;component/Images/co2.png");
+            bitmap.EndInit();
+            co2.Source = bitmap;
             // Only the width is fixed at 25, so the height follows the image's aspect ratio.
             co2.Width = 25;
             headerPanel.Children.Add(co2);
