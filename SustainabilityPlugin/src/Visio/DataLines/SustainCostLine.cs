@@ -22,7 +22,6 @@ namespace SustainabilityPlugin.Visio.DataLines
         {
             processData = new Dictionary<ProcessModel, string>();
             connectionData = new List<string>();
-            this.nameSpace = "";
             this.nameSpace = nameSpace;
             normedDataLine = true;
             cycleTopLine = true;

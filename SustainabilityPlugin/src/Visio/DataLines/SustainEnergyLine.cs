@@ -27,7 +27,6 @@ namespace SustainabilityPlugin.Visio.DataLines
         /// <param name="nameSpace">Summary plugin namespace</param>
         public SustainEnergyLine(Microsoft.Office.Interop.Visio.Page page, string nameSpace) : base(page, "VASCO.SustainEnergyLine", "Sustain Energy Line")
         {
-            this.nameSpace = "";
             this.nameSpace = nameSpace;
             // These flags pick which line types the base DataLine draws. Each sink type needs its
             // matching dictionary filled in InitData.
