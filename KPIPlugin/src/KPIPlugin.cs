@@ -206,10 +206,10 @@ namespace KPIPlugin
 			List<PropertyModel<double>> FlowEff = new List<PropertyModel<double>>();
 			foreach (InternalFlowModel internalFlowModel in VascoAddIn.ActivePageController.VSM.InternalFlows)
 			{
-				dynamic dynInternaleFlowModel = internalFlowModel.GetPropertiesByNamespace("Vasco");
-				var productionEmployee = dynInternaleFlowModel.ProductionOperators as PropertyModel<double>;
-				var logisticEmployee = dynInternaleFlowModel.LogisticsOperators as PropertyModel<double>;
-				var efficiency = dynInternaleFlowModel.UtilisationInternalFlow as PropertyModel<double>;
+				dynamic dynInternalFlowModel = internalFlowModel.GetPropertiesByNamespace("Vasco");
+				var productionEmployee = dynInternalFlowModel.ProductionOperators as PropertyModel<double>;
+				var logisticEmployee = dynInternalFlowModel.LogisticsOperators as PropertyModel<double>;
+				var efficiency = dynInternalFlowModel.UtilisationInternalFlow as PropertyModel<double>;
 				productionFlow.Add(productionEmployee);
 				logisticFlow.Add(logisticEmployee);
 				FlowEff.Add(efficiency);
@@ -228,8 +228,8 @@ namespace KPIPlugin
 			}
 			
 			dependsOnModelList.Add(currentShiftModels);
-			PropertyChangedEventHandler employeeProductivtyEventHandler = (o, e) => SetKPIEntryText(o as PropertyModel);
-			employeeProductivity.PropertyChanged += employeeProductivtyEventHandler;
+			PropertyChangedEventHandler employeeProductivityEventHandler = (o, e) => SetKPIEntryText(o as PropertyModel);
+			employeeProductivity.PropertyChanged += employeeProductivityEventHandler;
 
 			employeeProductivity.SetGraphCalculation(() =>
 			{
@@ -395,9 +395,9 @@ namespace KPIPlugin
 			List<PropertyModel<double>> FlowEff = new List<PropertyModel<double>>();
 			foreach (InternalFlowModel internalFlowModel in VascoAddIn.ActivePageController.VSM.InternalFlows)
 			{
-				dynamic dynInternaleFlowModel = internalFlowModel.GetPropertiesByNamespace("Vasco");
-				var productionWorkingForce = dynInternaleFlowModel.ProductionOperators as PropertyModel<double>;
-				var efficiency = dynInternaleFlowModel.UtilisationInternalFlow as PropertyModel<double>;
+				dynamic dynInternalFlowModel = internalFlowModel.GetPropertiesByNamespace("Vasco");
+				var productionWorkingForce = dynInternalFlowModel.ProductionOperators as PropertyModel<double>;
+				var efficiency = dynInternalFlowModel.UtilisationInternalFlow as PropertyModel<double>;
 				productionFlow.Add(productionWorkingForce);
 				FlowEff.Add(efficiency);
 				dependsOnModelList.Add(productionWorkingForce);
@@ -483,9 +483,9 @@ namespace KPIPlugin
 			List<PropertyModel<double>> FlowEff = new List<PropertyModel<double>>();
 			foreach (InternalFlowModel internalFlowModel in VascoAddIn.ActivePageController.VSM.InternalFlows)
 			{
-				dynamic dynInternaleFlowModel = internalFlowModel.GetPropertiesByNamespace("Vasco");
-				var logisticWorkingForce = dynInternaleFlowModel.LogisticsOperators as PropertyModel<double>;
-				var efficiency = dynInternaleFlowModel.UtilisationInternalFlow as PropertyModel<double>;
+				dynamic dynInternalFlowModel = internalFlowModel.GetPropertiesByNamespace("Vasco");
+				var logisticWorkingForce = dynInternalFlowModel.LogisticsOperators as PropertyModel<double>;
+				var efficiency = dynInternalFlowModel.UtilisationInternalFlow as PropertyModel<double>;
 				logisticFlow.Add(logisticWorkingForce);
 				FlowEff.Add(efficiency);
 				dependsOnModelList.Add(logisticWorkingForce);
@@ -579,10 +579,10 @@ namespace KPIPlugin
 			List<PropertyModel<double>> flowEff = new List<PropertyModel<double>>();
 			foreach (InternalFlowModel internalFlowModel in VascoAddIn.ActivePageController.VSM.InternalFlows)
 			{
-				dynamic dynInternaleFlowModel = internalFlowModel.GetPropertiesByNamespace("Vasco");
-				var productionWorkingForce = dynInternaleFlowModel.ProductionOperators as PropertyModel<double>;
-				var logisticWorkingForce = dynInternaleFlowModel.LogisticsOperators as PropertyModel<double>;
-				var efficiency = dynInternaleFlowModel.UtilisationInternalFlow as PropertyModel<double>;
+				dynamic dynInternalFlowModel = internalFlowModel.GetPropertiesByNamespace("Vasco");
+				var productionWorkingForce = dynInternalFlowModel.ProductionOperators as PropertyModel<double>;
+				var logisticWorkingForce = dynInternalFlowModel.LogisticsOperators as PropertyModel<double>;
+				var efficiency = dynInternalFlowModel.UtilisationInternalFlow as PropertyModel<double>;
 				productionFlow.Add(productionWorkingForce);
 				logisticFlow.Add(logisticWorkingForce);
 				flowEff.Add(efficiency);
