@@ -136,38 +136,38 @@ namespace RalraRa.Config
                     // Each model's existing definition is fetched and then updated in place from
                     // its worksheet. A missing worksheet throws, which ends the whole read with
                     // false.
-                    var definition = WelnoVex.Models.ModelBase.GetConfig(typeof(ProcessModel), nameSpace);
-                    definition = createDefinitionFromExcel(excel, definition, "Process");
+                    var processDefinition = WelnoVex.Models.ModelBase.GetConfig(typeof(ProcessModel), nameSpace);
+                    processDefinition = createDefinitionFromExcel(excel, processDefinition, "Process");
 
-                    var definition2 = WelnoVex.Models.ModelBase.GetConfig(typeof(BufferModel), nameSpace);
-                    definition2 = createDefinitionFromExcel(excel, definition2, "Buffer");
+                    var bufferDefinition = WelnoVex.Models.ModelBase.GetConfig(typeof(BufferModel), nameSpace);
+                    bufferDefinition = createDefinitionFromExcel(excel, bufferDefinition, "Buffer");
 
-                    var definition3 = WelnoVex.Models.ModelBase.GetConfig(typeof(InternalFlowModel), nameSpace);
-                    definition3 = createDefinitionFromExcel(excel, definition3, "InternalFlow");
+                    var internalFlowDefinition = WelnoVex.Models.ModelBase.GetConfig(typeof(InternalFlowModel), nameSpace);
+                    internalFlowDefinition = createDefinitionFromExcel(excel, internalFlowDefinition, "InternalFlow");
 
-                    var definition4 = WelnoVex.Models.ModelBase.GetConfig(typeof(ExternalFlowModel), nameSpace);
-                    definition4 = createDefinitionFromExcel(excel, definition4, "ExternalFlow");
+                    var externalFlowDefinition = WelnoVex.Models.ModelBase.GetConfig(typeof(ExternalFlowModel), nameSpace);
+                    externalFlowDefinition = createDefinitionFromExcel(excel, externalFlowDefinition, "ExternalFlow");
 
-                    var definition5 = WelnoVex.Models.ModelBase.GetConfig(typeof(CustomerModel), nameSpace);
-                    definition5 = createDefinitionFromExcel(excel, definition5, "Customer");
+                    var customerDefinition = WelnoVex.Models.ModelBase.GetConfig(typeof(CustomerModel), nameSpace);
+                    customerDefinition = createDefinitionFromExcel(excel, customerDefinition, "Customer");
 
-                    var definition6 = WelnoVex.Models.ModelBase.GetConfig(typeof(PageShiftModel), nameSpace);
-                    definition6 = createDefinitionFromExcel(excel, definition6, "ShiftModels");
+                    var pageShiftDefinition = WelnoVex.Models.ModelBase.GetConfig(typeof(PageShiftModel), nameSpace);
+                    pageShiftDefinition = createDefinitionFromExcel(excel, pageShiftDefinition, "ShiftModels");
 
-                    var definition7 = WelnoVex.Models.ModelBase.GetConfig(typeof(CustomerShiftModel), nameSpace);
-                    definition7 = createDefinitionFromExcel(excel, definition7, "CustomerShiftModels");
+                    var customerShiftDefinition = WelnoVex.Models.ModelBase.GetConfig(typeof(CustomerShiftModel), nameSpace);
+                    customerShiftDefinition = createDefinitionFromExcel(excel, customerShiftDefinition, "CustomerShiftModels");
 
-                    var definition8 = WelnoVex.Models.ModelBase.GetConfig(typeof(CostsModel), nameSpace);
-                    definition8 = createDefinitionFromExcel(excel, definition8, "Costs");
+                    var costsDefinition = WelnoVex.Models.ModelBase.GetConfig(typeof(CostsModel), nameSpace);
+                    costsDefinition = createDefinitionFromExcel(excel, costsDefinition, "Costs");
 
-                    var definition9 = WelnoVex.Models.ModelBase.GetConfig(typeof(GlobalProperties), nameSpace);
-                    definition9 = createDefinitionFromExcel(excel, definition9, "Global_Properties");
+                    var globalPropertiesDefinition = WelnoVex.Models.ModelBase.GetConfig(typeof(GlobalProperties), nameSpace);
+                    globalPropertiesDefinition = createDefinitionFromExcel(excel, globalPropertiesDefinition, "Global_Properties");
 
-                    var definition10 = WelnoVex.Models.ModelBase.GetConfig(typeof(TransportationSystemModel), nameSpace);
-                    definition10 = createDefinitionFromExcel(excel, definition10, "TransportationSystem");
+                    var transportationSystemDefinition = WelnoVex.Models.ModelBase.GetConfig(typeof(TransportationSystemModel), nameSpace);
+                    transportationSystemDefinition = createDefinitionFromExcel(excel, transportationSystemDefinition, "TransportationSystem");
 
-                    var definition11 = WelnoVex.Models.ModelBase.GetConfig(typeof(SupplierModel), nameSpace);
-                    definition11 = createDefinitionFromExcel(excel, definition11, "Supplier");
+                    var supplierDefinition = WelnoVex.Models.ModelBase.GetConfig(typeof(SupplierModel), nameSpace);
+                    supplierDefinition = createDefinitionFromExcel(excel, supplierDefinition, "Supplier");
                     // Reaching this line only means every worksheet was opened; rows that failed
                     // individually were already reported and skipped.
                     return true;
