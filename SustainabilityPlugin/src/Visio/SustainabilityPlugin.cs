@@ -342,14 +342,14 @@ namespace SustainabilityPlugin.Visio
             // Fresh line instances for the active page and namespace are handed to the manager for
             // removal. These are the same three line types, in the same order, that
             // AddFieldsToCurrentPage registers.
-            var dataLine = new DisposalLine(Globals.Application.ActivePage, Namespace);
-            dataLineManager.RemoveDataLineFromManager(dataLine);
+            var disposalLine = new DisposalLine(Globals.Application.ActivePage, Namespace);
+            dataLineManager.RemoveDataLineFromManager(disposalLine);
 
-            var dataLine2 = new SustainEnergyLine(Globals.Application.ActivePage, Namespace);
-            dataLineManager.RemoveDataLineFromManager(dataLine2);
+            var energyLine = new SustainEnergyLine(Globals.Application.ActivePage, Namespace);
+            dataLineManager.RemoveDataLineFromManager(energyLine);
 
-            var dataLine3 = new SustainCostLine(Globals.Application.ActivePage, Namespace);
-            dataLineManager.RemoveDataLineFromManager(dataLine3);
+            var costLine = new SustainCostLine(Globals.Application.ActivePage, Namespace);
+            dataLineManager.RemoveDataLineFromManager(costLine);
             ribbon?.Items.Remove(ribCtrl);
             ribbon = null;
             vascoAddIn = null;
@@ -413,14 +413,14 @@ namespace SustainabilityPlugin.Visio
             activePageController.Model.GlobalProperties.SetupLocalCalculations();
 
             // Data lines are registered only after all fields exist on the page.
-            var dataLine = new DisposalLine(Globals.Application.ActivePage, Namespace);
-            dataLineManager.AddDataLineToManager(dataLine);
+            var disposalLine = new DisposalLine(Globals.Application.ActivePage, Namespace);
+            dataLineManager.AddDataLineToManager(disposalLine);
 
-            var dataLine2 = new SustainEnergyLine(Globals.Application.ActivePage, Namespace);
-            dataLineManager.AddDataLineToManager(dataLine2);
+            var energyLine = new SustainEnergyLine(Globals.Application.ActivePage, Namespace);
+            dataLineManager.AddDataLineToManager(energyLine);
 
-            var dataLine3 = new SustainCostLine(Globals.Application.ActivePage, Namespace);
-            dataLineManager.AddDataLineToManager(dataLine3);
+            var costLine = new SustainCostLine(Globals.Application.ActivePage, Namespace);
+            dataLineManager.AddDataLineToManager(costLine);
         }
 
         private void AddKPI(PageController activePageController)
