@@ -26,12 +26,12 @@ namespace WelnoVex.Models
         {
             if (id != null)
                 Id = id;
-            dynamic pProperties = GetPropertiesByNamespace("Vasco");
+            dynamic vascoProperties = GetPropertiesByNamespace("Vasco");
             try
             {
                 // A missing ShiftModelID member throws at run time through dynamic binding; it is
                 // caught and logged, so construction still finishes.
-                pProperties.ShiftModelID.Value = Id;
+                vascoProperties.ShiftModelID.Value = Id;
             }
             catch (Exception)
             {

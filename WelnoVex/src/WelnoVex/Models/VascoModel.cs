@@ -73,11 +73,11 @@ namespace WelnoVex.Models
 
             // Reference values are set per technology. Each one names the property it checks, a
             // comparison, a threshold and an "R,G,B" highlight colour.
-            List<TechnologyModel.ReferenceValue> scrap1Threshold = new List<TechnologyModel.ReferenceValue>();
-            scrap1Threshold.Add(new TechnologyModel.ReferenceValue() { PropertyModelName = "ScrapRate", CompareOperator = TechnologyModel.OperatorType.LE, Threshold = 0.5, HighlightColor = "255,0,0" });
+            List<TechnologyModel.ReferenceValue> moldingScrapThreshold = new List<TechnologyModel.ReferenceValue>();
+            moldingScrapThreshold.Add(new TechnologyModel.ReferenceValue() { PropertyModelName = "ScrapRate", CompareOperator = TechnologyModel.OperatorType.LE, Threshold = 0.5, HighlightColor = "255,0,0" });
             TechnologyModels.Name = "TechnologyModels";
             TechnologyModels.Value = new List<TechnologyModel>();
-            TechnologyModels.Value.Add(new TechnologyModel { Name = "InjectionMolding", ReferenceValues = scrap1Threshold });
+            TechnologyModels.Value.Add(new TechnologyModel { Name = "InjectionMolding", ReferenceValues = moldingScrapThreshold });
 
 
             List<TechnologyModel.ReferenceValue> runRatioThreshold = new List<TechnologyModel.ReferenceValue>();
