@@ -124,13 +124,13 @@ namespace WelnoVex.Graph
             return false;
         }
 
-        public bool DeleteNode(string Node)
+        public bool DeleteNode(string nodeId)
         {
             ModelBase NodeToDelete;
 
-            if (_nodeStorage.TryGetValue(Node, out NodeToDelete))
+            if (_nodeStorage.TryGetValue(nodeId, out NodeToDelete))
             {
-                _nodeStorage.Remove(Node);
+                _nodeStorage.Remove(nodeId);
                 // QuickGraph also removes the vertex's edges.
                 bool result = RemoveVertex(NodeToDelete);
 
