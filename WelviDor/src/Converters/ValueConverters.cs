@@ -288,18 +288,18 @@ namespace WelviDor.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            string[] str = value.ToString().Split(',');
-            byte b1 = byte.Parse(str[0]);
-            byte b2 = byte.Parse(str[1]);
-            byte b3 = byte.Parse(str[2]);
-            return Color.FromRgb(b1, b2, b3);
+            string[] rgb = value.ToString().Split(',');
+            byte red = byte.Parse(rgb[0]);
+            byte green = byte.Parse(rgb[1]);
+            byte blue = byte.Parse(rgb[2]);
+            return Color.FromRgb(red, green, blue);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            Color c1 = (Color)value;
+            Color color = (Color)value;
             // Alpha is dropped, so the text always describes an opaque colour.
-            return string.Format("{0},{1},{2}", c1.R, c1.G, c1.B);
+            return string.Format("{0},{1},{2}", color.R, color.G, color.B);
         }
     }
 
