@@ -26,7 +26,7 @@ namespace WelviDor.Controls
         /// stays.
         /// </summary>
         private PropertyModel<string> SelectedShiftModelKey { get; set; } = new PropertyModel<string>();
-        private Type _type;
+        private Type _shiftModelType;
 
         public ObservableCollection<object> ViewModel { get; set; } = new ObservableCollection<object>();
 
@@ -55,8 +55,8 @@ namespace WelviDor.Controls
 
         private Type ShiftModelType
         {
-            get { return _type; }
-            set { _type = value; }
+            get { return _shiftModelType; }
+            set { _shiftModelType = value; }
         }
 
 
