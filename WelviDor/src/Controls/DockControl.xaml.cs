@@ -85,7 +85,7 @@ namespace WelviDor.Controls
         public event CloseWindow WindowClosedPressed;
 
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void Button_Click_Close(object sender, RoutedEventArgs e)
         {
             WindowClosedPressed?.Invoke(this);
         }
