@@ -58,7 +58,7 @@ namespace WelviDor.Views
         }
 
         private static Action EmptyDelegate = delegate () { };
-        public void Update(double count, double tick, string header , string detail)
+        public void Update(double count, double current, string header , string detail)
         {
             // Invoke blocks the calling thread until the dispatcher runs this at Background
             // priority, so progress from a worker waits for the UI.
@@ -77,7 +77,7 @@ namespace WelviDor.Views
             // Maximum is set before Value so a value above the old maximum is not clamped, e.g.
             // Count 200, Current 150 after a maximum of 100.
             ProgressBar.Maximum = count ;
-            ProgressBar.Value = tick ;
+            ProgressBar.Value = current ;
         }));
         }
 
