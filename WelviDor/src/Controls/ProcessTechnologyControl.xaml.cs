@@ -102,7 +102,7 @@ namespace WelviDor.Controls
                 (sender as TextBox).Focusable = false;
         }
 
-        private void editTextBox_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        private void TextBox_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
             // Return moves focus to the next control instead of inserting a line, which ends
             // editing of this box.
