@@ -343,7 +343,7 @@ namespace WelviDor.Converters
         {
             List<object> results = new List<object>();
 
-            ZenmerexTimeSpan d = null;
+            ZenmerexTimeSpan time = null;
 
             VsmFieldDefinition fieldDef = parameter as VsmFieldDefinition;
             ZenmerexTimeSpan parsedValue = new ZenmerexTimeSpan();
@@ -351,12 +351,12 @@ namespace WelviDor.Converters
             // Convert.
             if (ZenmerexTimeSpan.ParseFromString(value.ToString(), out parsedValue, fieldDef?.Unit))
             {
-                d = parsedValue;
+                time = parsedValue;
             }
             else if (value.ToString() == "")
             {
                 // Uses an implicit conversion from double. NaN marks an empty entry.
-                d = double.NaN;
+                time = double.NaN;
             }
             else
             {
@@ -364,7 +364,7 @@ namespace WelviDor.Converters
                 return null;
             }
 
-            results.Add(d.Seconds);
+            results.Add(time.Seconds);
             results.Add(usedFieldDefinition);
 
             return results.ToArray();
@@ -413,18 +413,18 @@ namespace WelviDor.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            ZenmerexTimeSpan d = null;
+            ZenmerexTimeSpan time = null;
 
             VsmFieldDefinition fieldDef = parameter as VsmFieldDefinition;
 
             ZenmerexTimeSpan parsedValue = new ZenmerexTimeSpan();
             if (ZenmerexTimeSpan.ParseFromString(value.ToString(), out parsedValue, fieldDef?.Unit))
             {
-                d = parsedValue;
+                time = parsedValue;
             }
             else if (value.ToString() == "")
             {
-                d = double.NaN;
+                time = double.NaN;
             }
             else
             {
@@ -435,10 +435,10 @@ namespace WelviDor.Converters
             // Double targets get seconds. Other targets get the time span itself.
             if (targetType == typeof(double))
             {
-                return d.Seconds;
+                return time.Seconds;
             }
 
-            return d;
+            return time;
         }
     }
 
