@@ -109,7 +109,7 @@ namespace RalraRa
         public static bool IsVascoDocument(Microsoft.Office.Interop.Visio.Document doc)
         {
             // A null document is not a VASCO document.
-            return (doc?.DocumentSheet.CellExistsU["User.VASCO_VERSION", (short)VisExistsFlags.visExistsLocally] ?? 0) != 0;
+            return (doc?.DocumentSheet.CellExistsU["User.VASCO_VERSION", (short)VisExistsFlags.visExistsAnywhere] ?? 0) != 0;
         }
 
 
@@ -536,13 +536,13 @@ namespace RalraRa
         /// </summary>
         public static void SetPageData(Page page, string key, string formula)
         {
-            if (page.PageSheet.get_SectionExists((short)VisSectionIndices.visSectionUser, (short)VisExistsFlags.visExistsAnywhere) == 0)
+            if (page.PageSheet.get_SectionExists((short)VisSectionIndices.visSectionUser, (short)VisExistsFlags.visExistsLocally) == 0)
             {
                 page.PageSheet.AddSection((short)VisSectionIndices.visSectionUser);
             }
             // The value is wrapped in quotes as a string formula; embedded quotes are not escaped.
             formula = "\"" + formula + "\"";
-            if (page.PageSheet.get_CellExistsU("User.WelnoVex_" + key, (short)VisExistsFlags.visExistsAnywhere) == 0)
+            if (page.PageSheet.get_CellExistsU("User.WelnoVex_" + key, (short)VisExistsFlags.visExistsLocally) == 0)
             {
                 page.PageSheet.AddNamedRow((short)VisSectionIndices.visSectionUser, "WelnoVex_" + key, 0);
             }
