@@ -534,12 +534,9 @@ namespace RalraRa
                     var processNameModel = prop.ProcessName as PropertyModel<string>;
                     var processNumberModel = prop.ProcessNumber as PropertyModel<string>;
                     var processNumberNext = "";
-                    var processNameValue = "";
 
-                    var valProcessName = processNameModel.Value as string;
+                    var processNameValue = processNameModel.Value as string;
                     var valProcessNumber = processNumberModel.Value as string;
-
-                    processNameValue = valProcessName;
 
 
                     // Within a column, a name that differs from the shape above takes the next

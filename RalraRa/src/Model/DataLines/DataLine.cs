@@ -321,8 +321,7 @@ namespace RalraRa.Model.DataLines
             else
             {
                 Shape elem = null;
-                int pattern = (int) lineStyle;
-                var linePattern = pattern.ToString();
+                var linePattern = ((int)lineStyle).ToString();
                 var shapeLeft = (Globals.VascoAddIn.ActivePageController.GetVascoShape(process.ID).Shape.Left("inch"));
                 var shapeRight = (Globals.VascoAddIn.ActivePageController.GetVascoShape(process.ID).Shape.Right("inch"));
                 // Half the shape width, so stair and cycle parts split at the horizontal middle of
