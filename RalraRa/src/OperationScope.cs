@@ -29,7 +29,7 @@ namespace RalraRa
         /// Field initializers run before the constructor body, so these capture the application
         /// state before any flag is changed.
         /// </summary>
-        private short oldDefercalc = Globals.Application.DeferRecalc;
+        private short oldDeferRecalc = Globals.Application.DeferRecalc;
         private short oldEventsEnabled = Globals.Application.EventsEnabled;
         private bool oldShowChanges = Globals.Application.ShowChanges;
         private short oldScreenUpdating = Globals.Application.ScreenUpdating;
@@ -50,7 +50,7 @@ namespace RalraRa
             // changes are shown again.
             Globals.Application.ShowChanges = oldShowChanges;
             Globals.Application.EventsEnabled = oldEventsEnabled;
-            Globals.Application.DeferRecalc = oldDefercalc;
+            Globals.Application.DeferRecalc = oldDeferRecalc;
             Globals.Application.ScreenUpdating = oldScreenUpdating;
         }
     }
