@@ -49,13 +49,13 @@ namespace RalraRa {
     /// </summary>
     public static HashSet<string> ActiveNamespaces {
       get {
-        var activePlugins = new HashSet<string> {"Vasco"};
+        var activeNamespaces = new HashSet<string> {"Vasco"};
         foreach (var plugin in PluginManager.Instance.GetVascoPlugins()) {
           if (plugin.IsEnabled) {
-            activePlugins.Add(plugin.Namespace);
+            activeNamespaces.Add(plugin.Namespace);
           }
         }
-        return activePlugins;
+        return activeNamespaces;
       }
     }
 

@@ -29,8 +29,8 @@ namespace RalraRa.Commands
                     DataLines.Value.RemoveAt(i);
                 }
             }
-            var m = new DataLineForm(DataLines) {Width = 250, Height = 330};
-            m.ShowDialog();
+            var form = new DataLineForm(DataLines) {Width = 250, Height = 330};
+            form.ShowDialog();
             // Always serialized after the dialog closes, whatever the user chose, so the pruning
             // above is persisted too.
             VisioShapeSerialization.Serialize(Globals.VascoAddIn.ActivePageController.Model, Globals.Application.ActivePage.PageSheet);

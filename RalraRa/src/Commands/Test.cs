@@ -40,9 +40,9 @@ namespace RalraRa.Commands
 
             var vm = new ViewModelBase(Globals.VascoAddIn.ActivePageController.GetVascoModel(sel[1].Name));
 
-            var pc = new PropertiesFormContainer {ViewModel = vm};
+            var form = new PropertiesFormContainer {ViewModel = vm};
             // Show keeps the form modeless, so Execute returns while the form stays open.
-            pc.Show();
+            form.Show();
         }
 
         /// <summary>
