@@ -173,20 +173,20 @@ namespace RalraRa
                     node.SetupLocalCalculations();
                 }
             }
-            catch (CalculationException ex1)
+            catch (CalculationException ex)
             {
                 // A CalculationException already marked as handled is swallowed without a message.
                 // Any other exception is only logged, and loading continues with whatever
                 // calculations were set up.
-                if (!ex1.Handled)
+                if (!ex.Handled)
                 {
                     MessageBox.Show("Cannot activate Calculation mode!", "Calculation Failed!");
-                    LOG.Error("Cannot activate Calculation mode!", ex1);
+                    LOG.Error("Cannot activate Calculation mode!", ex);
                 }                
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                LOG.Fatal("CreateGraphFromVisioPage failed!", ex2);
+                LOG.Fatal("CreateGraphFromVisioPage failed!", ex);
             }
 
             // Sorting, column grouping and numbering run even when calculation setup failed, so
