@@ -84,14 +84,14 @@ namespace RalraRa.Commands
                             // time, inside the try block.
                             dynamic obj = new JsonReader().Read(Text);
                             PageModel page = Globals.VascoAddIn.ActivePageController.Model;
-                            ModelBase setting;
+                            ModelBase existingModel;
                             foreach (var model in obj.models)
                             {
                                 // Only models whose ID already exists on the active page are
                                 // updated; entries with unknown IDs are skipped without notice,
                                 // and no shapes or models are created from the file.
-                                if (page.GetModelById(model.ID, out setting))
-                                    setting.Fields = (string)model.Fields;
+                                if (page.GetModelById(model.ID, out existingModel))
+                                    existingModel.Fields = (string)model.Fields;
                             }
                             textReader.Close();
                         }

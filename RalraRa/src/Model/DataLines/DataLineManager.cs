@@ -110,15 +110,15 @@ namespace RalraRa.Model.DataLines
         /// offset before drawing and spacing plus top offset after: with zero offsets, lines sit at
         /// 2.4, 2.9, 3.4.
         /// </summary>
-        public void DrawDataLine(List<DataLineModel> model)
+        public void DrawDataLine(List<DataLineModel> dataLineModels)
         {
             double yPos = 2.4;
             const double lineSpacing = 0.5;
             const double xMargin = 2;
             // Entries without an Order or marked invisible are skipped; a null list throws here.
-            model = model.Where(x => x.Order != null && x.Visible.Value).OrderByDescending(x => x.Order.Value)
+            dataLineModels = dataLineModels.Where(x => x.Order != null && x.Visible.Value).OrderByDescending(x => x.Order.Value)
                 .ToList();
-            foreach (var item in model)
+            foreach (var item in dataLineModels)
             {
                 // Single throws if a visible model has no matching active line, so lines must be
                 // added to the manager before they become visible.
