@@ -343,39 +343,39 @@ namespace RalraRa.Commands
             ZenmerexShape newShape = null;
             ZenmerexShape shapemodel = null;
             // Get the parameters
-            Microsoft.Office.Interop.Visio.Shape shape1 = Globals.Application.ActiveWindow.Selection[1];
-            ZenmerexShape vsm1 = Globals.VascoAddIn.ActivePageController.GetVascoShape(shape1.Name);
+            Microsoft.Office.Interop.Visio.Shape selectedShape = Globals.Application.ActiveWindow.Selection[1];
+            ZenmerexShape selectedZenmerexShape = Globals.VascoAddIn.ActivePageController.GetVascoShape(selectedShape.Name);
             // Constants, Position of the new Shape
             double x, y;
             if (param.Position == AddVsmShapeCommandParameter.PositionType.Serial)
             {
                 string modelShapeType = "";
-                Utilities.IsVascoShape(shape1, out modelShapeType);
+                Utilities.IsVascoShape(selectedShape, out modelShapeType);
                 // A wider gap is used when either the selected shape or the new shape is a buffer.
                 // Example: a 0.64 inch gap beside a buffer versus 0.915 inch otherwise; with a
                 // long flow the gaps are 2.2 and 1.9 inch.
                 if (modelShapeType == "BufferModel" || (typeof(BufferModel) == Type.GetType(param.ModelType)))
                 {
-                    x = param.LongFlowConnection ? shape1.Right("inch") + 2.2 : shape1.Right("inch") + 0.64;
+                    x = param.LongFlowConnection ? selectedShape.Right("inch") + 2.2 : selectedShape.Right("inch") + 0.64;
                 }
                 else
                 {
-                    x = param.LongFlowConnection ? shape1.Right("inch") + 1.9 : shape1.Right("inch") + 0.915;
+                    x = param.LongFlowConnection ? selectedShape.Right("inch") + 1.9 : selectedShape.Right("inch") + 0.915;
                 }
-                y = shape1.PinY("inch");
+                y = selectedShape.PinY("inch");
                 // Special placement for SupplierModel
-                if (vsm1.Model is SupplierModel)
+                if (selectedZenmerexShape.Model is SupplierModel)
                 {
-                    x = shape1.PinX("inch") + 0.75;
-                    y = shape1.PinY("inch") - 3.5;
+                    x = selectedShape.PinX("inch") + 0.75;
+                    y = selectedShape.PinY("inch") - 3.5;
                 }
             }
             else
             {
                 // A parallel shape is placed 2 inch above the selected one and gets no flow
                 // connection.
-                x = shape1.PinX("inch");
-                y = shape1.PinY("inch") + 2.0;
+                x = selectedShape.PinX("inch");
+                y = selectedShape.PinY("inch") + 2.0;
             }
             // Create a new ZenmerexShape
             newShape = Globals.ShapeFactory.Create(Type.GetType(param.ModelType), x, y, null, param.StencilName);
@@ -385,7 +385,7 @@ namespace RalraRa.Commands
             if (param.Position == AddVsmShapeCommandParameter.PositionType.Serial)
             {
                 // Create a new ShapeModel-Shape
-                if (vsm1.Model is SupplierModel)
+                if (selectedZenmerexShape.Model is SupplierModel)
                 {
                     // Create ExternalFlowModel
                     shapemodel = Globals.ShapeFactory.Create(typeof(ExternalFlowModel), newShape.Shape.Right("inch"), newShape.Shape.Top("inch"));
@@ -396,11 +396,11 @@ namespace RalraRa.Commands
                     shapemodel = Globals.ShapeFactory.Create(typeof(InternalFlowModel), newShape.Shape.Right("inch"), newShape.Shape.Top("inch"));
                 }
                 // Connect the Shapes with a new ShapeModel-Shape
-                Utilities.ConnectVisioShapes(shape1, newShape.Shape, shapemodel.Shape);
+                Utilities.ConnectVisioShapes(selectedShape, newShape.Shape, shapemodel.Shape);
                 // Update the model with new Shape
                 page.AddShape(shapemodel);
                 // Update the model structure
-                page.ConnectShapes(shape1, newShape.Shape, shapemodel.Shape);
+                page.ConnectShapes(selectedShape, newShape.Shape, shapemodel.Shape);
             }
             // Update AlighmentBox
             if (shapemodel != null)
