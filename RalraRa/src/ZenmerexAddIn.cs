@@ -638,18 +638,18 @@ namespace RalraRa
                 // is idle.
                 _PendingSwitchToDesignMode = true;
                 LOG.Info("[ZENMEREX::ShapeAdded] " + $"Id={shape.ID}, Name={shape.Name}");
-                RalraRa.Shapes.ZenmerexShape visioShape = null;
+                RalraRa.Shapes.ZenmerexShape zenmerexShape = null;
                 using (new OperationScope(OperationScope.ScopeType.None))
                 {
-                    visioShape = ShapeFactory.Create(shape);
-                    if (visioShape != null)
+                    zenmerexShape = ShapeFactory.Create(shape);
+                    if (zenmerexShape != null)
                     {
 
-                       ActivePageController.AddShape(visioShape);
+                       ActivePageController.AddShape(zenmerexShape);
                     }
                 }
                 // Fired even when the factory returned null, so handlers can receive a null shape.
-                Globals.VascoAddIn.ActiveZenmerexDocument.FireVascoModelCreated(visioShape);
+                Globals.VascoAddIn.ActiveZenmerexDocument.FireVascoModelCreated(zenmerexShape);
             }
 
         }

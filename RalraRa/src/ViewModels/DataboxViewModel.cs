@@ -146,10 +146,10 @@ namespace RalraRa.ViewModels
                 {
                     if (GetHighlightingColorHandler != null)
                     {
-                        var v = GetHighlightingColorHandler(this);
-                        if (v != null)
+                        var color = GetHighlightingColorHandler(this);
+                        if (color != null)
                         {
-                            return v;
+                            return color;
                         }
                     }
                     // White is the fallback when there is no handler or it reports no highlight.

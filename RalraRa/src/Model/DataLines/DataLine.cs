@@ -161,10 +161,10 @@ namespace RalraRa.Model.DataLines
 
             // Path must start with a SupplierModel; its left edge is where the first connection
             // begins.
-            SupplierModel suppA = (Path.First() as SupplierModel);
+            SupplierModel supplier = (Path.First() as SupplierModel);
             PageController pageController = Globals.VascoAddIn.ActivePageController;
 
-            var lastEnd = pageController.GetVascoShape(suppA.ID).Left("inch");
+            var lastEnd = pageController.GetVascoShape(supplier.ID).Left("inch");
             int counter = 0;
             Shape summaryLine = null;
 
