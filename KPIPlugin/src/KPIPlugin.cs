@@ -169,11 +169,11 @@ namespace KPIPlugin
 			List<PropertyModel<MySelectedList>> shiftsOnProcess = new List<PropertyModel<MySelectedList>>();
 			foreach (ProcessModel processModel in VascoAddIn.ActivePageController.VSM.Processes)
 			{
-				dynamic dynProcessPropertyModel2 = processModel.GetPropertiesByNamespace("Vasco");
-				var productionEmployee = dynProcessPropertyModel2.ProductionOperators as PropertyModel<double>;
-				var logisticEmployee = dynProcessPropertyModel2.LogisticsOperators as PropertyModel<double>;
-				var efficiency = dynProcessPropertyModel2.UtilisationProcess as PropertyModel<double>;
-				var shiftsOnThisProcess = dynProcessPropertyModel2.ListShiftModel as PropertyModel<MySelectedList>;
+				dynamic dynProcessModel = processModel.GetPropertiesByNamespace("Vasco");
+				var productionEmployee = dynProcessModel.ProductionOperators as PropertyModel<double>;
+				var logisticEmployee = dynProcessModel.LogisticsOperators as PropertyModel<double>;
+				var efficiency = dynProcessModel.UtilisationProcess as PropertyModel<double>;
+				var shiftsOnThisProcess = dynProcessModel.ListShiftModel as PropertyModel<MySelectedList>;
 				productionProcess.Add(productionEmployee);
 				logisticProcess.Add(logisticEmployee);
 				processEff.Add(efficiency);
@@ -244,12 +244,12 @@ namespace KPIPlugin
 					double noOfShiftsOnThisProcess = 1;
 					foreach (ShiftModel sm in currentShiftModels.Value)
 					{
-						dynamic dynProcessPropertyModel2 = sm.GetPropertiesByNamespace("Vasco");
+						dynamic dynShiftModel = sm.GetPropertiesByNamespace("Vasco");
 						// Shift models are matched by comparing ShiftModelID with the value
 						// selected on the process. The first match wins.
-						if ((dynProcessPropertyModel2.ShiftModelID as PropertyModel<string>).Value == shiftsOnProcess[i].Value.SelectedItem.Value)
+						if ((dynShiftModel.ShiftModelID as PropertyModel<string>).Value == shiftsOnProcess[i].Value.SelectedItem.Value)
 						{
-							noOfShiftsOnThisProcess = (dynProcessPropertyModel2.ShiftsPerDay as PropertyModel<double>).Value;
+							noOfShiftsOnThisProcess = (dynShiftModel.ShiftsPerDay as PropertyModel<double>).Value;
 							break;
 						}
 					}
@@ -368,10 +368,10 @@ namespace KPIPlugin
 
 			foreach (ProcessModel processModel in VascoAddIn.ActivePageController.VSM.Processes)
 			{
-				dynamic dynProcessPropertyModel2 = processModel.GetPropertiesByNamespace("Vasco");
-				var productionWorkingForce = dynProcessPropertyModel2.ProductionOperators as PropertyModel<double>;
-				var efficiency = dynProcessPropertyModel2.UtilisationProcess as PropertyModel<double>;
-				var shiftsOnThisProcess = dynProcessPropertyModel2.ListShiftModel as PropertyModel<MySelectedList>;
+				dynamic dynProcessModel = processModel.GetPropertiesByNamespace("Vasco");
+				var productionWorkingForce = dynProcessModel.ProductionOperators as PropertyModel<double>;
+				var efficiency = dynProcessModel.UtilisationProcess as PropertyModel<double>;
+				var shiftsOnThisProcess = dynProcessModel.ListShiftModel as PropertyModel<MySelectedList>;
 				shiftsOnProcess.Add(shiftsOnThisProcess);
 				productionProcess.Add(productionWorkingForce);
 				processEff.Add(efficiency);
@@ -417,10 +417,10 @@ namespace KPIPlugin
 					double noOfShiftsOnThisProcess = 1;
 					foreach (ShiftModel sm in currentShiftModels.Value)
 					{
-						dynamic dynProcessPropertyModel2 = sm.GetPropertiesByNamespace("Vasco");
-						if ((dynProcessPropertyModel2.ShiftModelID as PropertyModel<string>).Value == shiftsOnProcess[i].Value.SelectedItem.Value)
+						dynamic dynShiftModel = sm.GetPropertiesByNamespace("Vasco");
+						if ((dynShiftModel.ShiftModelID as PropertyModel<string>).Value == shiftsOnProcess[i].Value.SelectedItem.Value)
 						{
-							noOfShiftsOnThisProcess = (dynProcessPropertyModel2.ShiftsPerDay as PropertyModel<double>).Value;
+							noOfShiftsOnThisProcess = (dynShiftModel.ShiftsPerDay as PropertyModel<double>).Value;
 							break;
 						}
 					}
@@ -456,10 +456,10 @@ namespace KPIPlugin
 
 			foreach (ProcessModel processModel in VascoAddIn.ActivePageController.VSM.Processes)
 			{
-				dynamic dynProcessPropertyModel2 = processModel.GetPropertiesByNamespace("Vasco");
-				var logisticWorkingForce = dynProcessPropertyModel2.LogisticsOperators as PropertyModel<double>;
-				var efficiency = dynProcessPropertyModel2.UtilisationProcess as PropertyModel<double>;
-				var shiftsOnThisProcess = dynProcessPropertyModel2.ListShiftModel as PropertyModel<MySelectedList>;
+				dynamic dynProcessModel = processModel.GetPropertiesByNamespace("Vasco");
+				var logisticWorkingForce = dynProcessModel.LogisticsOperators as PropertyModel<double>;
+				var efficiency = dynProcessModel.UtilisationProcess as PropertyModel<double>;
+				var shiftsOnThisProcess = dynProcessModel.ListShiftModel as PropertyModel<MySelectedList>;
 				shiftsOnProcess.Add(shiftsOnThisProcess);
 				logisticProcess.Add(logisticWorkingForce);
 				ProcessEff.Add(efficiency);
@@ -504,10 +504,10 @@ namespace KPIPlugin
 					double noOfShiftsOnThisProcess = 1;
 					foreach (ShiftModel sm in currentShiftModels.Value)
 					{
-						dynamic dynProcessPropertyModel2 = sm.GetPropertiesByNamespace("Vasco");
-						if ((dynProcessPropertyModel2.ShiftModelID as PropertyModel<string>).Value == shiftsOnProcess[i].Value.SelectedItem.Value)
+						dynamic dynShiftModel = sm.GetPropertiesByNamespace("Vasco");
+						if ((dynShiftModel.ShiftModelID as PropertyModel<string>).Value == shiftsOnProcess[i].Value.SelectedItem.Value)
 						{
-							noOfShiftsOnThisProcess = (dynProcessPropertyModel2.ShiftsPerDay as PropertyModel<double>).Value;
+							noOfShiftsOnThisProcess = (dynShiftModel.ShiftsPerDay as PropertyModel<double>).Value;
 							break;
 						}
 					}
@@ -544,11 +544,11 @@ namespace KPIPlugin
 			List<PropertyModel<MySelectedList>> shiftsOnProcess = new List<PropertyModel<MySelectedList>>();
 			foreach (ProcessModel processModel in VascoAddIn.ActivePageController.VSM.Processes)
 			{
-				dynamic dynProcessPropertyModel2 = processModel.GetPropertiesByNamespace("Vasco");
-				var productionWorkingForce = dynProcessPropertyModel2.ProductionOperators as PropertyModel<double>;
-				var logisticWorkingForce = dynProcessPropertyModel2.LogisticsOperators as PropertyModel<double>;
-				var efficiency = dynProcessPropertyModel2.UtilisationProcess as PropertyModel<double>;
-				var shiftsOnThisProcess = dynProcessPropertyModel2.ListShiftModel as PropertyModel<MySelectedList>;
+				dynamic dynProcessModel = processModel.GetPropertiesByNamespace("Vasco");
+				var productionWorkingForce = dynProcessModel.ProductionOperators as PropertyModel<double>;
+				var logisticWorkingForce = dynProcessModel.LogisticsOperators as PropertyModel<double>;
+				var efficiency = dynProcessModel.UtilisationProcess as PropertyModel<double>;
+				var shiftsOnThisProcess = dynProcessModel.ListShiftModel as PropertyModel<MySelectedList>;
 				shiftsOnProcess.Add(shiftsOnThisProcess);
 				productionProcess.Add(productionWorkingForce);
 				logisticProcess.Add(logisticWorkingForce);
@@ -603,10 +603,10 @@ namespace KPIPlugin
 					double noOfShiftsOnThisProcess = 1;
 					foreach (ShiftModel sm in currentShiftModels.Value)
 					{
-						dynamic dynProcessPropertyModel2 = sm.GetPropertiesByNamespace("Vasco");
-						if ((dynProcessPropertyModel2.ShiftModelID as PropertyModel<string>).Value == shiftsOnProcess[i].Value.SelectedItem.Value)
+						dynamic dynShiftModel = sm.GetPropertiesByNamespace("Vasco");
+						if ((dynShiftModel.ShiftModelID as PropertyModel<string>).Value == shiftsOnProcess[i].Value.SelectedItem.Value)
 						{
-							noOfShiftsOnThisProcess = (dynProcessPropertyModel2.ShiftsPerDay as PropertyModel<double>).Value;
+							noOfShiftsOnThisProcess = (dynShiftModel.ShiftsPerDay as PropertyModel<double>).Value;
 							break;
 						}
 					}
