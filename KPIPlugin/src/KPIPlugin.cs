@@ -158,7 +158,7 @@ namespace KPIPlugin
 		{
 			List<PropertyModel> dependsOnModelList = new List<PropertyModel>();
 			var someSpecificProcess = VascoAddIn.ActivePageController.ProcessesEx.LastOrDefault()?.First().Model;
-			PropertyModel<List<ShiftModel>> currentShiftModels = (VascoAddIn.ActivePageController.Model as VascoModel).PageShiftModels;
+			PropertyModel<List<ShiftModel>> currentShiftModels = VascoAddIn.ActivePageController.Model.PageShiftModels;
 			dependsOnModelList.Add(currentShiftModels);
 
 
@@ -358,7 +358,7 @@ namespace KPIPlugin
 		{
 			List<PropertyModel> dependsOnModelList = new List<PropertyModel>();
 			var someSpecificProcess = VascoAddIn.ActivePageController.ProcessesEx.LastOrDefault()?.First().Model as ProcessModel;
-			PropertyModel<List<ShiftModel>> currentShiftModels = (VascoAddIn.ActivePageController.Model as VascoModel).PageShiftModels;
+			PropertyModel<List<ShiftModel>> currentShiftModels = VascoAddIn.ActivePageController.Model.PageShiftModels;
 			dynamic dynProcessPropertyModel = someSpecificProcess?.GetPropertiesByNamespace("Vasco");
 			dependsOnModelList.Add(currentShiftModels);
 
@@ -446,7 +446,7 @@ namespace KPIPlugin
 		{
 			List<PropertyModel> dependsOnModelList = new List<PropertyModel>();
 			var someSpecificProcess = VascoAddIn.ActivePageController.ProcessesEx.LastOrDefault()?.First().Model as ProcessModel;
-			PropertyModel<List<ShiftModel>> currentShiftModels = (VascoAddIn.ActivePageController.Model as VascoModel).PageShiftModels;
+			PropertyModel<List<ShiftModel>> currentShiftModels = VascoAddIn.ActivePageController.Model.PageShiftModels;
 			dynamic dynProcessPropertyModel = someSpecificProcess?.GetPropertiesByNamespace("Vasco");
 			dependsOnModelList.Add(currentShiftModels);
 
@@ -534,7 +534,7 @@ namespace KPIPlugin
 		{
 			List<PropertyModel> dependsOnModelList = new List<PropertyModel>();
 			var someSpecificProcess = VascoAddIn.ActivePageController.ProcessesEx.LastOrDefault()?.First().Model as ProcessModel;
-			PropertyModel<List<ShiftModel>> currentShiftModels = (VascoAddIn.ActivePageController.Model as VascoModel).PageShiftModels;
+			PropertyModel<List<ShiftModel>> currentShiftModels = VascoAddIn.ActivePageController.Model.PageShiftModels;
 			dynamic dynProcessPropertyModel = someSpecificProcess?.GetPropertiesByNamespace("Vasco");
 			dependsOnModelList.Add(currentShiftModels);
 
