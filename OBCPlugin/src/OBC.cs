@@ -136,7 +136,7 @@ namespace OBCPlugin
 
             var frameShape = vascoAddIn.ActivePageController.GetInfoBox(visioShapeKey);
 
-            var criticalPath = (vascoAddIn.ActivePageController.Model as VascoModel).GlobalProperties.GetPropertiesByNamespace("Vasco").CriticalPath as WelnoVex.Models.PropertyModel<WelnoVex.Graph.VSMPath>;
+            var criticalPath = vascoAddIn.ActivePageController.Model.GlobalProperties.GetPropertiesByNamespace("Vasco").CriticalPath as WelnoVex.Models.PropertyModel<WelnoVex.Graph.VSMPath>;
 
             if (frameShape == null)
             {
