@@ -812,9 +812,9 @@ namespace AdvancedVascoPlugin.Visio
         {
             List<PropertyModel<double>> totalSpaceBuffer = new List<PropertyModel<double>>();
 
-            foreach (var prc in VascoAddIn.ActivePageController.VSM.Buffers)
+            foreach (var buffer in VascoAddIn.ActivePageController.VSM.Buffers)
             {
-                var vascoProperties = prc.GetPropertiesByNamespace(Namespace);
+                var vascoProperties = buffer.GetPropertiesByNamespace(Namespace);
                 PropertyModel<double> spaceUsageBuffer = vascoProperties.TotalFloorSpaceOfBuffer as PropertyModel<double>;
                 totalSpaceBuffer.Add(spaceUsageBuffer);
             }
@@ -873,9 +873,9 @@ namespace AdvancedVascoPlugin.Visio
 
             List<PropertyModel<double>> totalSpaceBuffer = new List<PropertyModel<double>>();
 
-            foreach (var prc in VascoAddIn.ActivePageController.VSM.Buffers)
+            foreach (var buffer in VascoAddIn.ActivePageController.VSM.Buffers)
             {
-                var vascoProperties = prc.GetPropertiesByNamespace(Namespace);
+                var vascoProperties = buffer.GetPropertiesByNamespace(Namespace);
                 PropertyModel<double> spaceUsageBuffer = vascoProperties.TotalFloorSpaceOfBuffer as PropertyModel<double>;
                 totalSpaceBuffer.Add(spaceUsageBuffer);
             }
@@ -888,13 +888,13 @@ namespace AdvancedVascoPlugin.Visio
                 () =>
                 {
                     double sumUsageProcess = totalSpaceProcess.Select(x => x.Value).Sum();
-                    double sumUsageBufferCalc = totalSpaceBuffer.Select(x => x.Value).Sum() + sumUsageProcess;
+                    double sumUsageTotal = totalSpaceBuffer.Select(x => x.Value).Sum() + sumUsageProcess;
 
                     // Share of production floor space in the total floor space, as a percentage
                     // rounded to two places. Example: processes 300 and buffers 100 give 100 * 300
                     // / 400 = 75.00. With no processes and no buffers the division is 0 / 0 and
                     // the result is NaN.
-                    spaceRatio.CalcSetValue(Math.Round(100.0 * (sumUsageProcess / sumUsageBufferCalc),2));
+                    spaceRatio.CalcSetValue(Math.Round(100.0 * (sumUsageProcess / sumUsageTotal),2));
                 },
                 dependencyPropertyModels);
         }

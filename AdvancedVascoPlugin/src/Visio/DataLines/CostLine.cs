@@ -228,13 +228,13 @@ namespace AdvancedVascoPlugin.Visio.DataLines
             // When Path is null the comparison is false, so the VA list stays empty.
             for (var i = 0; i < Path?.Count; i++)
             {
-                var buffer = Path[i] as ProcessModel;
-                if (buffer == null)
+                var process = Path[i] as ProcessModel;
+                if (process == null)
                     continue;
 
                 // VA follows the order of processes along the path. NVA holds the connection
                 // labels in process-group order.
-                retObj.VA.Add(processData[buffer]);
+                retObj.VA.Add(processData[process]);
             }
 
             retObj.NVA = connectionData;
