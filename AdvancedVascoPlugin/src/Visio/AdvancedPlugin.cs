@@ -729,7 +729,7 @@ namespace AdvancedVascoPlugin.Visio
                 {
                     shapeInfo = propertyModel.GetType().GetProperty("Value").GetValue(propertyModel).ToString();
 
-                    if (shapeInfo.ToString() == "NaN")
+                    if (shapeInfo == "NaN")
                     {
                         shapeInfo = "NaN";
                     }
