@@ -92,12 +92,12 @@ namespace OBCPlugin
                 if(processModel != null)
                 {
                     processModelList.Add(processModel);
-                    var globalProperties = processModel.GetPropertiesByNamespace("Vasco");
+                    var processProperties = processModel.GetPropertiesByNamespace("Vasco");
 
-                    var att = globalProperties.ATT as PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>;
-                    var ctt = globalProperties.CTT as PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>;
-                    var cycleTime = globalProperties.CycleTime as PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>;
-                    var utilisationProcess = globalProperties.UtilisationProcess as PropertyModel<double>;
+                    var att = processProperties.ATT as PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>;
+                    var ctt = processProperties.CTT as PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>;
+                    var cycleTime = processProperties.CycleTime as PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>;
+                    var utilisationProcess = processProperties.UtilisationProcess as PropertyModel<double>;
 
                     maxAtt = Math.Max(maxAtt, att.Value.Seconds);
                     maxCtt = Math.Max(maxCtt, ctt.Value.Seconds);
@@ -206,12 +206,12 @@ namespace OBCPlugin
 
                 locPinX += 0.6;
 
-                var globalProperties = processModel.GetPropertiesByNamespace("Vasco");
-                var cycleTime = globalProperties.CycleTime as PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>;
-                var ctt = globalProperties.CTT as PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>;
-                var att = globalProperties.ATT as PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>;
-                var processNumber = globalProperties.ProcessNumber as PropertyModel<string>;
-                var utilisationProcess = globalProperties.UtilisationProcess as PropertyModel<double>;
+                var processProperties = processModel.GetPropertiesByNamespace("Vasco");
+                var cycleTime = processProperties.CycleTime as PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>;
+                var ctt = processProperties.CTT as PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>;
+                var att = processProperties.ATT as PropertyModel<WelnoVex.Data.ZenmerexTimeSpan>;
+                var processNumber = processProperties.ProcessNumber as PropertyModel<string>;
+                var utilisationProcess = processProperties.UtilisationProcess as PropertyModel<double>;
 
                 double va = cycleTime.Value.Seconds;
                 double nva = 0;
