@@ -30,10 +30,10 @@ namespace OBCPlugin
 
         private string shapeName = "OBC.Bar Chart";
 
-        public OBCShape(string nameSpace, string visioShapeKey, PropertyModel<VSMPath> CriticalPath, ZenmerexAddIn vascoAddIn,  Shape frameShape = null)
+        public OBCShape(string nameSpace, string visioShapeKey, PropertyModel<VSMPath> criticalPath, ZenmerexAddIn vascoAddIn,  Shape frameShape = null)
         {
             this.vascoAddIn = vascoAddIn;
-            criticalPath = CriticalPath;
+            this.criticalPath = criticalPath;
             this.visioShapeKey = visioShapeKey;
             this.nameSpace = nameSpace;
 
