@@ -394,8 +394,8 @@ namespace ApiPlugin
         {
             // The plugin is looked up before the mode check, so an unknown name gives 404 even
             // when calculation mode is off.
-            var p = PluginManager.Instance.FindVascoPlugin(pluginName);
-            if (p == null)
+            var plugin = PluginManager.Instance.FindVascoPlugin(pluginName);
+            if (plugin == null)
             {
                 throw new WebFaultException<string>($"Plugin with name '{pluginName}' not found!", HttpStatusCode.NotFound);
             }
@@ -405,7 +405,7 @@ namespace ApiPlugin
                 throw new WebFaultException<string>("CalculationMode is not activated on the active VASCO document!", HttpStatusCode.ServiceUnavailable);
             }
 
-            var data = p.GetData();
+            var data = plugin.GetData();
             if (data == null)
             {
                 // A 204 response carries no body, so the client sees only the status code and not
