@@ -32,8 +32,7 @@ namespace AdvancedVascoPlugin.Visio.DataLines
 
         protected override void SetPath()
         {
-            var vasco = Globals.VascoAddIn;
-            var page = vasco.ActivePageController;
+            var page = Globals.VascoAddIn.ActivePageController;
 
             // The path alternates supplier, flow, then each process followed by a flow, and ends
             // with the customer. First() throws if the page has no supplier or no customer.
@@ -58,8 +57,7 @@ namespace AdvancedVascoPlugin.Visio.DataLines
             totalSpaceLogistic = 0;
             totalSpaceProduction = 0;
 
-            var vasco = Globals.VascoAddIn;
-            var page = vasco.ActivePageController;
+            var page = Globals.VascoAddIn.ActivePageController;
             processData = new Dictionary<ProcessModel, string>();
             connectionData = new List<string>();
             
