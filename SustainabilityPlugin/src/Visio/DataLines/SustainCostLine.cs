@@ -38,8 +38,7 @@ namespace SustainabilityPlugin.Visio.DataLines
 
         protected override void SetPath()
         {
-            var vascoAddIn = Globals.VascoAddIn;
-            var vascoPageController = vascoAddIn.ActivePageController;
+            var vascoPageController = Globals.VascoAddIn.ActivePageController;
             var newPath = new VSMPath();
             // Path runs supplier, flow, each process followed by a flow, then customer; First()
             // throws if the map has no supplier or customer.
