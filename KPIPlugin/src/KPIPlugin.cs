@@ -925,7 +925,7 @@ namespace KPIPlugin
 			data.TotalEmployees = totalEmployees.Value;
 			data.LogisticEmployees = logisticEmployees.Value;
 			data.ProductionEmployees = productionEmployees.Value;
-			data.TotalProductionTime = totalProductionTime.Value.Seconds.ToString() + " s";
+			data.TotalProductionTime = totalProductionTime.Value.Seconds + " s";
 			data.LeadTime = leadTime.Value;
 			data.employeeProductivity = employeeProductivity.Value;
 
