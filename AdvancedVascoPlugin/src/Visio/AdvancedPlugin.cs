@@ -469,7 +469,7 @@ namespace AdvancedVascoPlugin.Visio
         private void ImportMaterialList(Func<Stream> openFile)
         {
             Stream fileStream = null;
-            List<MaterialListImportItem> materialList = new List<MaterialListImportItem>(); ;
+            List<MaterialListImportItem> materialList = new List<MaterialListImportItem>();
 
 
             if (openFile != null)
