@@ -38,12 +38,12 @@ namespace AdvancedVascoPlugin.Views
         /// </summary>
         private void Button_Click_RemoveReferenceValue(object sender, RoutedEventArgs e)
         {
-            object CurrentSelectedItem = MaterialList.SelectedItem;
-            if (CurrentSelectedItem != null)
+            object currentSelectedItem = MaterialList.SelectedItem;
+            if (currentSelectedItem != null)
             {
                 // If the selection is not a MaterialListItem, the cast yields null and nothing is
                 // removed.
-                Model.Value.Remove(CurrentSelectedItem as MaterialListItem);
+                Model.Value.Remove(currentSelectedItem as MaterialListItem);
                 // A List raises no change notifications, so clearing and resetting the DataContext
                 // makes the grid rebuild its rows. Reassigning the same reference alone would not
                 // refresh it.

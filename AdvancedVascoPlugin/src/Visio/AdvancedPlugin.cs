@@ -710,9 +710,9 @@ namespace AdvancedVascoPlugin.Visio
                 // the property name with "Unit" appended.
                 if (propertyModel.GetType() == typeof(PropertyModel<ZenmerexTimeSpan>))
                 {
-                    PropertyModel<ZenmerexTimeSpan> TimeSpanModel = propertyModel as PropertyModel<ZenmerexTimeSpan>;
+                    PropertyModel<ZenmerexTimeSpan> timeSpanModel = propertyModel as PropertyModel<ZenmerexTimeSpan>;
                     string unit = "";
-                    shapeInfo = TimeSpanModel.Value.ToHumanString(out unit);
+                    shapeInfo = timeSpanModel.Value.ToHumanString(out unit);
                     vascoKPIInfoBox.SetValueOnShapeLabel(propertyName, shapeInfo);
                     vascoKPIInfoBox.SetValueOnShapeLabel(propertyName + "Unit", "[" + unit + "]");
                 }
