@@ -818,9 +818,9 @@ namespace KPIPlugin
 				// label named key + "Unit".
 				if (propertyModel.GetType() == typeof(PropertyModel<ZenmerexTimeSpan>))
 				{
-					var p = propertyModel as PropertyModel<ZenmerexTimeSpan>;
+					var timeSpanModel = propertyModel as PropertyModel<ZenmerexTimeSpan>;
 					string unit = "";
-					text = p.Value.ToHumanString(out unit);
+					text = timeSpanModel.Value.ToHumanString(out unit);
 					Utilities.SetValueOnShapeLabel(shape, key + "Unit", "[" + unit + "]");
 				}
 				else
