@@ -36,18 +36,18 @@ namespace DrawStencilPlugin
             //nothing to dispose
         }
 
-        ZenmerexAddIn vascoAddin;
+        ZenmerexAddIn vascoAddIn;
 
         public override void Initialize(object VascoPluginParameters)
         {
             // The parameters must be a VascoPluginVisioParameters; with any other type the cast
             // yields null and the next line throws.
             VascoPluginVisioParameters parameters = VascoPluginParameters as VascoPluginVisioParameters;
-            vascoAddin = parameters.vascoAddIn;
-            vascoAddin.OnDocumentOpened += OnDocumentOpened;
+            vascoAddIn = parameters.vascoAddIn;
+            vascoAddIn.OnDocumentOpened += OnDocumentOpened;
             // Loads the stencil at start only when a page controller already exists; otherwise the
             // first document-opened event loads it.
-            if (vascoAddin.ActivePageController != null)
+            if (vascoAddIn.ActivePageController != null)
             {
                 StencilDocuments.LoadStencil(Path.Combine(Configuration.PluginPath, "DrawStencilPlugin", "VASCO-DrawStencil.vss"), Namespace, false);
             }
@@ -62,7 +62,7 @@ namespace DrawStencilPlugin
         }
         public override void Uninitialize()
         {
-            vascoAddin.OnDocumentOpened -= OnDocumentOpened;
+            vascoAddIn.OnDocumentOpened -= OnDocumentOpened;
             StencilDocuments.UnloadStencil(Namespace);
             this.IsEnabled = false;
         }
