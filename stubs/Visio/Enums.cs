@@ -87,8 +87,8 @@ namespace Microsoft.Office.Interop.Visio
 
     public enum VisExistsFlags
     {
-        visExistsLocally = 0,
-        visExistsAnywhere = 1
+        visExistsAnywhere = 0,
+        visExistsLocally = 1
     }
 
     public enum VisGluedShapesFlags
