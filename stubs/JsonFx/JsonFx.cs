@@ -30,7 +30,8 @@ namespace JsonFx.Json
 {
     public class JsonWriter
     {
-        private readonly JsonSerializerSettings settings = new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore };
+        // NaN and infinities are written as the bare symbols, which JsonReader reads back as doubles.
+        private readonly JsonSerializerSettings settings = new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore, FloatFormatHandling = FloatFormatHandling.Symbol };
 
         public JsonWriter() { }
 

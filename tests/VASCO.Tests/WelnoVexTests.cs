@@ -157,6 +157,7 @@ namespace VASCO.Tests
             TestConfig.Field(typeof(BufferModel), ns, "I", "int", "0");
             TestConfig.Field(typeof(BufferModel), ns, "S", "string");
             TestConfig.Field(typeof(BufferModel), ns, "T", "ZenmerexTimeSpan");
+            TestConfig.Field(typeof(BufferModel), ns, "U", "ZenmerexTimeSpan");
             var buffer = new BufferModel(new VascoModel());
             dynamic f = buffer.GetPropertiesByNamespace(ns);
             f.D.Value = 1.5;
@@ -171,6 +172,7 @@ namespace VASCO.Tests
             Assert.Equal(7, c.I.Value);
             Assert.Equal("text", c.S.Value);
             Assert.Equal(1.5, c.T.Value.Minutes);
+            Assert.True(double.IsNaN(c.U.Value.Seconds));
 
             copy.Fields = "{\"" + ns + "\":{\"S\":{\"Value\":null}}}";
             Assert.Equal("text", c.S.Value);
